@@ -13,6 +13,7 @@ using System.Linq;
 using UnityEngine;
 using Game.Core;
 using Game.Logic;
+using Ez.Data;
 
 namespace Game.Data
 {

@@ -1,0 +1,3 @@
+public class BattleMessageController : UnityEngine.MonoBehaviour
+{
+}

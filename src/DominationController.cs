@@ -1,0 +1,3 @@
+public class DominationController : UnityEngine.MonoBehaviour
+{
+}

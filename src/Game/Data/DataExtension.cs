@@ -1,0 +1,6 @@
+namespace Game.Data
+{
+    public static class DataExtension
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Game
+{
+    public static class GameData
+    {
+    }
+    public static class GameMath
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace Game.Logic
+{
+    public static class BattleStrategyLogic
+    {
+    }
+}

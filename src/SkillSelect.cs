@@ -1,0 +1,4 @@
+public class SkillSelect : UnityEngine.MonoBehaviour
+{
+    public enum SkillLevel { Normal, Advanced }
+}

@@ -1,0 +1,3 @@
+public class SliderBar : UnityEngine.MonoBehaviour
+{
+}

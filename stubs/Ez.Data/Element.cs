@@ -1,0 +1,6 @@
+namespace Ez.Data
+{
+    public class Element
+    {
+    }
+}
