@@ -159,15 +159,15 @@ public static class GameUI {
     public const string FORMAT_WARNING = "#";
     public const string FORMAT_CLEAR = "|";
 
-    public static string Success(System.Object content) {
+    public static string Success(this System.Object content) {
         return Format(FORMAT_SUCCESS, content);
     }
 
-    public static string Warning(System.Object content) {
+    public static string Warning(this System.Object content) {
         return Format(FORMAT_WARNING, content);
     }
 
-    public static string Danger(System.Object content) {
+    public static string Danger(this System.Object content) {
         return Format(FORMAT_DANGER, content);
     }
 
@@ -592,7 +592,7 @@ public static class GameUI {
     /// Returns true as soon as any character's code is 128 or above, so any non-ASCII character
     /// counts, not only Chinese. Empty or all-ASCII input returns false.
     /// </summary>
-    public static bool IsChinaString(string CString)  {
+    public static bool IsChinaString(this string CString)  {
         bool BoolValue = false;
         for (int i = 0; i < CString.Length; i++) {
             if (Convert.ToInt32(Convert.ToChar(CString.Substring(i, 1))) < Convert.ToInt32(Convert.ToChar(128))) {

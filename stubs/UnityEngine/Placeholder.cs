@@ -8,14 +8,11 @@ namespace UnityEngine
     public class GameObject : Object { }
     public class Sprite : Object { }
     public class AudioClip : Object { }
+    public class AudioSource : Behaviour { }
     public struct Color { }
     public class Coroutine { }
     public static class Random { }
     public struct Vector2 { public float x, y; }
     public struct Vector3 { public float x, y, z; }
 }
-namespace UnityEngine.UI { public class Button : UnityEngine.MonoBehaviour { } public class Text : UnityEngine.MonoBehaviour { } public class Image : UnityEngine.MonoBehaviour { } public class Toggle : UnityEngine.MonoBehaviour { } }
-namespace UnityEngine.UI.Extensions { class X { } }
-namespace UnityEngine.Events { public delegate void UnityAction(); }
-namespace UnityEngine.EventSystems { public enum EventTriggerType { } }
 namespace UnityEngine.SceneManagement { class X { } }

@@ -1217,9 +1217,9 @@ namespace Game.Core
                     forceFixIndex = 1;
             }
             var result = new Dictionary<FightUnitType, int>();
-            // The loop walks the enum downward from Infantry to Archer, so Infantry must have the
+            // The loop walks the enum downward from Infantry to Cavary, so Infantry must have the
             // higher value and the types between them get an entry too.
-            for (FightUnitType type = FightUnitType.Infantry; type >= FightUnitType.Archer; type--)
+            for (FightUnitType type = FightUnitType.Infantry; type >= FightUnitType.Cavary; type--)
             {
                 int value = _unitTypeAmount[levelFix - 1][forceFixIndex * 3 + (int)type - 2];
                 // In castle defence only archers take the field. They get the table values at the

@@ -146,6 +146,8 @@ namespace Game.Logic
         Taper = 3,   //衡轭阵 (-
         Fish = 4,    //箕形阵 /
         Castle = 5,  //方正阵 口
+        Bird = Taper,
+        SidetWind = Fish,
     }
 
     //战斗状态
@@ -238,6 +240,7 @@ namespace Game.Logic
         Induce,
         Flee,
         Surround,
+        Item,
     }
 
     public enum DuelSide
