@@ -70,7 +70,7 @@ public class CityController : MonoBehaviour {
 		// Starting the timer at CHECK_TIME makes the first Update with a positive frame time run
 		// the periodic checks at once instead of after 1.5 s.
 		_checkTimer = CHECK_TIME;
-        _gamePlay = GameData.GetGamePlay();
+        _gamePlay = Game.GameData.GetGamePlay();
 	}
 
 	void Update() {
@@ -102,7 +102,7 @@ public class CityController : MonoBehaviour {
 		if (_checkTimer > CHECK_TIME) {
 			// An officer counts as free when it is in this city and is either dismissed or started
 			// with method Any.
-			bool hasFreeGennerals = GameData.GetActiveGenerals().Any(g =>
+			bool hasFreeGennerals = Game.GameData.GetActiveGenerals().Any(g =>
 					g.CityId == City.Id && (g.Status == GeneralStatus.Dismissed || (g.Status == GeneralStatus.Started && g.StartMothod == GeneralStartMethod.Any)));
 			_general.gameObject.SetActive(hasFreeGennerals);
 			_titleText.color = kingdom.IsTarget() ? Color.red : Color.white;

@@ -36,7 +36,7 @@ public class KingdomController : MonoBehaviour {
         _flagKingdomNum = _flags.Length / _flagAnimationNum;
         _textNames = GetComponentsInChildren<Text>();
         _imgFlag = transform.Find("imgFlag").GetComponent<Image>();
-        maxKingdomId = GameData.GetAllKingdoms().Max(k => k.Id) + 1;
+        maxKingdomId = Game.GameData.GetAllKingdoms().Max(k => k.Id) + 1;
         if (Kingdom != null) {
             transform.Find("txtName").GetComponent<Text>().text = Kingdom.Name;
             transform.Find("txtCityNum").GetComponent<Text>().text = "X " + Kingdom.GetCities().Length;

@@ -39,9 +39,9 @@ public class KingdomSelectController : MonoBehaviour {
         // Clears the buttons from any previous showing so that reopening the panel doesn't stack
         // duplicates.
         _destoryKingdomButtons();
-        var player = GameData.GetGamePlay();
+        var player = Game.GameData.GetGamePlay();
         _flags = AlleriaUnity.LoadAll<Sprite>("Scenario/KingdomFlags", false);
-        var kingdoms = GameData.GetAllActiveKingdoms();
+        var kingdoms = Game.GameData.GetAllActiveKingdoms();
         var playerKingdom = player.PlayerKingdom;
         _kingdomButtoms = new GameObject[kingdoms.Length];
         for (var i = 0; i < kingdoms.Length; i++) {
@@ -77,7 +77,7 @@ public class KingdomSelectController : MonoBehaviour {
         // per-button capture, so its name must keep the prefix-plus-id form or short.Parse throws.
         var selected = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
         var targetId = short.Parse(selected.name.Substring(KINGDOM_PREFIX.Length));
-        _domination.TargetCommand.TargetKingdom = GameData.GetKingdomById(targetId);
+        _domination.TargetCommand.TargetKingdom = Game.GameData.GetKingdomById(targetId);
         _domination.NextStep(1);
     }
 
