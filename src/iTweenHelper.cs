@@ -1,5 +1,5 @@
 /*
- * Short forms of the iTween calls the screens use: local moves, scales and UI fades,
+ * Short forms of the iTween calls the screens use: local moves, scales, punches and UI fades,
  * each built from iTween.Hash. AttachiTweenCompleteEvent remembers a handler and its argument for
  * an object, and the next tween started on that object carries it as its oncomplete callback, so
  * a handler fires once, when that tween ends (GameUI hides panels and changes scenes this way).
@@ -40,6 +40,16 @@ public static class iTweenHelper
     public static void LocalMoveTo(GameObject go, Vector3 position, float time, float delay = 0, bool loop = false, iTween.EaseType easetype = iTween.EaseType.linear)
     {
         iTween.MoveTo(go, _hash(go, time, delay, loop, easetype, "position", position, "islocal", true));
+    }
+
+    public static void LocalMoveFrom(this GameObject go, Vector3 position, float time, float delay = 0, bool loop = false, iTween.EaseType easetype = iTween.EaseType.linear)
+    {
+        iTween.MoveFrom(go, _hash(go, time, delay, loop, easetype, "position", position, "islocal", true));
+    }
+
+    public static void PunchScale(this GameObject go, Vector3 amount, float time, float delay = 0, bool loop = false)
+    {
+        iTween.PunchScale(go, _hash(go, time, delay, loop, iTween.EaseType.linear, "amount", amount));
     }
 
     public static void ScaleTo(GameObject go, Vector3 scale, float time, float delay = 0, bool loop = false, iTween.EaseType easetype = iTween.EaseType.linear)

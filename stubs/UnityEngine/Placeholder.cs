@@ -33,6 +33,7 @@ namespace UnityEngine
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
         public void Pause() { isPlaying = false; }
+        public void UnPause() { isPlaying = true; }
         public void PlayOneShot(AudioClip clip) { }
     }
 
@@ -114,4 +115,19 @@ namespace UnityEngine
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation { isDone = true }; }
     }
 }
-namespace UnityEngine.SceneManagement { public enum LoadSceneMode { Single, Additive } }
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single, Additive }
+
+    /// <summary>Scene changes happen at the end of the frame; the player builds each scene's root.</summary>
+    public static class SceneManager
+    {
+        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { Runtime.LoadScene(sceneName, mode); }
+
+        public static AsyncOperation UnloadSceneAsync(string sceneName)
+        {
+            Runtime.UnloadScene(sceneName);
+            return new AsyncOperation { isDone = true };
+        }
+    }
+}

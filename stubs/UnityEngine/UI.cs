@@ -247,5 +247,6 @@ namespace UnityEngine.UI.Extensions
     {
         public int sides = 4;
         public float[] VerticesDistances = new float[5];
+        public void SetVerticesDirty() { }
     }
 }

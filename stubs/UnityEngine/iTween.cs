@@ -13,7 +13,7 @@ public class iTween : UnityEngine.MonoBehaviour
 {
     public enum EaseType { linear, easeInCubic, easeOutCubic, easeInOutCubic, easeInOutBack }
 
-    private enum Kind { Move, Scale, Value }
+    private enum Kind { Move, Scale, Value, Punch }
 
     private Kind _kind;
     private Hashtable _args;
@@ -33,6 +33,23 @@ public class iTween : UnityEngine.MonoBehaviour
         bool local = args.ContainsKey("islocal") && (bool)args["islocal"];
         var t = target.transform;
         Launch(target, args, Kind.Move, local ? t.localPosition : t.position, (UnityEngine.Vector3)args["position"]);
+    }
+
+    public static void MoveFrom(UnityEngine.GameObject target, Hashtable args)
+    {
+        bool local = args.ContainsKey("islocal") && (bool)args["islocal"];
+        var t = target.transform;
+        var end = local ? t.localPosition : t.position;
+        var start = (UnityEngine.Vector3)args["position"];
+        if (local) t.localPosition = start; else t.position = start;
+        Launch(target, args, Kind.Move, start, end);
+    }
+
+    /// <summary>A shake of the scale by "amount" that settles back where it started.</summary>
+    public static void PunchScale(UnityEngine.GameObject target, Hashtable args)
+    {
+        var rest = target.transform.localScale;
+        Launch(target, args, Kind.Punch, rest, rest + (UnityEngine.Vector3)args["amount"]);
     }
 
     public static void ScaleTo(UnityEngine.GameObject target, Hashtable args)
@@ -79,7 +96,7 @@ public class iTween : UnityEngine.MonoBehaviour
             if (p > 1f) p = 2f - p;
         }
         else if (p > 1f) p = 1f;
-        Apply(_from + (_to - _from) * p);
+        Apply(_kind == Kind.Punch ? _from + (_to - _from) * (float)Math.Sin(Math.PI * p) : _from + (_to - _from) * p);
         if (_loop || p < 1f) return;
         Destroy(this);
         if (_args.ContainsKey("oncomplete"))
@@ -97,6 +114,7 @@ public class iTween : UnityEngine.MonoBehaviour
                 if (_local) transform.localPosition = value; else transform.position = value;
                 break;
             case Kind.Scale:
+            case Kind.Punch:
                 transform.localScale = value;
                 break;
             default:
