@@ -127,7 +127,7 @@ public class CityController : MonoBehaviour {
 		// Worked example: a population of 50000 gives index 2 (1.0) with remainder 10000, which
 		// adds (1.05 - 1.0) * 0.5 = 0.025 for a scale of 1.025. At the last index nothing is
 		// interpolated.
-		int index = Game.GameMath.Clamp(City.Population / PerChange, 0, _citySizes.Length - 1);
+		int index = Game.Logic.GameMath.Clamp(City.Population / PerChange, 0, _citySizes.Length - 1);
 		return _citySizes[index] + ((index < _citySizes.Length - 1) ? ((_citySizes[index + 1] - _citySizes[index]) * (City.Population % PerChange) / PerChange) : 0);
 	}
 }

@@ -20,6 +20,8 @@ using Game.Data;
 using Game.Logic;
 using UnityEngine;
 
+namespace Game
+{
 public static class GameData
 {
     public static string SAVE_PATH = Application.persistentDataPath;
@@ -280,4 +282,5 @@ public static class GameData
         var type = info.Type;
         if (!type.IsValueType) info.CreateObject = () => RuntimeHelpers.GetUninitializedObject(type);
     }
+}
 }

@@ -8,6 +8,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
+namespace Game.Logic
+{
 public static class GameMath
 {
     static readonly Random _random = new Random();
@@ -141,4 +143,5 @@ public static class GameMath
     {
         return items.OrderBy(i => _random.Next()).Take(count).ToArray();
     }
+}
 }

@@ -64,7 +64,9 @@ namespace Game.Data
         Main = 1,
         Battle = 2,
         Fight = 4,
-        Duel = 8
+        Duel = 8,
+        Special = 16,
+        Forge = 32
     }
 
     [Serializable]
@@ -140,6 +142,10 @@ namespace Game.Data
 
         [Description("隐")]
         Hidden = 10,
+
+        None = NotStart,
+        Available = NotStart,
+        Idle = Dismissed,
     }
 
     /// <summary>
@@ -182,6 +188,7 @@ namespace Game.Data
     public enum GeneralSex : byte
     {
         None = 0,
+        Nothing = None,
         [Description("英雄")]
         Man = 1,
         [Description("美女")]
@@ -228,7 +235,9 @@ namespace Game.Data
     {
         None = 0,
         Defence = 1,
-        Attack = 2
+        Attack = 2,
+        Both = 3,
+        Observer = 4
     }
 
     /// <summary>
@@ -242,10 +251,11 @@ namespace Game.Data
         DefenceTurn = 3,
         Finalize = 4,
         End = 5,
+        Init = Deployment,
     }
 
     /// <summary>
-    /// Values are consecutive from 0 to 16, with None as 0.
+    /// Values are consecutive from 0 to 31, with None as 0.
     /// </summary>
     public enum BattleStrategy : byte
     {
@@ -282,7 +292,37 @@ namespace Game.Data
         [Description("劫火")]
         Flame = 15,
         [Description("奇门遁甲")]
-        Voodoo = 16
+        Voodoo = 16,
+        [Description("激励")]
+        Raise = 17,
+        [Description("强攻")]
+        Attack = 18,
+        [Description("急行")]
+        Move = 19,
+        [Description("全军强攻")]
+        MassAttack = 20,
+        [Description("全军急行")]
+        MassMove = 21,
+        [Description("长驱")]
+        LongMove = 22,
+        [Description("突进")]
+        Forward = 23,
+        [Description("兵法")]
+        Method = 24,
+        [Description("布阵")]
+        Field = 25,
+        [Description("鼓舞")]
+        Encourage = 26,
+        [Description("恐吓")]
+        Terror = 27,
+        [Description("探查")]
+        Detect = 28,
+        [Description("诈降")]
+        Lie = 29,
+        [Description("阻碍")]
+        Obstruction = 30,
+        [Description("奇袭")]
+        Strike = 31
     }
 
 

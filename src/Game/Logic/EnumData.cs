@@ -65,6 +65,7 @@ namespace Game.Logic
     public enum AdventureChoice
     {
         None = 0,
+        NoReaction = None,
         [Description("升级武将")]
         UpgradeGeneral = 1,
         [Description("变幻兵种")]

@@ -90,6 +90,7 @@ namespace Game.Logic
         King,
         [System.ComponentModel.Description("天神")]
         God,
+        Random,
     }
 
     //君主自治策略
@@ -99,6 +100,7 @@ namespace Game.Logic
         /// No explicit values, so these members are 0 to 3 in declaration order.
         /// </summary>
         Farm,
+        Agricultrual = Farm,
         Commerial,
         Population,
         AntiDisaster,//防灾
