@@ -181,6 +181,7 @@ public static class GameData
         _generalRows = ReadRows("General" + scenario.Id).ToDictionary(r => short.Parse(r[0]));
         _generals = _generalRows.Values.Select(r => new General(r)).ToList();
         _gamePlay = GamePlayLogic.StartPlay(scenario, GameDifficulty.Current);
+        _gamePlay.Kingdoms = _kingdoms;
     }
 
     /// <summary>Starts scenario scenarioId straight away with the player on kingdom kingdomId.</summary>

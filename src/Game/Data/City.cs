@@ -66,6 +66,12 @@ namespace Game.Data
             get { return this.GetGenerals().Sum(g => g.ForceScore); }
         }
 
+        /// <summary>How far the city is built up: farm and commerce (to 999), anti-disaster and rule (to 99, weighted tenfold), population per hundred.</summary>
+        public int DevelopmentScore
+        {
+            get { return Farm + Commerce + AntiDisaster * 10 + Rule * 10 + Population / 100; }
+        }
+
         public int EnemyForceScore
         {
             get { return ConnectedCities.Where(c => c.KingdomId != 0 && c.KingdomId != KingdomId).Sum(c => c.ForceScore); }

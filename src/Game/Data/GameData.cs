@@ -34,6 +34,38 @@ namespace Game.Data
     /// </summary>
     public class GameOrder : Element
     {
+        // Order ids, as in the Order data file.
+        public const short COMMAND_FARM = 11;
+        public const short COMMAND_COMMERCE = 12;
+        public const short COMMAND_ANTIDISATER = 13;
+        public const short COMMAND_POPULATION = 14;
+        public const short COMMAND_RELIEF = 15;
+        public const short COMMAND_SEARCH = 16;
+        public const short COMMAND_ATTORNEY = 17;
+        public const short COMMAND_ATTACK = 21;
+        public const short COMMAND_ADDRECRUIT = 22;
+        public const short COMMAND_SCOUT = 23;
+        public const short COMMAND_TRANSFER = 24;
+        public const short COMMAND_SEND = 25;
+        public const short COMMAND_APPOINT = 31;
+        public const short COMMAND_REWARDMONEY = 32;
+        public const short COMMAND_REWARDTREASURE = 33;
+        public const short COMMAND_STUDY = 34;
+        public const short COMMAND_CURE = 35;
+        public const short COMMAND_EXCHANGE_EQUIPMENT = 36;
+        public const short COMMAND_HISTORY = 37;
+        public const short COMMAND_ALLY = 41;
+        public const short COMMAND_COLLECT = 42;
+        public const short COMMAND_STEALTH = 43;
+        public const short COMMAND_SELLFOOD = 51;
+        public const short COMMAND_BUYFOOD = 52;
+        public const short COMMAND_SELLTREASURE = 53;
+        public const short COMMAND_PURCHASE_WEAPON = 54;
+        public const short COMMAND_PURCHASE_SWORD = 55;
+        public const short COMMAND_PURCHASE_SPEAR = 56;
+        public const short COMMAND_PURCHASE_ARMOR = 57;
+        public const short COMMAND_ADVENTURE = 61;
+
         public GameOrder(string[] data)
         {
             Id = short.Parse(data[0]);
