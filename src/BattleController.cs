@@ -3,14 +3,16 @@
  * scene's driver (scene table: Battle → BattleController on the root "Canvas"). The root's copy
  * hands the driver on to Canvas/BattleRoot/Battle, where BattleInstance.InitInstance finds it by
  * GameObject.Find("BattleRoot/Battle") and GetComponent<BattleController>.
- * Start shows the armies and the announcement, then the player deploys (or a resumed battle goes
- * on). StartBattle, called when deployment is finished, runs the battle task's start and the first attack turn. Each turn starts when the stage flips
+ * Start plays the battle music, shows the armies and the announcement, then the player deploys
+ * (or a resumed battle goes on). StartBattle, called when deployment is finished, runs the battle
+ * task's start and the first attack turn. Each turn starts when the stage flips
  * (BattleLogic.EndTurn, from the player's Wait or the AI's last action): the side's turn start is
  * applied, then the AI plays its armies one by one through ToNextAIArmy, or the player gives orders.
  * Once a side has won, the task is closed and the result shown. A fight comes back through
  * SceneCallback.
  */
 using System.Linq;
+using Game;
 using Game.AI;
 using Game.Core;
 using Game.Data;
@@ -48,6 +50,10 @@ public class BattleController : MonoBehaviour
     {
         if (BattleInstance.BattleController != this) return;
         var battle = BattleLogic.Current;
+        // The battle's music, paused by BattleInstance.PlayMusic while a fight is on.
+        var music = GetComponent<AudioSource>();
+        music.clip = GameUI.GetMusicByScenario(GameData.GetGamePlay().ScenarioId, "Battle");
+        music.Play();
         BattleInstance.BattleField.GetComponent<Image>().sprite = GameUI.GetBattleFieldImage(battle.TargetCity);
         foreach (var army in battle.AllArmies) BattleInstance.BattleFieldController.PlaceArmy(army);
         _stage = battle.Stage;

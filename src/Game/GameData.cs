@@ -34,6 +34,7 @@ public static class GameData
     private static GameOrder[] _orders = new GameOrder[0];
     private static List<Skill> _skills = new List<Skill>();
     private static List<Equipment> _equipments = new List<Equipment>();
+    private static BattleField[] _battleFields = new BattleField[0];
     private static List<Kingdom> _kingdoms = new List<Kingdom>();
     private static List<City> _cities = new List<City>();
     private static List<General> _generals = new List<General>();
@@ -58,6 +59,10 @@ public static class GameData
         _orders = ReadRows("Order").Select(r => new GameOrder(r)).ToArray();
         _skills = ReadRows("Skill").Select(r => new Skill(r)).ToList();
         _equipments = ReadRows("Equipment").Select(r => new Equipment(r)).ToList();
+        _battleFields = ReadRows("BattleField").Select(r => new BattleField
+        {
+            Id = short.Parse(r[0]), CastleLocation = new Point(int.Parse(r[1]), int.Parse(r[2])), Terrain = r[3]
+        }).ToArray();
     }
 
     private static string ReadText(string name)
@@ -129,6 +134,8 @@ public static class GameData
     public static GameScenario GetScenarioById(short id) { return _scenarios.FirstOrDefault(s => s.Id == id); }
 
     public static GameOrder[] GetAllOrders() { return _orders; }
+
+    public static BattleField GetBattleFieldById(short id) { return _battleFields.FirstOrDefault(f => f.Id == id); }
 
     public static Skill[] GetAllSkills() { return _skills.ToArray(); }
 

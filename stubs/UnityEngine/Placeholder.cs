@@ -35,6 +35,7 @@ namespace UnityEngine
         public void Pause() { isPlaying = false; }
         public void UnPause() { isPlaying = true; }
         public void PlayOneShot(AudioClip clip) { }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 
     public static class AudioListener

@@ -1,8 +1,9 @@
 /*
- * A strategy whose effect outlasts its cast. A Debuff holds an army stopped (in confusion) until
- * the battle's turn count passes ExpireTurn; a Trigger is an ambush laid at Location against the
- * Receiver, which springs on him at his next turn (BattleStrategyLogic.CalculateDelayStrategy
- * works out its Damage, FinalizeDelayStrategy applies it). BattleStrategyLogic keeps them.
+ * A strategy whose effect outlasts its cast, left on the army it holds (the Receiver). A Debuff
+ * holds him stopped (in confusion) until the battle's turn count passes ExpireTurn; a Trigger is an
+ * ambush laid at Location against him, to spring on him at his turn
+ * (BattleStrategyLogic.CalculateDelayStrategy works out its Damage, FinalizeDelayStrategy applies
+ * it and takes it off).
  */
 using Game.Data;
 
@@ -10,6 +11,8 @@ namespace Game.Logic
 {
     public class BattleDelayStrategy
     {
+        private bool _stop;
+
         public BattleDelayStrategy(BattleDelayStrategyType type, BattleStrategy strategy, BattleArmy caster, BattleArmy receiver, Point location, int castTurn, int expireTurn)
         {
             Type = type;
@@ -36,6 +39,14 @@ namespace Game.Logic
         /// Soldiers laid in ambush; once sprung, the soldiers the receiver loses.
         /// </summary>
         public int Damage { get; set; }
-        public bool Stop { get; set; }
+
+        /// <summary>
+        /// The receiver can't act; it ends once the battle's turn count passes ExpireTurn.
+        /// </summary>
+        public bool Stop
+        {
+            get { return _stop && Receiver.Corps.Battle.Turn <= ExpireTurn; }
+            set { _stop = value; }
+        }
     }
 }
