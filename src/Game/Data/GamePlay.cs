@@ -31,7 +31,7 @@ namespace Game.Data
 
         public string ScenarioName { get; set; }
 
-        public int StartYear { get; set; }
+        public short StartYear { get; set; }
 
         public int Year { get; set; }
 

@@ -222,8 +222,8 @@ namespace Game.Logic
         /// Pays the cost and applies the damages: losses are cut to what the receiver has (the
         /// entries then tell the real losses), stamina stays at 1 or more, confusion holds the
         /// receiver for StopTurn of his turns, a defector's army leaves his corps and joins the
-        /// caster's with its soldiers, and an Ambush lies in wait for the main target. The caster's career counts
-        /// the success and the soldiers killed.
+        /// caster's with its soldiers, and an Ambush lies in wait for the main target. The
+        /// caster's career counts the success and the soldiers killed.
         /// </summary>
         public static void FinalizeStrategy(BattleArmy caster, BattleStrategyDamage[] damages, BattleStrategy strategy)
         {

@@ -399,7 +399,8 @@ namespace Game.Logic
         public static void CaptureGeneral(this City city, General general)
         {
             var kingdom = city.GetKingdom();
-            if (kingdom != null && !general.IsKing && CoreMethod.General_CanRecruitByKingdom(general, kingdom)
+            var isKing = GameData.GetAllActiveKingdoms().Any(k => k.KingGeneralId == general.Id);
+            if (kingdom != null && !isKing && CoreMethod.General_CanRecruitByKingdom(general, kingdom)
                 && GameMath.Rate(100 - general.Loyal, 100))
             {
                 city.GetGeneral(general);
