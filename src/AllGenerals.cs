@@ -14,6 +14,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Game;
 using Game.Data;
+using Game.Logic;
 /// <summary>
 /// Class <c>AllGenerals</c> A for All Generals
 /// </summary>

@@ -7,6 +7,7 @@ using Game;
 using Game.Core;
 using UnityEngine;
 using UnityEngine.UI;
+using Game.Data;
 
 public class End : MonoBehaviour
 {

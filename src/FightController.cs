@@ -14,6 +14,7 @@ using Game.Core;
 using Game.Logic;
 using UnityEngine;
 using UnityEngine.UI;
+using Game.Data;
 
 public class FightController : MonoBehaviour
 {

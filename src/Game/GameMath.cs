@@ -131,7 +131,7 @@ public static class GameMath
     }
 
     /// <summary>One random item of the list, or the default when it is empty.</summary>
-    public static T RandomItem<T>(IEnumerable<T> items)
+    public static T RandomItem<T>(this IEnumerable<T> items)
     {
         var list = items as IList<T> ?? items.ToList();
         if (list.Count == 0) return default(T);

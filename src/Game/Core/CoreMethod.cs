@@ -513,46 +513,46 @@ namespace Game.Core
         public static BattleStrategy[] Battle_GetStrategiesByGeneral(GeneralWrapper generalWrap)
         {
             var strategyList = new List<BattleStrategy>();
-            for (BattleStrategy s = BattleStrategy.Fire; s <= BattleStrategy.Raise; s++)
+            for (BattleStrategy s = BattleStrategy.Fire; s <= BattleStrategy.Trap; s++)
                 strategyList.Add(s);
             if (generalWrap.Intelligence >= 30)
             {
-                strategyList.Add(BattleStrategy.Attack);
-                strategyList.Add(BattleStrategy.Move);
+                strategyList.Add(BattleStrategy.Hit);
+                strategyList.Add(BattleStrategy.False);
             }
             if (generalWrap.Intelligence >= 70)
             {
-                strategyList.Add(BattleStrategy.MassAttack);
-                strategyList.Add(BattleStrategy.MassMove);
+                strategyList.Add(BattleStrategy.Water);
+                strategyList.Add(BattleStrategy.FireArrow);
             }
             if (generalWrap.Intelligence >= 80)
             {
-                strategyList.Add(BattleStrategy.LongMove);
-                strategyList.Add(BattleStrategy.Forward);
+                strategyList.Add(BattleStrategy.TurnKill);
+                strategyList.Add(BattleStrategy.Together);
             }
             if (generalWrap.Intelligence >= 85)
             {
-                strategyList.Add(BattleStrategy.Method);
-                strategyList.Add(BattleStrategy.Field);
+                strategyList.Add(BattleStrategy.Befriend);
+                strategyList.Add(BattleStrategy.Rock);
             }
             if (generalWrap.Intelligence >= 90 && generalWrap.Level >= 3)
             {
-                strategyList.Add(BattleStrategy.Encourage);
-                strategyList.Add(BattleStrategy.Terror);
+                strategyList.Add(BattleStrategy.Chain);
+                strategyList.Add(BattleStrategy.Ambush);
             }
             if (generalWrap.Intelligence >= 95 && generalWrap.Level >= 5)
             {
-                strategyList.Add(BattleStrategy.Detect);
-                strategyList.Add(BattleStrategy.Lie);
+                strategyList.Add(BattleStrategy.Flood);
+                strategyList.Add(BattleStrategy.CrossBow);
             }
-            // Obstruction and Strike exist only on difficulties below the general level, and even
+            // Flame and Voodoo exist only on difficulties below the general level, and even
             // there they need intelligence 97+ with level 7+, or 99+ with level 8+.
             if (GameDifficulty.LowerThanGeneral)
             {
                 if (generalWrap.Intelligence >= 97 && generalWrap.Level >= 7)
-                    strategyList.Add(BattleStrategy.Obstruction);
+                    strategyList.Add(BattleStrategy.Flame);
                 if (generalWrap.Intelligence >= 99 && generalWrap.Level >= 8)
-                    strategyList.Add(BattleStrategy.Strike);
+                    strategyList.Add(BattleStrategy.Voodoo);
             }
             // Skills may add stratagems that are already listed, and Distinct removes those
             // duplicates.

@@ -72,6 +72,12 @@ namespace Game.Data
             get { return Farm + Commerce + AntiDisaster * 10 + Rule * 10 + Population / 100; }
         }
 
+        /// <summary>The strongest neighbouring city of another kingdom, or null.</summary>
+        public City TopEnemyCity
+        {
+            get { return ConnectedCities.Where(c => c.KingdomId != 0 && c.KingdomId != KingdomId).OrderByDescending(c => c.ForceScore).FirstOrDefault(); }
+        }
+
         public int EnemyForceScore
         {
             get { return ConnectedCities.Where(c => c.KingdomId != 0 && c.KingdomId != KingdomId).Sum(c => c.ForceScore); }

@@ -255,7 +255,7 @@ namespace Game.Data
     }
 
     /// <summary>
-    /// Values are consecutive from 0 to 31, with None as 0.
+    /// Values are consecutive from 0 to 16, with None as 0.
     /// </summary>
     public enum BattleStrategy : byte
     {
@@ -292,37 +292,7 @@ namespace Game.Data
         [Description("劫火")]
         Flame = 15,
         [Description("奇门遁甲")]
-        Voodoo = 16,
-        [Description("激励")]
-        Raise = 17,
-        [Description("强攻")]
-        Attack = 18,
-        [Description("急行")]
-        Move = 19,
-        [Description("全军强攻")]
-        MassAttack = 20,
-        [Description("全军急行")]
-        MassMove = 21,
-        [Description("长驱")]
-        LongMove = 22,
-        [Description("突进")]
-        Forward = 23,
-        [Description("兵法")]
-        Method = 24,
-        [Description("布阵")]
-        Field = 25,
-        [Description("鼓舞")]
-        Encourage = 26,
-        [Description("恐吓")]
-        Terror = 27,
-        [Description("探查")]
-        Detect = 28,
-        [Description("诈降")]
-        Lie = 29,
-        [Description("阻碍")]
-        Obstruction = 30,
-        [Description("奇袭")]
-        Strike = 31
+        Voodoo = 16
     }
 
 

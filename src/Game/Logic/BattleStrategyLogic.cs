@@ -7,8 +7,6 @@
  * Stratagems that outlast their cast (confusion, ambushes) are left on the army they hold as a
  * BattleDelayStrategy (BattleArmy.SetDelayStrategy), a confusion until the battle's turn count
  * passes it, an ambush until it springs.
- * Raise and the stratagems after it, save those aimed at an enemy (Terror, Lie, Obstruction,
- * Strike), target no enemy, so no enemy is a usable target for them.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -64,7 +62,6 @@ namespace Game.Logic
                 case BattleStrategy.Hit:
                 case BattleStrategy.False:
                 case BattleStrategy.Ambush:
-                case BattleStrategy.Lie:
                     useable = terrain != TerrainType.Castle;
                     break;
                 case BattleStrategy.Water:
@@ -90,9 +87,6 @@ namespace Game.Logic
                     break;
                 case BattleStrategy.CrossBow:
                 case BattleStrategy.Voodoo:
-                case BattleStrategy.Terror:
-                case BattleStrategy.Obstruction:
-                case BattleStrategy.Strike:
                     useable = true;
                     break;
                 default:
@@ -196,21 +190,6 @@ namespace Game.Logic
                 case BattleStrategy.Voodoo:
                     main.StaminaReduce = power / 2;
                     main.StopTurn = 2;
-                    break;
-                case BattleStrategy.Terror:
-                    main.StaminaReduce = power;
-                    main.StopTurn = 1;
-                    break;
-                case BattleStrategy.Lie:
-                    main.ArmyReduce = army * power / 100;
-                    main.FoodReduce = food * power / 200;
-                    break;
-                case BattleStrategy.Obstruction:
-                    main.StaminaReduce = power / 2;
-                    main.StopTurn = 2;
-                    break;
-                case BattleStrategy.Strike:
-                    main.ArmyReduce = army * power * 2 / 100;
                     break;
             }
             var result = damages.ToArray();

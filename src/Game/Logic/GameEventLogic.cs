@@ -22,7 +22,7 @@ namespace Game.Logic
         public static void GetMonthEvents(GamePlay play, List<GameEvent> events)
         {
             var cities = GameData.GetAllCities();
-            var playerCities = cities.Where(c => c.KingdomId != 0 && c.GetKingdom() == play.PlayerKingdom).ToArray();
+            var playerCities = cities.Where(c => c.KingdomId != 0 && play.PlayerKingdom != null && c.KingdomId == play.PlayerKingdom.Id).ToArray();
             var otherCities = cities.Except(playerCities).ToArray();
 
             if (_goldMonths.Contains(play.Month))

@@ -18,7 +18,8 @@ namespace Game.Logic
         /// <summary>Every kingdom but the player's is played by the AI.</summary>
         public static bool IsAI(this Kingdom kingdom)
         {
-            return kingdom != GameData.GetGamePlay().PlayerKingdom;
+            var player = GameData.GetGamePlay().PlayerKingdom;
+            return kingdom == null || player == null || kingdom.Id != player.Id;
         }
 
         /// <summary>The kingdom the others are set against (GamePlay.TargetKingdomId).</summary>
