@@ -1,0 +1,94 @@
+/*
+ * Stand-in for the Unity scenes and prefabs (the player's scene table). Each scene's root is a
+ * GameObject "Canvas" tagged "Root" that holds a Canvas and the scene's driver scripts from src/,
+ * with the few children whose components or button handlers the scene file would have set in the
+ * editor. Prefabs made from a blank placeholder get their editor-wired buttons when their
+ * controller is added (Wire). Everything else is found or created by the game's own code.
+ */
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Player
+{
+    public static class Scenes
+    {
+        public static readonly string[] Names = { "Title", "Select", "Main", "Battle", "End", "Fight", "Duel" };
+
+        /// <summary>The scene loaded or added last.</summary>
+        public static string Last;
+
+        /// <summary>Builds the root of the named scene.</summary>
+        public static GameObject Build(string name)
+        {
+            Last = name;
+            var root = new GameObject("Canvas");
+            root.tag = "Root";
+            root.AddComponent<Canvas>();
+            switch (name)
+            {
+                case "Title":
+                    var palScenario = Child(root, "palScenario", false);
+                    palScenario.AddComponent<ScenarioSelectController>();
+                    var title = root.AddComponent<Title>();
+                    OnClick(root, "palBack/Functions/NewGame", title.NewGame);
+                    OnClick(root, "palBack/Functions/LoadGame", title.LoadGame);
+                    OnClick(root, "palBack/Functions/Setting", title.ShowSetting);
+                    OnClick(root, "palBack/Functions/ReportRecord", title.ReportRecord);
+                    OnClick(root, "palBack/Functions/Exit", title.ExitGame);
+                    OnClick(root, "palBack/BattleLoad", title.LoadBattle);
+                    break;
+                case "Select":
+                    Child(root, "KingMake", false).AddComponent<KingMakeController>();
+                    var select = Child(root, "palSelect", true).AddComponent<Select>();
+                    OnClick(select.gameObject, "Start", select.StartGame);
+                    OnClick(select.gameObject, "Back", select.BackToTitle);
+                    break;
+                case "Main":
+                    Child(root, "Cities", true).AddComponent<CitiesController>();
+                    Child(root, "palDomination", true).AddComponent<DominationController>();
+                    Child(root, "palResult", true).AddComponent<ResultController>();
+                    root.AddComponent<Main>();
+                    break;
+                case "Battle":
+                    root.AddComponent<BattleController>();
+                    break;
+                case "End":
+                    root.AddComponent<End>();
+                    break;
+                case "Fight":
+                    root.AddComponent<FightController>();
+                    break;
+                case "Duel":
+                    root.AddComponent<DuelController>();
+                    break;
+                default:
+                    throw new ArgumentException("no scene " + name);
+            }
+            return root;
+        }
+
+        /// <summary>Gives a prefab's controller the button handlers its prefab held.</summary>
+        public static void Wire(Component component)
+        {
+            var setting = component as SettingController;
+            if (setting == null) return;
+            OnClick(setting.gameObject, "Close", setting.Close);
+            OnClick(setting.gameObject, "Restart", setting.Restart);
+            OnClick(setting.gameObject, "Load", setting.LoadGame);
+            OnClick(setting.gameObject, "BattleSave", setting.SaveBattle);
+        }
+
+        private static GameObject Child(GameObject parent, string name, bool active)
+        {
+            var child = parent.transform.Find(name).gameObject;
+            child.SetActive(active);
+            return child;
+        }
+
+        private static void OnClick(GameObject parent, string path, UnityEngine.Events.UnityAction action)
+        {
+            parent.transform.Find(path).GetComponent<Button>().onClick.AddListener(action);
+        }
+    }
+}
