@@ -28,7 +28,16 @@ namespace Player
             switch (name)
             {
                 case "Title":
-                    var palScenario = Child(root, "palScenario", false);
+                    // The scenario panel hides itself on Awake; its difficulty toggles, one per
+                    // difficulty from Pawn (1) to God (5), form one group.
+                    var palScenario = Child(root, "palScenario", true);
+                    var group = palScenario.transform.Find("Difficulty").GetComponent<ToggleGroup>();
+                    for (var d = Game.Logic.Difficulty.Pawn; d <= Game.Logic.Difficulty.God; d++)
+                    {
+                        var toggle = Child(group.gameObject, d.ToString(), true);
+                        toggle.GetComponent<Toggle>().group = group;
+                        toggle.GetComponent<Text>().text = Game.Data.DataExtension.GetDescription(d);
+                    }
                     palScenario.AddComponent<ScenarioSelectController>();
                     var title = root.AddComponent<Title>();
                     OnClick(root, "palBack/Functions/NewGame", title.NewGame);
@@ -41,6 +50,8 @@ namespace Player
                 case "Select":
                     Child(root, "KingMake", false).AddComponent<KingMakeController>();
                     var select = Child(root, "palSelect", true).AddComponent<Select>();
+                    select.Difficulty = new Sprite[5];
+                    for (int i = 0; i < select.Difficulty.Length; i++) select.Difficulty[i] = Resources.Load<Sprite>("Select/Difficulty" + (i + 1));
                     OnClick(select.gameObject, "Start", select.StartGame);
                     OnClick(select.gameObject, "Back", select.BackToTitle);
                     break;
@@ -71,6 +82,8 @@ namespace Player
         /// <summary>Gives a prefab's controller the button handlers its prefab held.</summary>
         public static void Wire(Component component)
         {
+            var kingdom = component as KingdomController;
+            if (kingdom != null) kingdom.GetComponent<Button>().onClick.AddListener(kingdom.SelectKingdom);
             var setting = component as SettingController;
             if (setting == null) return;
             OnClick(setting.gameObject, "Close", setting.Close);
