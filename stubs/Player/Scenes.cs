@@ -13,6 +13,9 @@ namespace Player
 {
     public static class Scenes
     {
+        /// <summary>Skill buttons on the general panel.</summary>
+        private const int SKILL_BUTTONS = 8;
+
         public static readonly string[] Names = { "Title", "Select", "Main", "Battle", "End", "Fight", "Duel" };
 
         /// <summary>The scene loaded or added last.</summary>
@@ -25,6 +28,8 @@ namespace Player
             var root = new GameObject("Canvas");
             root.tag = "Root";
             root.AddComponent<Canvas>();
+            // As in a loaded scene, every component is in place before the first Awake.
+            root.SetActive(false);
             switch (name)
             {
                 case "Title":
@@ -59,6 +64,7 @@ namespace Player
                     Child(root, "Cities", true).AddComponent<CitiesController>();
                     Child(root, "palDomination", true).AddComponent<DominationController>();
                     Child(root, "palResult", true).AddComponent<ResultController>();
+                    Child(root, "imgHelp/Text", true).AddComponent<Text>();
                     root.AddComponent<Main>();
                     break;
                 case "Battle":
@@ -76,12 +82,20 @@ namespace Player
                 default:
                     throw new ArgumentException("no scene " + name);
             }
+            root.SetActive(true);
             return root;
         }
 
-        /// <summary>Gives a prefab's controller the button handlers its prefab held.</summary>
+        /// <summary>Gives a prefab's controller the children and button handlers its prefab held
+        /// (list templates, the general panel's skill buttons).</summary>
         public static void Wire(Component component)
         {
+            if (component is AllTasks) Child(component.gameObject, "ListView/Viewport/Content/Template", false);
+            if (component is KingMakeController) Child(component.gameObject, "FaceList/Viewport/Content/Template", false);
+            if (component is GeneralPanel)
+            {
+                for (int i = 0; i < SKILL_BUTTONS; i++) Child(component.gameObject, "Skill/Skill" + i, true);
+            }
             var kingdom = component as KingdomController;
             if (kingdom != null) kingdom.GetComponent<Button>().onClick.AddListener(kingdom.SelectKingdom);
             var setting = component as SettingController;

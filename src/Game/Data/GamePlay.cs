@@ -14,7 +14,7 @@ namespace Game.Data
     public class GamePlay
     {
         [NonSerialized]
-        private DateTime? _playSince;
+        private float? _playSince;
 
         private double _playSeconds;
 
@@ -83,8 +83,8 @@ namespace Game.Data
         {
             get
             {
-                var now = DateTime.UtcNow;
-                if (_playSince != null) _playSeconds += (now - _playSince.Value).TotalSeconds;
+                var now = UnityEngine.Time.realtimeSinceStartup;
+                if (_playSince != null) _playSeconds += now - _playSince.Value;
                 _playSince = now;
                 return (int)_playSeconds;
             }
