@@ -26,6 +26,17 @@ namespace Tests
         }
 
         [Fact]
+        public void NoKingdomChosenFoundsARandomRulersKingdomInOneFreeCity()
+        {
+            Play.NewGame(3, 3);
+            var kingdom = GameData.GetGamePlay().PlayerKingdom;
+            Assert.Equal(4, kingdom.Id);
+            var city = Assert.Single(kingdom.GetCities());
+            Assert.Equal(3, city.GetGenerals().Length);
+            Assert.Equal(kingdom.GetKing().Id, city.LeaderId);
+        }
+
+        [Fact]
         public void IdListsSplitOnTheirSeparators()
         {
             Assert.Equal(new short[] { 1, 5, 12 }, GameData.GetIdsByData("1|5;12"));
