@@ -273,7 +273,7 @@ public static class GameData
     /// <summary>Records are written by their own fields, as the serializable classes declare them.</summary>
     private static void FieldsOnly(JsonTypeInfo info)
     {
-        if (info.Kind != JsonTypeInfoKind.Object || info.Type == typeof(SaveData)) return;
+        if (info.Kind != JsonTypeInfoKind.Object) return;
         info.Properties.Clear();
         for (var t = info.Type; t != null && t != typeof(object); t = t.BaseType)
         {

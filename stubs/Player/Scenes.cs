@@ -16,6 +16,9 @@ namespace Player
         /// <summary>Skill buttons on the general panel.</summary>
         private const int SKILL_BUTTONS = 8;
 
+        /// <summary>Betrayal levels on the settings panel.</summary>
+        private const int BETRAY_LEVELS = 4;
+
         public static readonly string[] Names = { "Title", "Select", "Main", "Battle", "End", "Fight", "Duel" };
 
         /// <summary>The scene loaded or added last.</summary>
@@ -104,6 +107,9 @@ namespace Player
             OnClick(setting.gameObject, "Restart", setting.Restart);
             OnClick(setting.gameObject, "Load", setting.LoadGame);
             OnClick(setting.gameObject, "BattleSave", setting.SaveBattle);
+            // The betrayal levels, from none (0) to the highest (3), form one toggle group.
+            var betray = setting.transform.Find("Options/BetrayLevel").GetComponent<ToggleGroup>();
+            for (int i = 0; i < BETRAY_LEVELS; i++) Child(betray.gameObject, "Level" + i, true).GetComponent<Toggle>().group = betray;
         }
 
         private static GameObject Child(GameObject parent, string name, bool active)

@@ -52,7 +52,12 @@ namespace UnityEngine.StandIn
         internal static readonly List<string> loadedScenes = new List<string>();
 
         /// <summary>The key is down during the next frame (GetKeyDown/GetKey) and up in the one after.</summary>
-        public static void PressKey(KeyCode key) { _pendingKeys.Add(key); }
+        public static void PressKey(KeyCode key)
+        {
+            _pendingKeys.Add(key);
+            // As in Unity, the mouse keys are the mouse buttons (Mouse0 the left one).
+            if (key >= KeyCode.Mouse0) PressMouse(key - KeyCode.Mouse0);
+        }
 
         /// <summary>The mouse button is down during the next frame and up in the one after.</summary>
         public static void PressMouse(int button) { _pendingMouse.Add(button); }

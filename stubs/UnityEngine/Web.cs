@@ -16,12 +16,15 @@ namespace UnityEngine
     {
         private static readonly HttpClient _client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
         private readonly Task _task;
+        private readonly int _frame = Time.frameCount;
 
         public string url { get; private set; }
         public string text { get; private set; } = "";
         public string error { get; private set; }
         public bool isDone { get { return _task.IsCompleted; } }
-        public override bool keepWaiting { get { return !isDone; } }
+        // As in Unity, a yield on the request holds at least until the next frame. The player's frames
+        // take no real time, so that frame waits the request out (at most the client's 10 s timeout).
+        public override bool keepWaiting { get { if (Time.frameCount == _frame) return true; _task.Wait(); return false; } }
 
         public WWW(string url) : this(url, null, null) { }
 
