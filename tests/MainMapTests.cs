@@ -1,9 +1,12 @@
 /*
- * The map scene (Main): a new game of scenario 3 as 蜀, the month's messages, a city's order
- * menu, a command carried out step by step, a command refused, and the turn passing to the AI.
+ * The map scene (Main): orders carried out or refused, the turn passing to the AI, a made ruler,
+ * a task from an event, a general's panel, equipment exchange; then the rules under them.
  */
+using System.Collections.Generic;
+using System.Linq;
 using Game;
 using Game.Data;
+using Game.Logic;
 using Xunit;
 
 namespace Tests
@@ -16,6 +19,83 @@ namespace Tests
             Play.NewGame(3, 1);
             Play.Run("key Mouse0", "wait 100");
             return GameData.GetGamePlay();
+        }
+
+        /// <summary>Scenario 3 with a ruler made in KingMake (before runs ahead of Start).</summary>
+        private static GamePlay StartAsCustomRuler(string name, System.Action before = null)
+        {
+            Play.Start();
+            Play.Run("click Canvas/palBack/Functions/NewGame", "click Canvas/palScenario/scenario3", "wait 20",
+                "click Canvas/palSelect/Kingdoms/Viewport/Content/btnKingdomSelect(Clone)[3]",
+                "click Canvas/palSelect/CustomKing", "set Canvas/KingMake/Name/Input " + name, "wait 1",
+                "click Canvas/KingMake/Confirm");
+            Assert.Contains("txtKingName \"" + name + "\"", Play.Run("show"));
+            before?.Invoke();
+            Play.Run("click Canvas/palSelect/Start", "wait 30");
+            return GameData.GetGamePlay();
+        }
+
+        [Fact]
+        public void AMadeRulerFoundsAKingdomInTheFreeCity()
+        {
+            var king = StartAsCustomRuler("张飞龙").PlayerKingdom.GetKing();
+            Assert.True(king.IsCustom);
+            Assert.Equal("张飞龙", king.Name);
+            Assert.Contains(Assert.Single(king.GetKingdom().GetCities()).Name, new[] { "天水", "北平" });
+        }
+
+        [Fact]
+        public void ATrialEventStartsATaskThatTheTaskListShows()
+        {
+            // The game's (internal) debug switch drops the trial's roll.
+            var debug = typeof(GameData).Assembly.GetType("Game.GameInstance").GetField("DebugMode");
+            debug.SetValue(null, true);
+            try
+            {
+                var play = StartAsCustomRuler("王守仁", () => CustomGeneralLogic.CustomizedGeneral.Level = 4);
+                Assert.Contains(play.Tasks, t => t.Reward == TaskReward.GainSkill4);
+                Play.Run("key Mouse0", "wait 30", "key Mouse0", "wait 30", "click Canvas/AllTasks", "wait 10");
+                Assert.Contains("Template(Clone)/Name/Text \"<color=lime>将</color><color=lime>军</color>的试炼!", Play.Run("show"));
+            }
+            finally
+            {
+                debug.SetValue(null, false);
+            }
+        }
+
+        [Fact]
+        public void TheGeneralsListOpensAGeneralsPanel()
+        {
+            StartMyTurn();
+            Play.Run("click Canvas/AllGenerals", "wait 10", "click Canvas/AllGenerals(Clone)/List/General(Clone)[1]", "wait 10");
+            Assert.Contains("GeneralPanel(Clone)/Name \"赵云\"", Play.Run("show"));
+        }
+
+        [Fact]
+        public void ExchangingArmorSwapsItBetweenTwoGenerals()
+        {
+            StartMyTurn();
+            General zhang = GameData.GetGeneralById(7), zhao = GameData.GetGeneralById(8);
+            int armor1 = zhang.ArmorId, armor2 = zhao.ArmorId;
+            Play.Run("click Canvas/Cities/City11", "click Canvas/palDomination/Orders/Order3", "click Canvas/palDomination/Orders/Order36",
+                "click Canvas/imgGeneralSelect/List/General0", "click Canvas/imgGeneralSelect/Confirm",
+                "click Canvas/imgGeneralSelect/List/General0", "click Canvas/imgGeneralSelect/Confirm", "wait 10",
+                "click Canvas/palDomination/EquipmentExchange/Armor/Exchange", "wait 10",
+                "click Canvas/palDomination/EquipmentExchange/Confirm", "wait 10", "click Canvas/palResult/btnOK", "wait 30");
+            Assert.NotEqual(armor1, armor2);
+            Assert.Equal(armor2, zhang.ArmorId);
+            Assert.Equal(armor1, zhao.ArmorId);
+        }
+
+        [Fact]
+        public void StudyIsRefusedWhenTheCityCannotPayTheFee()
+        {
+            var play = StartMyTurn();
+            GameData.GetCityById(11).Gold = 1;
+            Play.Run("click Canvas/Cities/City11", "click Canvas/palDomination/Orders/Order3", "click Canvas/palDomination/Orders/Order34",
+                "click Canvas/imgGeneralSelect/List/General0", "click Canvas/imgGeneralSelect/Confirm");
+            Assert.Contains("该城市无法支付学习费用", Play.Run("show"));
+            Assert.Equal(3, play.CommandCount);
         }
 
         [Fact]
@@ -60,6 +140,37 @@ namespace Tests
             Assert.Equal(2, play.Month);
             Assert.Equal(play.PlayerKingdom, play.CurrentKingdom);
             Assert.Contains("txtMonth \"2\"", Play.Run("show"));
+        }
+
+        [Fact]
+        public void InitRefusesAnOrderTheCityCannotPayForOrUse()
+        {
+            Play.NewGame(3, 1);
+            var city = GameData.GetCityById(11);
+            string Refusal(short id, int gold)
+            {
+                city.Gold = gold;
+                var order = GameData.GetAllOrders().First(o => o.Id == id);
+                return Assert.Throws<GameException>(() => new Command(city, order).Init()).Message;
+            }
+            Assert.Contains("金钱不足", Refusal(GameOrder.COMMAND_FARM, 25));
+            Assert.Contains("没有足够的费用", Refusal(GameOrder.COMMAND_CURE, 49));
+            Assert.Contains("没有受伤", Refusal(GameOrder.COMMAND_CURE, 50));
+        }
+
+        [Fact]
+        public void GoldComesInMonthsOneAndSevenAndMonthsCarryIntoTheYear()
+        {
+            Play.NewGame(3, 1);
+            var play = GameData.GetGamePlay();
+            foreach (var month in new[] { 6, 7 })
+            {
+                play.Month = month;
+                var events = new List<GameEvent>();
+                GameEventLogic.GetMonthEvents(play, events);
+                Assert.Equal(month == 7, events.Any(e => e.Type == GameEventType.GainGold));
+            }
+            Assert.Equal(new YearMonth(222, 2), new YearMonth(221, 11) + 3);
         }
     }
 }

@@ -5,6 +5,7 @@
 using System.Linq;
 using Game;
 using Game.Data;
+using Game.Logic;
 using Player;
 using UnityEngine.StandIn;
 using Xunit;
@@ -13,13 +14,12 @@ namespace Tests
 {
     public class SaveTests
     {
-        /// <summary>Clicks on messages until the player's turn asks for a city.</summary>
+        /// <summary>Clicks on messages until the player's turn (魏, first in turn order) asks for a city.</summary>
         private static void ToMyTurn()
         {
             for (int i = 0; i < 80 && !Play.Run("show").Contains("请选择您管辖的城市"); i++)
             {
-                Runtime.PressMouse(0);
-                Play.Run("wait 10");
+                Play.Run("key Mouse0", "wait 10");
             }
         }
 
@@ -38,17 +38,15 @@ namespace Tests
 
         private static string SaveInSlot(int slot)
         {
-            var city = GameData.GetGamePlay().PlayerKingdom.GetCities()[0];
-            Play.Run("click Canvas/Cities/City" + city.Id, "click Canvas/palDomination/Orders/Order6",
+            Play.Run("click Canvas/Cities/City" + GameData.GetGamePlay().PlayerKingdom.GetCities()[0].Id, "click Canvas/palDomination/Orders/Order6",
                 "click Canvas/palDomination/Orders/Order62", "click Canvas/palSave(Clone)/save" + slot);
             return State();
         }
 
         [Fact]
-        public void TwoSlotsLoadFromTitleAndFromMainSettingsWithTheirOwnState()
+        public void TwoSlotsLoadFromTitleAndFromMainSettingsWithTheirOwnStateThenBackToTitle()
         {
-            Play.NewGame(3, 1);
-            var data = Runtime.DataPath;
+            Play.NewGame(3, 0);
             ToMyTurn();
             var play = GameData.GetGamePlay();
             play.Tasks.Add(new GameTask("寻找", TaskType.RescueGeneral, play.CurrentYearMonth) { RelatedCityId = 7 });
@@ -58,7 +56,7 @@ namespace Tests
             var second = SaveInSlot(1);
             Assert.NotEqual(first, second);
 
-            Program.Start(true, data);
+            Program.Start(true, Runtime.DataPath);
             Play.Run("click Canvas/palBack/Functions/LoadGame");
             Assert.Contains("not interactable", Play.Run("click Canvas/palSave(Clone)/save2"));
             Play.Run("click Canvas/palSave(Clone)/save0", "wait 30");
@@ -68,23 +66,68 @@ namespace Tests
             Play.Run("click Canvas/Setting", "click Canvas/Setting(Clone)/Load", "click Canvas/palSave(Clone)/save1", "wait 30");
             Assert.Equal(second, State());
             Assert.Contains("请选择您管辖的城市", Play.Run("show"));
+            Play.Run("click Canvas/Setting", "click Canvas/Setting(Clone)/Restart", "click Canvas/ConfirmBox(Clone)/Yes", "wait 20");
+            Assert.Equal("Title", Scenes.Last);
+        }
+
+        private static void ChangeSettings(string volumeButton)
+        {
+            Play.Run("click Canvas/palBack/Functions/Setting", "click Canvas/Setting(Clone)/Options/Music",
+                "click Canvas/Setting(Clone)/Options/Volumn/Silder/" + volumeButton, "click Canvas/Setting(Clone)/Close");
         }
 
         [Fact]
-        public void Explore()
+        public void TwoSettingsAreKeptInTheDataFolderAcrossStarts()
         {
-            Play.NewGame(3, 1);
+            var data = Play.Start();
+            ChangeSettings("Plus");
+            // Another folder takes them back: only the first folder's file holds them.
+            Play.Start();
+            ChangeSettings("Minus");
+            Program.Start(true, data);
+            var settings = Play.Run("click Canvas/palBack/Functions/Setting", "show");
+            Assert.Contains("Options/Music [toggle] off", settings);
+            Assert.Contains("Options/Volumn/Silder/Value \"61\"", settings);
+        }
+
+        [Fact]
+        public void WhenOneKingdomIsLeftTheMonthEndsInTheEndSceneThenTitle()
+        {
+            Play.NewGame(3, 0);
             ToMyTurn();
             var play = GameData.GetGamePlay();
-            Game.Logic.KingdomLogic.ExtinctBy(GameData.GetKingdomById(1), play.PlayerKingdom);
-            Game.Logic.KingdomLogic.ExtinctBy(GameData.GetKingdomById(3), play.PlayerKingdom);
+            KingdomLogic.ExtinctBy(GameData.GetKingdomById(2), play.PlayerKingdom);
+            KingdomLogic.ExtinctBy(GameData.GetKingdomById(3), play.PlayerKingdom);
             play.CommandCount = 0;
-            var city = play.PlayerKingdom.GetCities()[0];
-            Play.Run("click Canvas/Cities/City" + city.Id, "click Canvas/palDomination/Orders/Order3", "click Canvas/palDomination/Orders/Order37");
-            System.Console.WriteLine(Play.Run("show"));
-            Play.Run("click Canvas/palResult/btnOK", "wait 30");
-            System.Console.WriteLine(Play.Run("show"));
-            for (int i = 0; i < 5; i++) { Runtime.PressMouse(0); Play.Run("wait 20"); System.Console.WriteLine(Play.Run("show")); }
+            // 史册 takes no command book; once it is done the turn and the month end.
+            Play.Run("click Canvas/Cities/City" + play.PlayerKingdom.GetCities()[0].Id,
+                "click Canvas/palDomination/Orders/Order3", "click Canvas/palDomination/Orders/Order37",
+                "click Canvas/palResult/btnOK", "wait 30");
+            Play.Run("key Mouse0", "wait 40");
+            Assert.Equal("End", Scenes.Last);
+            Assert.Contains("Canvas/txtTitle \"全国统一\"", Play.Run("show"));
+            Play.Run("click Canvas/Title", "wait 10");
+            Assert.Equal("Title", Scenes.Last);
+        }
+
+        /// <summary>Loads a game of 魏 in which the given kingdoms have fallen to 蜀.</summary>
+        private static void LoadFallenGame(params short[] extinct)
+        {
+            Play.NewGame(3, 0);
+            foreach (var id in extinct) KingdomLogic.ExtinctBy(GameData.GetKingdomById(id), GameData.GetKingdomById(2));
+            GameData.SaveGamePlay(0);
+            Program.Start(true, Runtime.DataPath);
+            Play.Run("click Canvas/palBack/Functions/LoadGame", "click Canvas/palSave(Clone)/save0", "wait 60");
+        }
+
+        [Fact]
+        public void ThePlayersFallLeadsToTitleOrToTheEndOfTheLastKingdom()
+        {
+            LoadFallenGame(1);
+            Assert.Equal("Title", Scenes.Last);
+            LoadFallenGame(1, 3);
+            Assert.Equal("End", Scenes.Last);
+            Assert.Contains("Canvas/txtTitle \"游戏结束\"", Play.Run("show"));
         }
     }
 }

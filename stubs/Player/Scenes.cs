@@ -56,7 +56,7 @@ namespace Player
                     OnClick(root, "palBack/BattleLoad", title.LoadBattle);
                     break;
                 case "Select":
-                    Child(root, "KingMake", false).AddComponent<KingMakeController>();
+                    Child(root, "KingMake", true).AddComponent<KingMakeController>();
                     var select = Child(root, "palSelect", true).AddComponent<Select>();
                     select.Difficulty = new Sprite[5];
                     for (int i = 0; i < select.Difficulty.Length; i++) select.Difficulty[i] = Resources.Load<Sprite>("Select/Difficulty" + (i + 1));
