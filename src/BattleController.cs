@@ -7,7 +7,7 @@
  * (or a resumed battle goes on). StartBattle, called when deployment is finished, runs the battle
  * task's start and the first attack turn. Each turn starts when the stage flips
  * (BattleLogic.EndTurn, from the player's Wait or the AI's last action): the side's turn start is
- * applied, then the AI plays its armies one by one through ToNextAIArmy, or the player gives orders.
+ * applied and ambushes laid against the side spring, then the AI plays its armies one by one through ToNextAIArmy, or the player gives orders.
  * Once a side has won, the task is closed and the result shown. A fight comes back through
  * SceneCallback.
  */
@@ -113,7 +113,7 @@ public class BattleController : MonoBehaviour
         {
             foreach (var army in BattleLogic.ReinforceFromCity()) BattleInstance.BattleFieldController.PlaceArmy(army);
         }
-        BattleInstance.ProcessTaskEachTurn(() =>
+        BattleInstance.ProcessTaskEachTurn(() => _springAmbushes(side, () =>
         {
             if (side == battle.AISide)
             {
@@ -122,7 +122,17 @@ public class BattleController : MonoBehaviour
                 ToNextAIArmy();
             }
             else BattleInstance.MoveToMyLeader();
-        });
+        }));
+    }
+
+    /// <summary>
+    /// Ambushes laid against the side's armies spring at the start of its turn, one after another.
+    /// </summary>
+    private void _springAmbushes(BattleSide side, System.Action next)
+    {
+        var army = BattleLogic.Current.GetCorpsBySide(side).ActiveArmies.FirstOrDefault(a => a.GetDelayStrategy(BattleDelayStrategyType.Trigger) != null);
+        if (army == null) next();
+        else BattleInstance.ShowStrategyDelayEffect(army, army.GetDelayStrategy(BattleDelayStrategyType.Trigger), () => _springAmbushes(side, next));
     }
 
     /// <summary>

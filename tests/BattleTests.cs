@@ -1,0 +1,100 @@
+/*
+ * The battle job from Main (出征 to a neighbour, deploy, move, the enemy's turn), and the rules the
+ * battle rests on: reachable cells, the fight's outcome written back to the battle armies.
+ */
+using System.Linq;
+using Game;
+using Game.Data;
+using Game.Logic;
+using Xunit;
+
+namespace Tests
+{
+    public class BattleTests
+    {
+        private const string BATTLE = "Canvas/BattleRoot/Battle/";
+        private const string TILES = BATTLE + "Map/Viewport/BattleField/Tiles/";
+
+        /// <summary>New game as 魏, the month's messages clicked away, then 长安 attacks 汉中 with 夏侯惇.</summary>
+        private static void AttackFromMain()
+        {
+            Play.NewGame(3, 0);
+            for (int i = 0; i < 30 && !Play.Run("show").Contains("请选择您管辖的城市"); i++) Play.Run("key Mouse0", "wait 20");
+            Play.Run("click Canvas/Cities/City2", "click Canvas/palDomination/Orders/Order2",
+                "click Canvas/palDomination/Orders/Order21", "click Canvas/Cities/City7", "wait 10",
+                "click Canvas/imgGeneralSelect/List/General0", "click Canvas/imgGeneralSelect/Confirm", "wait 5",
+                "click Canvas/imgGeneralSelect/List/General0", "click Canvas/imgGeneralSelect/Confirm", "wait 5",
+                "set Canvas/palDomination/Resources/Gold 500", "set Canvas/palDomination/Resources/Food 1500",
+                "click Canvas/palDomination/Resources/Confirm", "wait 5", "click Canvas/palResult/btnOK", "wait 30",
+                "click " + BATTLE + "BattleCommand/btnDeployment", "wait 50");
+        }
+
+        /// <summary>The battle in progress (BattleLogic is internal to the game).</summary>
+        private static Battle Current
+        {
+            get { return (Battle)typeof(Battle).Assembly.GetType("Game.Logic.BattleLogic").GetProperty("Current").GetValue(null); }
+        }
+
+        private static string Locations(BattleCorps corps)
+        {
+            return string.Join(";", corps.AllArmies.Select(a => a.Location.X + "," + a.Location.Y));
+        }
+
+        [Fact]
+        public void AnAttackFromMainOpensABattleWhereCorpsMoveAndTheEnemyActs()
+        {
+            AttackFromMain();
+            Assert.Equal(BattleSide.Attack, Current.PlayerSide);
+            Assert.Equal("汉中", Current.TargetCity.Name);
+
+            Play.Run("click " + BATTLE + "BattleCommand/btnMove");
+            var tiles = Play.Run("show");
+            Assert.Contains("Tiles/Tile_5_5 [button]", tiles);
+            // A cell out of the army's reach gets no button, so an order to it is refused.
+            Assert.Equal("no active object " + TILES + "Tile_20_0\n", Play.Run("click " + TILES + "Tile_20_0"));
+
+            Play.Run("click " + TILES + "Tile_5_5", "click " + BATTLE + "BattleCommand/btnConfirm", "wait 50");
+            Assert.Contains("夏侯惇 2700兵 我军(5,5)", Play.Run("show"));
+
+            var enemy = Locations(Current.AICorps);
+            Play.Run("click " + BATTLE + "BattleCommand/btnWait", "click " + BATTLE + "BattleCommand/btnConfirm", "wait 100");
+            Assert.NotEqual(enemy, Locations(Current.AICorps));
+            Assert.Equal(BattleStage.AttackTurn, Current.Stage);
+        }
+
+        [Fact]
+        public void ReachableCellsAreFreeAndWithinTheActionPoints()
+        {
+            AttackFromMain();
+            var army = Current.PlayerCorps.Leader;
+            var spots = BattleFieldLogic.FindPathForRange(army, true, BattleFieldLogic.FindPathOption.NeverIgnoreArmy);
+            Assert.NotEmpty(spots);
+            Assert.All(spots, s => Assert.True(BattleFieldLogic.GetArmyByPoint(s.SpotPoint) == null || s.Cost == 0));
+            Assert.All(spots, s => Assert.True(System.Math.Abs(s.SpotPoint.X - army.Location.X) + System.Math.Abs(s.SpotPoint.Y - army.Location.Y) <= army.ActionPoint));
+        }
+
+        [Fact]
+        public void AFightEndsWhenALeaderFallsAndItsOutcomeGoesBackToTheBattleArmies()
+        {
+            AttackFromMain();
+            var mine = Current.PlayerCorps.Leader;
+            var theirs = Current.AICorps.Leader;
+            // General.Army holds at most 1000 soldiers.
+            mine.General.Army = 800;
+            theirs.General.Army = 900;
+            var fight = new Fight(mine, theirs);
+            // Every soldier of the battle army takes the field.
+            Assert.All(fight.Armies, a => Assert.Equal(a.General.Army, FightArmyLogic.GetArmyAmount(a, true)));
+            FightLogic.StartFight(fight, FightFormat.Snake, FightFormat.Snake);
+            while (fight.Status == FightStatus.Fight) FightLogic.NextTurn(fight);
+            Assert.Equal(FightStatus.End, fight.Status);
+            FightLogic.EndFight(fight);
+            foreach (var army in fight.Armies)
+            {
+                Assert.Equal(FightArmyLogic.GetArmyAmount(army, false), army.BattleArmy.General.Army);
+                Assert.Equal(army.OpponentArmy.General.Data.Id, army.BattleArmy.LastFightGeneralId);
+                if (army.Leader.Status == FightUnitStatus.Dead) Assert.Equal(BattleArmyStatus.Dead, army.BattleArmy.Status);
+            }
+        }
+    }
+}
