@@ -1,6 +1,6 @@
 /*
- * The battle job from Main (出征 to a neighbour, deploy, move, the enemy's turn), and the rules the
- * battle rests on: reachable cells, the fight's outcome written back to the battle armies.
+ * The battle job from Main (出征 to a neighbour, deploy, move, the enemy's turn, saving and resuming
+ * from Title), and the rules the battle rests on: reachable cells, the fight's outcome written back to the battle armies.
  */
 using System.Linq;
 using Game;
@@ -35,6 +35,15 @@ namespace Tests
             get { return (Battle)typeof(Battle).Assembly.GetType("Game.Logic.BattleLogic").GetProperty("Current").GetValue(null); }
         }
 
+        /// <summary>The farthest cell the player's leader can reach, and its label once he stands there.</summary>
+        private static string ReachableTile(out string label)
+        {
+            var leader = Current.PlayerCorps.Leader;
+            var spot = BattleFieldLogic.FindPathForRange(leader, true, BattleFieldLogic.FindPathOption.NeverIgnoreArmy).OrderBy(s => s.Cost).Last().SpotPoint;
+            label = string.Format("夏侯惇 {0}兵 我军({1},{2})", leader.General.Army, spot.X, spot.Y);
+            return TILES + "Tile_" + spot.X + "_" + spot.Y;
+        }
+
         private static string Locations(BattleCorps corps)
         {
             return string.Join(";", corps.AllArmies.Select(a => a.Location.X + "," + a.Location.Y));
@@ -47,19 +56,35 @@ namespace Tests
             Assert.Equal(BattleSide.Attack, Current.PlayerSide);
             Assert.Equal("汉中", Current.TargetCity.Name);
 
+            string label;
+            var tile = ReachableTile(out label);
             Play.Run("click " + BATTLE + "BattleCommand/btnMove");
-            var tiles = Play.Run("show");
-            Assert.Contains("Tiles/Tile_5_5 [button]", tiles);
+            Assert.Contains(tile + " [button]", Play.Run("show"));
             // A cell out of the army's reach gets no button, so an order to it is refused.
             Assert.Equal("no active object " + TILES + "Tile_20_0\n", Play.Run("click " + TILES + "Tile_20_0"));
 
-            Play.Run("click " + TILES + "Tile_5_5", "click " + BATTLE + "BattleCommand/btnConfirm", "wait 50");
-            Assert.Contains("夏侯惇 2700兵 我军(5,5)", Play.Run("show"));
+            Play.Run("click " + tile, "click " + BATTLE + "BattleCommand/btnConfirm", "wait 50");
+            Assert.Contains(label, Play.Run("show"));
 
             var enemy = Locations(Current.AICorps);
             Play.Run("click " + BATTLE + "BattleCommand/btnWait", "click " + BATTLE + "BattleCommand/btnConfirm", "wait 100");
             Assert.NotEqual(enemy, Locations(Current.AICorps));
             Assert.Equal(BattleStage.AttackTurn, Current.Stage);
+        }
+
+        [Fact]
+        public void ABattleSavedMidwayResumesFromTitle()
+        {
+            AttackFromMain();
+            string label;
+            var tile = ReachableTile(out label);
+            Play.Run("click " + BATTLE + "BattleCommand/btnMove", "click " + tile,
+                "click " + BATTLE + "BattleCommand/btnConfirm", "wait 50", "click " + BATTLE + "BattleCommand/Setting", "wait 5",
+                "click Canvas/Setting(Clone)/BattleSave", "click Canvas/ConfirmBox(Clone)/Yes", "wait 30");
+            Assert.True(GameData.HasBattleSave());
+            Play.Run("click Canvas/palBack/BattleLoad", "click Canvas/ConfirmBox(Clone)/Yes", "wait 40");
+            Assert.Contains(label, Play.Run("show"));
+            Assert.True(Current.Loaded);
         }
 
         [Fact]
