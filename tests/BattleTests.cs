@@ -1,8 +1,10 @@
 /*
  * The battle job from Main (出征 to a neighbour, deploy, move, the enemy's turn, saving and resuming
- * from Title), and the rules the battle rests on: reachable cells, the fight's outcome written back to the battle armies.
+ * from Title, fleeing back to Main), a duel played out, and the rules the battle rests on: reachable cells, the fight's
+ * outcome written back to the battle armies, stratagems on terrain.
  */
 using System.Linq;
+using System;
 using Game;
 using Game.Data;
 using Game.Logic;
@@ -120,6 +122,62 @@ namespace Tests
                 Assert.Equal(army.OpponentArmy.General.Data.Id, army.BattleArmy.LastFightGeneralId);
                 if (army.Leader.Status == FightUnitStatus.Dead) Assert.Equal(BattleArmyStatus.Dead, army.BattleArmy.Status);
             }
+        }
+
+        [Fact]
+        public void AnAttackerWhoFleesLosesAndMainGetsBackHisGeneralAndSupplies()
+        {
+            AttackFromMain();
+            var changan = GameData.GetCityById(2);
+            var gold = changan.Gold + Current.AttackCorps.Gold;
+            var leader = Current.PlayerCorps.Leader.General.Data;
+            Play.Run("click " + BATTLE + "BattleCommand/btnFlee", "click " + BATTLE + "BattleFleeCitySelect/Cities/City_2",
+                "click " + BATTLE + "BattleCommand/btnConfirm", "wait 50", "click " + BATTLE + "BattleResult/btnOK", "wait 50");
+            Assert.Equal(BattleSide.Defence, Current.WinSide);
+            Assert.Contains("scene Main", Play.Run("show"));
+            Assert.Equal(2, GameData.GetCityById(7).KingdomId);
+            Assert.Equal(gold, changan.Gold);
+            Assert.Contains(leader, changan.GetGenerals());
+        }
+
+        [Fact]
+        public void ADuelLaidOverMainPlaysToItsWinnerAndHandsBack()
+        {
+            Play.NewGame(3, 0);
+            var main = UnityEngine.Object.FindObjectOfType<Main>().gameObject;
+            Duel.Current = new Duel(GameData.GetCityById(2).GetGenerals()[0], GameData.GetCityById(7).GetGenerals()[0]);
+            main.SetActive(false);
+            AlleriaScene.AddScene("Duel", main);
+            for (int i = 0; i < 100 && !Play.Run("show").Contains("Canvas/btnOK"); i++) Play.Run("click Canvas/Command/Attack", "wait 10");
+            var winner = Duel.Current.Winner;
+            var loser = winner.OpponentGeneral;
+            Assert.NotEqual(FightUnitStatus.Active, loser.Status);
+            // Out of stamina, the loser falls or flees.
+            if (loser.General.CurrentStamina <= 0) Assert.Contains(loser.Status, new[] {FightUnitStatus.Dead, FightUnitStatus.Flee});
+            Assert.Equal(1, winner.General.Data.Career.DuelWin);
+            Play.Run("click Canvas/btnOK", "wait 5");
+            Assert.True(main.activeSelf);
+        }
+
+        [Fact]
+        public void StratagemsFitTheTargetsTerrainAndFireBurnsHarderInForests()
+        {
+            AttackFromMain();
+            BattleArmy caster = Current.PlayerCorps.Leader, target = Current.AICorps.Leader;
+            Func<TerrainType, BattleStrategy, BattleStrategyDamage> cast = (terrain, strategy) =>
+            {
+                const int W = BattleField.WIDTH;
+                target.Location = Enumerable.Range(0, W * BattleField.HEIGHT).Select(i => new Point(i % W, i / W)).First(p => Current.BattleField.GetTerrainByPoint(p) == terrain);
+                return BattleStrategyLogic.CheckStrategyUsable(caster, target, strategy) ? BattleStrategyLogic.CalculateStrategyDamage(caster, target, strategy)[0] : null;
+            };
+            Assert.Null(cast(TerrainType.River, BattleStrategy.Fire));
+            Assert.Null(cast(TerrainType.Plain, BattleStrategy.Water));
+            Assert.NotNull(cast(TerrainType.River, BattleStrategy.Water));
+            // 15% plus a fifth of the lead in intelligence, within 5 to 40.
+            var power = GameMath.Clamp(15 + (caster.General.Intelligence - target.General.Intelligence) / 5, 5, 40);
+            var plain = cast(TerrainType.Plain, BattleStrategy.Fire).ArmyReduce;
+            Assert.Equal(target.General.Army * power / 100, plain);
+            Assert.Equal(plain * 3 / 2, cast(TerrainType.Forest, BattleStrategy.Fire).ArmyReduce);
         }
     }
 }
