@@ -71,6 +71,9 @@ namespace Player
                     root.AddComponent<Main>();
                     break;
                 case "Battle":
+                    // The result panels stay hidden until the battle shows them.
+                    Child(root, "BattleRoot/Battle/BattleResult", false);
+                    Child(root, "BattleRoot/Battle/BattleEventResult", false);
                     root.AddComponent<BattleController>();
                     break;
                 case "End":
