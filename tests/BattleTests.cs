@@ -179,5 +179,19 @@ namespace Tests
             Assert.Equal(target.General.Army * power / 100, plain);
             Assert.Equal(plain * 3 / 2, cast(TerrainType.Forest, BattleStrategy.Fire).ArmyReduce);
         }
+
+        [Fact]
+        public void TheDuelAIAttacksWhenStrongerAndHoldsBackWhenWeaker()
+        {
+            GameData.InitGameData(false);
+            GameData.StartGamePlay(GameData.GetScenarioById(3), Difficulty.General);
+            General strong = GameData.GetGeneralById(18), weak = GameData.GetGeneralById(31);
+            var strongAI = new Duel(weak, strong);
+            var weakAI = new Duel(strong, weak);
+            int strongAttacks = Enumerable.Range(0, 200).Count(i => Game.AI.AIMethod.Duel_Command(strongAI.AIGeneral, strongAI.PlayerGeneral) == DuelCommand.Attack);
+            int weakAttacks = Enumerable.Range(0, 200).Count(i => Game.AI.AIMethod.Duel_Command(weakAI.AIGeneral, weakAI.PlayerGeneral) == DuelCommand.Attack);
+            Assert.True(strongAttacks > 100, "strong AI attacked " + strongAttacks);
+            Assert.True(weakAttacks < strongAttacks / 4, "weak AI attacked " + weakAttacks);
+        }
     }
 }
