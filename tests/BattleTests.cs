@@ -18,12 +18,12 @@ namespace Tests
         private const string TILES = BATTLE + "Map/Viewport/BattleField/Tiles/";
 
         /// <summary>New game as 魏, the month's messages clicked away, then 长安 attacks 汉中 with 夏侯惇.</summary>
-        private static void AttackFromMain()
+        private static void AttackFromMain(int cityId = 7)
         {
             Play.NewGame(3, 0);
             for (int i = 0; i < 30 && !Play.Run("show").Contains("请选择您管辖的城市"); i++) Play.Run("key Mouse0", "wait 20");
             Play.Run("click Canvas/Cities/City2", "click Canvas/palDomination/Orders/Order2",
-                "click Canvas/palDomination/Orders/Order21", "click Canvas/Cities/City7", "wait 10",
+                "click Canvas/palDomination/Orders/Order21", "click Canvas/Cities/City" + cityId, "wait 10",
                 "click Canvas/imgGeneralSelect/List/General0", "click Canvas/imgGeneralSelect/Confirm", "wait 5",
                 "click Canvas/imgGeneralSelect/List/General0", "click Canvas/imgGeneralSelect/Confirm", "wait 5",
                 "set Canvas/palDomination/Resources/Gold 500", "set Canvas/palDomination/Resources/Food 1500",
@@ -192,6 +192,15 @@ namespace Tests
             int weakAttacks = Enumerable.Range(0, 200).Count(i => Game.AI.AIMethod.Duel_Command(weakAI.AIGeneral, weakAI.PlayerGeneral) == DuelCommand.Attack);
             Assert.True(strongAttacks > 100, "strong AI attacked " + strongAttacks);
             Assert.True(weakAttacks < strongAttacks / 4, "weak AI attacked " + weakAttacks);
+        }
+
+        [Fact]
+        public void AnAttackOnAFreeCityTakesItWithoutABattle()
+        {
+            AttackFromMain(6);
+            var city = GameData.GetCityById(6);
+            Assert.Equal(1, city.KingdomId);
+            Assert.Contains(city.GetGenerals(), g => g.Name == "夏侯惇");
         }
     }
 }
