@@ -39,7 +39,7 @@ public class BattleMessageController : MonoBehaviour
     private void _show(string message, Action callback, float delay)
     {
         gameObject.SetActive(true);
-        _message.text = message;
+        _message.text = GameUI.FormatTextToRich(message);
         Debug.Log(message);
         if (callback == null) return;
         if (delay > 0f) this.Invoke(callback, delay);

@@ -28,8 +28,8 @@ public class BattleResultController : MonoBehaviour
             text.AppendFormat("{0}{1} 兵{2} {3}\n", army.Corps == battle.PlayerCorps ? "我军" : "敌军",
                 army.General.Data.Name, army.General.Army, _statusName(army.Status));
         }
-        transform.Find("txtTitle").GetComponent<Text>().text = title;
-        transform.Find("txtResult").GetComponent<Text>().text = text.ToString();
+        transform.Find("txtTitle").GetComponent<Text>().text = GameUI.FormatTextToRich(title);
+        transform.Find("txtResult").GetComponent<Text>().text = GameUI.FormatTextToRich(text.ToString());
         Debug.Log(title);
         gameObject.SetActive(true);
     }

@@ -398,6 +398,11 @@ public class DominationController : MonoBehaviour
             _kingdomSelect.Hide();
         }
 
+        if (_equipmentSelect.gameObject.activeSelf)
+        {
+            _equipmentSelect.Hide();
+        }
+
         _resources.gameObject.SetActive(false);
         _adventure.gameObject.SetActive(false);
     }

@@ -120,8 +120,14 @@ public class FightController : MonoBehaviour
             _showMessage(GameUI.Warning("计略点不足!"));
             return;
         }
-        FightArmyLogic.UseStrategy(_fight.PlayerArmy, strategy);
-        _showMessage(string.Format("我军使用了{0}", GameUI.Success(strategy.GetDescription())));
+        if (FightArmyLogic.UseStrategy(_fight.PlayerArmy, strategy))
+        {
+            _showMessage(string.Format("我军使用了{0}", GameUI.Success(strategy.GetDescription())));
+        }
+        else
+        {
+            _showMessage(string.Format("我军{0}失败!", GameUI.Danger(strategy.GetDescription())));
+        }
     }
 
     private void _toggleCommands(bool show)

@@ -27,7 +27,7 @@ namespace Tests
                 "click Canvas/imgGeneralSelect/List/General0", "click Canvas/imgGeneralSelect/Confirm", "wait 5",
                 "click Canvas/imgGeneralSelect/List/General0", "click Canvas/imgGeneralSelect/Confirm", "wait 5",
                 "set Canvas/palDomination/Resources/Gold 500", "set Canvas/palDomination/Resources/Food 1500",
-                "click Canvas/palDomination/Resources/Confirm", "wait 5", "click Canvas/palResult/btnOK", "wait 30",
+                "click Canvas/palDomination/Resources/Confirm", "wait 5", "click Canvas/palResult/btnOK", "wait 60",
                 "click " + BATTLE + "BattleCommand/btnDeployment", "wait 50");
         }
 

@@ -17,8 +17,15 @@ namespace Tests
         private static GamePlay StartMyTurn()
         {
             Play.NewGame(3, 1);
-            Play.Run("key Mouse0", "wait 100");
+            Play.Run("key Mouse0");
+            WaitForMyTurn();
             return GameData.GetGamePlay();
+        }
+
+        /// <summary>Lets the events play (each shows for its own wait) until the player is asked for a city.</summary>
+        private static void WaitForMyTurn()
+        {
+            for (int i = 0; i < 30 && !Play.Run("show").Contains("请选择您管辖的城市"); i++) Play.Run("wait 20");
         }
 
         /// <summary>Scenario 3 with a ruler made in KingMake (before runs ahead of Start).</summary>
@@ -136,7 +143,7 @@ namespace Tests
                     "click Canvas/palDomination/Orders/Order23", "click Canvas/palResult/btnOK", "wait 30", "key Mouse0");
                 Assert.True(play.CommandCount >= 0);
             }
-            Play.Run("wait 100");
+            WaitForMyTurn();
             Assert.Equal(2, play.Month);
             Assert.Equal(play.PlayerKingdom, play.CurrentKingdom);
             Assert.Contains("txtMonth \"2\"", Play.Run("show"));

@@ -103,7 +103,7 @@ namespace Tests
             Play.Run("click Canvas/Cities/City" + play.PlayerKingdom.GetCities()[0].Id,
                 "click Canvas/palDomination/Orders/Order3", "click Canvas/palDomination/Orders/Order37",
                 "click Canvas/palResult/btnOK", "wait 30");
-            Play.Run("key Mouse0", "wait 40");
+            Play.Run("key Mouse0", "wait 80");
             Assert.Equal("End", Scenes.Last);
             Assert.Contains("Canvas/txtTitle \"全国统一\"", Play.Run("show"));
             Play.Run("click Canvas/Title", "wait 10");

@@ -19,6 +19,9 @@ namespace Player
         /// <summary>Betrayal levels on the settings panel.</summary>
         private const int BETRAY_LEVELS = 4;
 
+        /// <summary>The keys the generals list sorts by, one header button each.</summary>
+        private static readonly string[] SORT_KEYS = { "Score", "Force", "Intelligence", "Morality", "Manage", "Military" };
+
         public static readonly string[] Names = { "Title", "Select", "Main", "Battle", "End", "Fight", "Duel" };
 
         /// <summary>The scene loaded or added last.</summary>
@@ -56,6 +59,9 @@ namespace Player
                     OnClick(root, "palBack/BattleLoad", title.LoadBattle);
                     break;
                 case "Select":
+                    // The custom ruler's Man and Woman toggles form one group.
+                    var sex = Child(root, "KingMake/Sex", true).GetComponent<ToggleGroup>();
+                    foreach (var s in new[] { "Man", "Woman" }) Child(sex.gameObject, s, true).GetComponent<Toggle>().group = sex;
                     Child(root, "KingMake", true).AddComponent<KingMakeController>();
                     var select = Child(root, "palSelect", true).AddComponent<Select>();
                     select.Difficulty = new Sprite[5];
@@ -93,7 +99,7 @@ namespace Player
         }
 
         /// <summary>Gives a prefab's controller the children and button handlers its prefab held
-        /// (list templates, the general panel's skill buttons).</summary>
+        /// (list templates, the general panel's skill buttons, the generals list's sort headers).</summary>
         public static void Wire(Component component)
         {
             if (component is AllTasks) Child(component.gameObject, "ListView/Viewport/Content/Template", false);
@@ -102,6 +108,13 @@ namespace Player
             {
                 for (int i = 0; i < SKILL_BUTTONS; i++) Child(component.gameObject, "Skill/Skill" + i, true);
             }
+            var generals = component as AllGenerals;
+            if (generals != null)
+            {
+                foreach (var key in SORT_KEYS) OnClick(generals.gameObject, "Sort/" + key, () => generals.Sort(key));
+            }
+            var save = component as SaveSelectController;
+            if (save != null) OnClick(save.gameObject, "btnBack", save.Hide);
             var kingdom = component as KingdomController;
             if (kingdom != null) kingdom.GetComponent<Button>().onClick.AddListener(kingdom.SelectKingdom);
             var setting = component as SettingController;

@@ -15,7 +15,9 @@ namespace UnityEngine
 
     public class AudioClip : Object
     {
-        public float length { get { return 0f; } }
+        /// <summary>A blank clip is silent but as long as the longest event wait in the code (5 s),
+        /// so that each event's own WaitTime decides how long it shows.</summary>
+        public float length { get { return 5f; } }
     }
 
     public class TextAsset : Object

@@ -2452,8 +2452,8 @@ namespace Game.AI
                 var topEnemyCity = city.TopEnemyCity;
                 // A city with no TopEnemyCity counts as threat 0, so it is kept unless an earlier,
                 // more developed city also scored 0.
-                var amount = topEnemyCity?.ForceScore * CoreMethod.AI_Kingdom_AdjustRate(topEnemyCity.GetKingdom())
-                    ?? 0;
+                var amount = topEnemyCity != null ? topEnemyCity.ForceScore * CoreMethod.AI_Kingdom_AdjustRate(topEnemyCity.GetKingdom())
+                    : 0;
                 if (amount < minAmount)
                 {
                     targetCity = city;
@@ -2476,7 +2476,7 @@ namespace Game.AI
                 {
                     var cityScore = city.ForceScore;
                     var topEnemy = city.TopEnemyCity;
-                    var targetScore = topEnemy?.ForceScore * CoreMethod.AI_Kingdom_AdjustRate(topEnemy.GetKingdom()) ?? 0;
+                    var targetScore = topEnemy != null ? topEnemy.ForceScore * CoreMethod.AI_Kingdom_AdjustRate(topEnemy.GetKingdom()) : 0;
                     var generals = city.GetGenerals().Where(g => g.Id != city.LeaderId)
                         .OrderBy(g => g.ForceScore);
                     foreach (var general in generals)

@@ -71,11 +71,12 @@ namespace Game.Logic
         /// intelligence wins the roll; Challenge turns the fight into a duel when the enemy general
         /// takes it up, the more readily the stronger he is; Bomb burns the square two cells ahead of
         /// the leader at once; LongBow, FireArrow and Raise last a few turns on the user's army.
+        /// Returns whether it was carried out: false when it can't be paid or its roll fails.
         /// </summary>
-        public static void UseStrategy(FightArmy army, FightStrategy strategy)
+        public static bool UseStrategy(FightArmy army, FightStrategy strategy)
         {
             var cost = CoreMethod.Fight_GetStrategyCost(strategy);
-            if (strategy == FightStrategy.None || army.StrategyPoint < cost) return;
+            if (strategy == FightStrategy.None || army.StrategyPoint < cost) return false;
             army.StrategyPoint -= cost;
             var opponent = army.OpponentArmy;
             var fight = army.CurrentFight;
@@ -98,7 +99,7 @@ namespace Game.Logic
                     break;
             }
             SkillLogic.ApplyFightStrategyUse(army, strategy, ref success, ref turns);
-            if (!success) return;
+            if (!success) return false;
 
             army.General.Data.Career.StrategySuccess += 1;
             switch (strategy)
@@ -124,6 +125,7 @@ namespace Game.Logic
                     army.Strategies[strategy] = turns;
                     break;
             }
+            return true;
         }
     }
 }
