@@ -1,10 +1,13 @@
 /*
  * The map scene (Main): orders carried out or refused, the turn passing to the AI, a made ruler,
- * a task from an event, a general's panel, equipment exchange; then the rules under them.
+ * a task from an event, a general's panel, the generals list sorted, equipment exchange, an AI
+ * turn of scenario 1; then the rules under them.
  */
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Game;
+using Game.AI;
 using Game.Data;
 using Game.Logic;
 using Xunit;
@@ -76,6 +79,33 @@ namespace Tests
             StartMyTurn();
             Play.Run("click Canvas/AllGenerals", "wait 10", "click Canvas/AllGenerals(Clone)/List/General(Clone)[1]", "wait 10");
             Assert.Contains("GeneralPanel(Clone)/Name \"赵云\"", Play.Run("show"));
+        }
+
+        [Fact]
+        public void ASortHeaderOrdersTheGeneralsListAndASecondClickFlipsIt()
+        {
+            StartMyTurn();
+            int[] Intelligence(string shown) => Regex.Matches(shown, @"General\(Clone\)/Intelligence ""<color=\w+>(\d+)<")
+                .Cast<Match>().Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+            var all = GameData.GetAllGenerals().Where(g => !g.IsAdvanced).Select(g => g.Intelligence).ToArray();
+            Play.Run("click Canvas/AllGenerals", "wait 10");
+            var down = Intelligence(Play.Run("click Canvas/AllGenerals(Clone)/Sort/Intelligence", "show"));
+            Assert.Equal(all.OrderByDescending(i => i).Take(12), down);
+            var up = Intelligence(Play.Run("click Canvas/AllGenerals(Clone)/Sort/Intelligence", "show"));
+            Assert.Equal(all.OrderBy(i => i).Take(12), up);
+        }
+
+        [Fact]
+        public void AnAITurnOfScenario1GoesPastACityWithNoEnemyNeighbour()
+        {
+            Play.NewGame(1, 4);
+            // 董卓's 长安 borders only his 洛阳 and free cities. With no ambition he rates the threat
+            // to 天水 (长安 itself) low enough to plan an attack on a free city, and 洛阳 can spare
+            // nobody against 许昌, so his generals are sought in 长安 too.
+            var dong = GameData.GetKingdomById(1);
+            Assert.Null(GameData.GetCityById(2).TopEnemyCity);
+            dong.Ambitious = 0;
+            AIMethod.Kingdom_Domination(dong, GameData.GetGamePlay());
         }
 
         [Fact]
