@@ -99,7 +99,8 @@ namespace Player
         }
 
         /// <summary>Gives a prefab's controller the children and button handlers its prefab held
-        /// (list templates, the general panel's skill buttons, the generals list's sort headers).</summary>
+        /// (list templates, the general panel's skill buttons, the generals list's sort headers, the
+        /// save list's back button).</summary>
         public static void Wire(Component component)
         {
             if (component is AllTasks) Child(component.gameObject, "ListView/Viewport/Content/Template", false);
