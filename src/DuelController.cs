@@ -65,7 +65,7 @@ public class DuelController : MonoBehaviour
             message += string.Format(" {0}获胜!", GameUI.Success(_duel.Winner.General.Data.Name));
             transform.Find("btnOK").gameObject.SetActive(true);
         }
-        transform.Find("txtMessage").GetComponent<Text>().text = message;
+        transform.Find("txtMessage").GetComponent<Text>().text = GameUI.FormatTextToRich(message);
         Debug.Log(message);
     }
 

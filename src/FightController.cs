@@ -139,7 +139,7 @@ public class FightController : MonoBehaviour
 
     private void _showMessage(string message)
     {
-        transform.Find("txtMessage").GetComponent<Text>().text = message;
+        transform.Find("txtMessage").GetComponent<Text>().text = GameUI.FormatTextToRich(message);
         Debug.Log(message);
     }
 

@@ -1,7 +1,7 @@
 /*
  * The map scene (Main): orders carried out or refused, the turn passing to the AI, a made ruler,
- * a task from an event, a general's panel, the generals list sorted, equipment exchange, an AI
- * turn of scenario 1; then the rules under them.
+ * a task from an event, a general's panel, the generals list sorted, equipment exchange, a
+ * second purchase, an AI turn of scenario 1; then the rules under them.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -122,6 +122,18 @@ namespace Tests
             Assert.NotEqual(armor1, armor2);
             Assert.Equal(armor2, zhang.ArmorId);
             Assert.Equal(armor1, zhao.ArmorId);
+        }
+
+        [Fact]
+        public void AfterAPurchaseTheNextPurchasePickerStaysOpen()
+        {
+            StartMyTurn();
+            string[] buySword = { "click Canvas/Cities/City11", "click Canvas/palDomination/Orders/Order5", "click Canvas/palDomination/Orders/Order54",
+                "click Canvas/imgGeneralSelect/List/General0", "click Canvas/imgGeneralSelect/Confirm", "wait 30" };
+            Play.Run(buySword);
+            Play.Run("click Canvas/palDomination/EquipmentSelect/List/Equipment1", "click Canvas/palResult/btnOK", "wait 100", "key Mouse0", "wait 30");
+            Play.Run(buySword);
+            Assert.Contains("EquipmentSelect/General \"张飞 武器:钢刀", Play.Run("wait 60", "show"));
         }
 
         [Fact]

@@ -3,7 +3,9 @@
  * component on the object, move its values from start to end over "time" (after "delay") on the
  * player's frames, send "onupdate" with the current value, and when done send "oncomplete" with
  * "oncompleteparams" to the "oncompletetarget" object (the tweened object if none). A
- * "looptype" tween goes back and forth and never completes. The easing curve is not drawn here:
+ * "looptype" tween goes back and forth and never completes. A new move, scale or punch tween on an
+ * object replaces the one of the same kind still running there, which stops and never sends its
+ * "oncomplete"; value tweens run side by side. The easing curve is not drawn here:
  * values move linearly, and the end values and callbacks are what the game relies on.
  */
 using System;
@@ -73,6 +75,15 @@ public class iTween : UnityEngine.MonoBehaviour
 
     private static void Launch(UnityEngine.GameObject target, Hashtable args, Kind kind, UnityEngine.Vector3 from, UnityEngine.Vector3 to)
     {
+        if (kind != Kind.Value)
+        {
+            foreach (var old in target.GetComponents<iTween>())
+            {
+                if (old._kind != kind) continue;
+                old.enabled = false;
+                Destroy(old);
+            }
+        }
         var tween = target.AddComponent<iTween>();
         tween._kind = kind;
         tween._args = args;
