@@ -1,7 +1,7 @@
 /*
  * The map scene (Main): orders carried out or refused, the turn passing to the AI, a made ruler,
- * a task from an event, a general's panel, the generals list sorted, equipment exchange, a
- * second purchase, an AI turn of scenario 1; then the rules under them.
+ * a task from an event, a general's panel and a skill's tip, the generals list sorted, equipment
+ * exchange, a second purchase, an AI turn of scenario 1; then the rules under them.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -79,6 +79,15 @@ namespace Tests
             StartMyTurn();
             Play.Run("click Canvas/AllGenerals", "wait 10", "click Canvas/AllGenerals(Clone)/List/General(Clone)[1]", "wait 10");
             Assert.Contains("GeneralPanel(Clone)/Name \"赵云\"", Play.Run("show"));
+        }
+
+        [Fact]
+        public void APressOnASkillShowsItsTipUntilTheMouseIsReleased()
+        {
+            StartMyTurn();
+            Play.Run("click Canvas/AllGenerals", "wait 10", "click Canvas/AllGenerals(Clone)/List/General(Clone)[1]", "wait 10");
+            Assert.Contains("Canvas/Comments(Clone)/Text", Play.Run("click Canvas/GeneralPanel(Clone)/Skill/Skill0", "wait 5", "show"));
+            Assert.DoesNotContain("Canvas/Comments(Clone)", Play.Run("key Mouse0", "wait 5", "show"));
         }
 
         [Fact]
