@@ -30,7 +30,7 @@ public class Animation : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
-        if (_animating && frames != null)
+        if (_animating && frames != null && frames.Length > 0)
         {
             // keep animation independent with the time
             int index = (int)(Time.time * FramesPerSecond) % frames.Length;

@@ -588,8 +588,8 @@ static class BattleInstance
         }
     }
     /// <summary>
-    /// Acts only during AttackTurn and only for rescue tasks; every other case goes straight to
-    /// callback.
+    /// Acts only during AttackTurn and only for rescue tasks still running; every other case goes
+    /// straight to callback.
     /// </summary>
     public static void ProcessTaskEachTurn(Action callback)
     {
@@ -597,7 +597,7 @@ static class BattleInstance
         var battleField = battle.BattleField;
         var task = battle.BattleTask;
         var army = battle.TaskArmy;
-        if (task == null || army == null)
+        if (task == null || army == null || task.Status != TaskStatus.Running)
         {
             callback();
             return;
@@ -839,11 +839,11 @@ static class BattleInstance
             // Soldiers lost and remaining are summed over all receivers, but the stamina and food
             // remainders come from the main target alone.
             var armyRemain = _stragtegyDamages.Sum(d => d.Reciever.General.Army);
-            if (armyReduce >= 0) message += string.Format("士兵阵亡{0}名,还剩{1}名.", GameUI.Danger(armyReduce), GameUI.Warning(armyRemain));
+            if (armyReduce > 0) message += string.Format("士兵阵亡{0}名,还剩{1}名.", GameUI.Danger(armyReduce), GameUI.Warning(armyRemain));
             var staminaReduce = _stragtegyDamages.Sum(d => d.StaminaReduce);
-            if (staminaReduce >= 0) message += string.Format("体力减少{0},还剩{1}.", GameUI.Danger(staminaReduce), GameUI.Warning(reciever.General.CurrentStamina));
+            if (staminaReduce > 0) message += string.Format("体力减少{0},还剩{1}.", GameUI.Danger(staminaReduce), GameUI.Warning(reciever.General.CurrentStamina));
             var foodReduce = _stragtegyDamages.Sum(d => d.FoodReduce);
-            if (foodReduce >= 0) message += string.Format("粮草损失{0},还剩{1}.", GameUI.Danger(foodReduce), GameUI.Warning(reciever.Corps.Food));
+            if (foodReduce > 0) message += string.Format("粮草损失{0},还剩{1}.", GameUI.Danger(foodReduce), GameUI.Warning(reciever.Corps.Food));
             // Betrayal wins over confusion when both appear among the entries.
             if (_stragtegyDamages.Count(d => d.Betray) > 0)
             {

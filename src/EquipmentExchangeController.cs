@@ -119,15 +119,14 @@ public class EquipmentExchangeController : MonoBehaviour {
 
     private void ShowExchange(Transform one, Transform two, Button excahngeButton) {
         // The button is disabled during the move so a second click can't start a swap from
-        // mid-animation positions. It is re-enabled after 0.5 s, slightly before the 0.6 s tweens
-        // end.
+        // mid-animation positions. It is re-enabled after 0.6 s, when the tweens end.
         excahngeButton.interactable = false;
         // The first icon's position is saved before its tween is set up, so the second tween
         // targets where the first icon started.
         var tmpPos = one.localPosition;
         iTweenHelper.LocalMoveTo(one.gameObject, two.localPosition, 0.6f, 0, false, iTween.EaseType.easeOutCubic);
         iTweenHelper.LocalMoveTo(two.gameObject, tmpPos, 0.6f, 0, false, iTween.EaseType.easeOutCubic);
-        AlleriaUnity.Invoke(this, () => excahngeButton.interactable = true, 0.5f);
+        AlleriaUnity.Invoke(this, () => excahngeButton.interactable = true, 0.6f);
     }
 
     public void Hide() {

@@ -211,7 +211,7 @@ public class Title : MonoBehaviour
             {
                 ProductName = Application.productName,
                 Platform = Application.platform.ToString(),
-                EntryTime = System.DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"),
+                EntryTime = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
                 Version = Application.version,
                 DeviceIdentity = SystemInfo.deviceUniqueIdentifier,
                 DeviceModel = SystemInfo.deviceModel,
@@ -278,7 +278,7 @@ public class Title : MonoBehaviour
         {
             ProductName = Application.productName,
             Platform = Application.platform.ToString(),
-            ReportTime = System.DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"),
+            ReportTime = System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"),
             Version = Application.version,
             DeviceIdentity = SystemInfo.deviceUniqueIdentifier,
             Title = indexContent,

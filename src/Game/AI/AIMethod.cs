@@ -164,6 +164,8 @@ namespace Game.AI
                 // is kept as Redif in the city under the greatest enemy pressure.
                 forceCities.First().Redif = reserveArmy;
             }
+            // With no threatened city the pool is kept as Redif in the main city.
+            else kingdom.GetMainCity().Redif = reserveArmy;
         }
 
         /// <summary>
@@ -257,7 +259,8 @@ namespace Game.AI
         /// Moves gold, food and treasure toward threatened cities. Poor cities first sell treasure;
         /// safe cities then surrender all food and part of their gold, threatened ones everything
         /// above 2000 gold and 2000 food plus all treasure, into one pool. The pool is split among
-        /// threatened cities by general count, with spare treasure sent to the main city.
+        /// threatened cities by general count, with spare treasure (and, when no city is threatened,
+        /// the whole pool) sent to the main city.
         /// Threatened cities are then topped up from the richest, trade food, receive transfers for
         /// low gold and food, and finally a free subsidy when at or below a difficulty floor.
         /// </summary>
@@ -329,8 +332,13 @@ namespace Game.AI
             }
 
             // Whatever treasure is left after the shares, 4 in that example, goes to the main
-            // city.
+            // city; so do the pooled gold and food when no city is threatened.
             kingdom.GetMainCity().Treasure += cityResources.Treasure;
+            if (forceCities.Length == 0)
+            {
+                kingdom.GetMainCity().Gold += cityResources.Gold;
+                kingdom.GetMainCity().Food += cityResources.Food;
+            }
 
             // 调剂资源
             foreach (var city in forceCities)
@@ -1482,14 +1490,14 @@ namespace Game.AI
                     if (!farmIsMax) //农田低于最大的时候才能加
                     {
                         var level = 200;
-                        // Band search: a city qualifies when its value is above level − 200 and at
-                        // most level, and an empty band raises level by 200. Example: farms 150,
-                        // 380 and 999: the 150 city is worked first, and once it passes 200 that
-                        // band empties and the 380 city is taken.
-                        while (level < max)
+                        // Band search: a city qualifies when its value is above level − 200, at most
+                        // level and below 999, and an empty band raises level by 200, up to the band
+                        // of 801 to 998. Example: farms 150, 380 and 999: the 150 city is worked
+                        // first, and once it passes 200 that band empties and the 380 city is taken.
+                        while (level - 200 < max)
                         {
                             var instanceCount = play.CommandCount;
-                            var city = kingdom.GetCities().Where(c => c.Farm <= level && c.Farm > level - 200)
+                            var city = kingdom.GetCities().Where(c => c.Farm <= level && c.Farm > level - 200 && c.Farm < max)
                                 .OrderBy(c => c.EnemyForceScore).FirstOrDefault();
                             if (city == null)
                             {
@@ -1542,10 +1550,10 @@ namespace Game.AI
                     if (!commIsMax) //工商还没开满，开满了才急着开农田
                     {
                         var level = 200;
-                        while (level < max)
+                        while (level - 200 < max)
                         {
                             var instanceCount = play.CommandCount;
-                            var city = kingdom.GetCities().Where(c => c.Commerce <= level && c.Commerce > level - 200)
+                            var city = kingdom.GetCities().Where(c => c.Commerce <= level && c.Commerce > level - 200 && c.Commerce < max)
                                 .OrderBy(c => c.EnemyForceScore).FirstOrDefault();
                             if (city == null)
                             {

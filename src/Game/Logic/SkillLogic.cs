@@ -946,12 +946,6 @@ namespace Game.Logic {
 				}
 			}
 
-			if (general.AdaptSkill(57) || general.AdaptSkill(108)) {
-				if (terrain == TerrainType.River) {
-					acountPoint = GameMath.Clamp(acountPoint - 1, 1, 99999);
-				}
-			}
-
 			if (general.AdaptSkill(66)) {
 				acountPoint = CoreMethod.Battle_MoveActionPoint(army.General.Data.ArmyType, army.General.Army, TerrainType.Plain);
 			}

@@ -236,9 +236,9 @@ namespace Game.Logic
             }
             else
             {
-                // Any non-negative target id, including 0, is reset and the AI alliances are
-                // removed, so this runs on every turn the condition fails.
-                if (play.TargetKingdomId >= 0)
+                // A target that was set is reset and the AI alliances made against it are
+                // removed, once, on the first turn the condition fails.
+                if (play.TargetKingdomId > 0)
                 {
                     play.TargetKingdomId = 0;
                     var aiKingdoms = GameData.GetAllActiveKingdoms().Where(KingdomLogic.IsAI).ToArray();
