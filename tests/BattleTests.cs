@@ -1,7 +1,7 @@
 /*
  * The battle job from Main (出征 to a neighbour, deploy, move, the enemy's turn, saving and resuming
- * from Title, fleeing back to Main), a duel played out, and the rules the battle rests on: reachable cells, the fight's
- * outcome written back to the battle armies, stratagems on terrain.
+ * from Title, fleeing back to Main), a duel played out, and the rules the battle rests on: reachable cells and a
+ * river's cost, the fight's outcome written back to the battle armies, stratagems on terrain, an ended rescue task.
  */
 using System.Linq;
 using System;
@@ -98,6 +98,30 @@ namespace Tests
             Assert.NotEmpty(spots);
             Assert.All(spots, s => Assert.True(BattleFieldLogic.GetArmyByPoint(s.SpotPoint) == null || s.Cost == 0));
             Assert.All(spots, s => Assert.True(System.Math.Abs(s.SpotPoint.X - army.Location.X) + System.Math.Abs(s.SpotPoint.Y - army.Location.Y) <= army.ActionPoint));
+            // Skill 57 takes one point off a river cell.
+            int before = 5, after = 5;
+            SkillLogic.ApplyBattleMoveActionPoint(army, TerrainType.River, ref before);
+            army.General.Data.AddSkill(57);
+            SkillLogic.ApplyBattleMoveActionPoint(army, TerrainType.River, ref after);
+            Assert.Equal(before - 1, after);
+        }
+
+        [Fact]
+        public void ARescueTaskThatHasEndedIsLeftAloneOnLaterTurns()
+        {
+            AttackFromMain();
+            var play = GameData.GetGamePlay();
+            var rescued = Current.AICorps.Leader;
+            var task = new GameTask("救援", TaskType.RescueGeneral, play.CurrentYearMonth) { RelatedGeneralId = rescued.General.Data.Id, FailComment = "失败", Status = TaskStatus.Success };
+            play.Tasks.Add(task);
+            Current.BindTask(task);
+            rescued.Status = BattleArmyStatus.Flee;
+            Current.Stage = BattleStage.AttackTurn;
+            var turns = 0;
+            typeof(Battle).Assembly.GetType("BattleInstance").GetMethod("ProcessTaskEachTurn").Invoke(null, new object[] { (Action)(() => turns++) });
+            Play.Run("wait 50");
+            Assert.Equal(1, turns);
+            Assert.Equal(TaskStatus.Success, task.Status);
         }
 
         [Fact]

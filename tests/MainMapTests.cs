@@ -1,7 +1,8 @@
 /*
  * The map scene (Main): orders carried out or refused, the turn passing to the AI, a made ruler,
  * a task from an event, a general's panel and a skill's tip, the generals list sorted, equipment
- * exchange, a second purchase, an AI turn of scenario 1; then the rules under them.
+ * exchange, a second purchase, an AI turn of scenario 1, an AI kingdom's pools and development,
+ * AI alliances through the month's events; then the rules under them.
  */
 using System.Collections.Generic;
 using System.Linq;
@@ -115,6 +116,54 @@ namespace Tests
             Assert.Null(GameData.GetCityById(2).TopEnemyCity);
             dong.Ambitious = 0;
             AIMethod.Kingdom_Domination(dong, GameData.GetGamePlay());
+        }
+
+        /// <summary>Runs one of AIMethod's (internal) steps on the kingdom.</summary>
+        private static void RunAI(string step, params object[] args)
+        {
+            typeof(AIMethod).GetMethod(step, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, args);
+        }
+
+        [Fact]
+        public void AnAIKingdomWithNoThreatenedCityKeepsItsTroopsGoldAndFood()
+        {
+            Play.NewGame(1, 4);
+            // 孙坚's 建业 and 会稽 border no other kingdom.
+            var sun = GameData.GetKingdomById(4);
+            Assert.Equal(0, sun.EnemyForceScore);
+            System.Func<int> troops = () => sun.GetCities().Sum(c => c.Redif + c.GetGenerals().Sum(g => g.Army));
+            int army = troops(), gold = sun.GetCities().Sum(c => c.Gold), food = sun.GetCities().Sum(c => c.Food);
+            RunAI("Kingdom_AdjustArmy", sun);
+            Assert.Equal(army, troops());
+            RunAI("Kingdom_BalanceCityResource", sun);
+            Assert.Equal(gold, sun.GetCities().Sum(c => c.Gold));
+            Assert.Equal(food, sun.GetCities().Sum(c => c.Food));
+        }
+
+        [Fact]
+        public void AnAIKingdomDevelopsAFarmAbove800()
+        {
+            Play.NewGame(1, 4);
+            var play = GameData.GetGamePlay();
+            var city = GameData.GetCityById(11);
+            city.Farm = 900;
+            city.Commerce = CityLogic.MAX_COMMERCE;
+            city.Gold = 5000;
+            play.CommandCount = 3;
+            RunAI("City_DevelopCity", city.GetKingdom(), play);
+            Assert.True(city.Farm > 900, "farm " + city.Farm);
+        }
+
+        [Fact]
+        public void AlliancesMadeByAIKingdomsOutlastTheMonthsEventsWhileNoKingdomIsTargeted()
+        {
+            Play.NewGame(3, 1);
+            var play = GameData.GetGamePlay();
+            Kingdom wei = GameData.GetKingdomById(1), wu = GameData.GetKingdomById(3);
+            KingdomLogic.MakeAlliances(new[] { wei, wu });
+            Assert.Equal(0, play.TargetKingdomId);
+            SpecialEventLogic.HandleSpecialEvens(play, new List<GameEvent>());
+            Assert.True(KingdomLogic.IsAlliance(wei, wu, 1));
         }
 
         [Fact]
