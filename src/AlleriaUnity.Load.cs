@@ -1,6 +1,7 @@
 /*
- * The rest of the Unity helper class: loading one Resources asset through the same lowercased-name
- * cache that LoadAll and LoadText use, and LoadAny without the cache flag, which uses the cache.
+ * The Unity helper class's single-asset loading: Load reads one Resources asset through the same
+ * lowercased-name cache that LoadAll and LoadText use, and LoadAny without the cache flag uses the
+ * cache.
  */
 using UnityEngine;
 
