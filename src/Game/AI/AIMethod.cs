@@ -179,7 +179,7 @@ namespace Game.AI
         /// </summary>
         internal static void Kingdom_BalanceCityGenerals(Kingdom kingdom)
         {
-            var cityTotalForceScore = kingdom.EnemyForceScore;
+            var totalEnemyForceScore = kingdom.EnemyForceScore;
             var leftGenerals = new List<General>();
             var safeCities = kingdom.GetCities().Where(c => c.EnemyForceScore == 0).ToArray();
             var safeForce = safeCities.Sum(c => c.GetLeader().ForceScore);
@@ -197,7 +197,7 @@ namespace Game.AI
             {
                 // The cast makes the share a fractional value rather than a whole-number quotient,
                 // so small threats still get a non-zero share.
-                var cityForceScoreRate = (double)leftForce * city.EnemyForceScore / cityTotalForceScore;
+                var cityForceScoreRate = (double)leftForce * city.EnemyForceScore / totalEnemyForceScore;
                 var forceScore = city.ForceScore;
                 var generals = city.GetGenerals().Where(g => g.Id != city.LeaderId).OrderBy(g => g.ForceScore)
                     .ToList();
@@ -225,7 +225,7 @@ namespace Game.AI
                     continue;
                 }
 
-                var cityForceScoreRate = (double)leftForce * city.EnemyForceScore / cityTotalForceScore;
+                var cityForceScoreRate = (double)leftForce * city.EnemyForceScore / totalEnemyForceScore;
                 while (city.ForceScore < cityForceScoreRate && leftGenerals.Count > 0)
                 {
                     // Filling stops for this city if even a quarter of the next general's score
@@ -373,24 +373,24 @@ namespace Game.AI
                 // leaving it at least 400 food; 700 food sells 200 to 300.
                 if (city.Gold < 200 && city.Food > 600)
                 {
-                    var SellNum = GameMath.Rand(200, city.Food - 400);
-                    CityLogic.SellFood(city, SellNum);
+                    var sellNum = GameMath.Rand(200, city.Food - 400);
+                    CityLogic.SellFood(city, sellNum);
                 }
 
                 // Food above 1000 is partly sold, between 200 and the excess over 1000; 1500 food
                 // sells 200 to 500.
                 if (city.Food > 1000)
                 {
-                    var SellNum = GameMath.Rand(200, city.Food - 1000);
-                    CityLogic.SellFood(city, SellNum);
+                    var sellNum = GameMath.Rand(200, city.Food - 1000);
+                    CityLogic.SellFood(city, sellNum);
                 }
 
                 // With under 400 food and over 100 gold, the value passed to BuyFood is drawn
                 // between 10 and gold minus 100.
                 if (city.Food < 400 && city.Gold > 100)
                 {
-                    var BuyNum = GameMath.Rand(10, city.Gold - 100);
-                    CityLogic.BuyFood(city, BuyNum);
+                    var buyNum = GameMath.Rand(10, city.Gold - 100);
+                    CityLogic.BuyFood(city, buyNum);
                 }
 
                 // Cities with 500 or more gold buy a further 100 to 200 when food is below one
@@ -400,8 +400,8 @@ namespace Game.AI
                 {
                     if (city.Food < CoreMethod.Battle_MonthlyArmyFood(city.TopGenerals.Sum(g => g.Army)))
                     {
-                        var BuyNum = GameMath.Rand(100, 200);
-                        CityLogic.BuyFood(city, BuyNum);
+                        var buyNum = GameMath.Rand(100, 200);
+                        CityLogic.BuyFood(city, buyNum);
                     }
                 }
             }
@@ -517,8 +517,8 @@ namespace Game.AI
                 // GetDistanceEnemyAmies around the AI leader: any enemy within 12 of it turns
                 // non-leaders around (Back) toward the uncovered enemy nearest that leader, with
                 // the same coverage test; this runs after the forward targeting and overrides it.
-                var friendsInDistance = BattleFieldLogic.GetDistanceEnemyAmies(aiCorps.Leader, 12);
-                if (friendsInDistance.Length > 0)
+                var enemiesNearLeader = BattleFieldLogic.GetDistanceEnemyAmies(aiCorps.Leader, 12);
+                if (enemiesNearLeader.Length > 0)
                 {
                     foreach (var army in aiArmies)
                     {
@@ -527,7 +527,7 @@ namespace Game.AI
                             continue;
                         }
 
-                        foreach (var enemy in friendsInDistance.OrderBy(e => Point.Distance(aiCorps.Leader.Location, e.Location)))
+                        foreach (var enemy in enemiesNearLeader.OrderBy(e => Point.Distance(aiCorps.Leader.Location, e.Location)))
                         {
                             if (aiArmies.Where(a => a.TargetArmy == enemy).Sum(a => a.General.Data.ForceScore) <
                                 enemy.General.Data.ForceScore + enemy.Priority)
@@ -583,8 +583,8 @@ namespace Game.AI
                 // Any enemy within 10 of the attacking leader pulls every non-leader back onto the
                 // enemy closest to that leader, with no coverage test, so they all converge on one
                 // unit.
-                var friendsInDistance = BattleFieldLogic.GetDistanceEnemyAmies(aiCorps.Leader, 10);
-                if (friendsInDistance.Length > 0)
+                var enemiesNearLeader = BattleFieldLogic.GetDistanceEnemyAmies(aiCorps.Leader, 10);
+                if (enemiesNearLeader.Length > 0)
                 {
                     foreach (var army in aiArmies)
                     {
@@ -594,7 +594,7 @@ namespace Game.AI
                         }
 
                         army.AICommand = BattleAICommand.Back;
-                        army.TargetArmy = friendsInDistance.OrderBy(e =>
+                        army.TargetArmy = enemiesNearLeader.OrderBy(e =>
                             Point.Distance(aiCorps.Leader.Location, e.Location)).First();
                     }
                 }
@@ -617,14 +617,14 @@ namespace Game.AI
             var bestStrategyRate = 0;
             // True only when no army is Forward or Back; JudgeStrategySuccessRate then lowers the
             // required success rate to zero.
-            var forceStrategyAvalible = aiArmies.Count(a => a.AICommand == BattleAICommand.Forward || a.AICommand == BattleAICommand.Back) == 0;
+            var forceStrategyAvailable = aiArmies.Count(a => a.AICommand == BattleAICommand.Forward || a.AICommand == BattleAICommand.Back) == 0;
             foreach (var army in aiArmies.Where(a => a.AICommand != BattleAICommand.Stop))
             {
                 // Evaluating an army writes AIStrategy and TargetArmy on it whenever it finds a
                 // usable option, so those values can change here even for armies that are not
                 // chosen. Only a strictly higher rate replaces the pick, so ties go to the earlier
                 // army.
-                var rate = JudgeStrategySuccessRate(army, forceStrategyAvalible);
+                var rate = JudgeStrategySuccessRate(army, forceStrategyAvailable);
                 if (rate > bestStrategyRate)
                 {
                     armyToDoStrategy = army;
@@ -803,8 +803,8 @@ namespace Game.AI
                     }
                     else
                     {
-                        var Range = BattleFieldLogic.GetDistanceEnemyAmies(army, 6);
-                        if (Range.Sum(e => e.General.Data.ForceScore) > army.General.Data.ForceScore)
+                        var nearbyEnemies = BattleFieldLogic.GetDistanceEnemyAmies(army, 6);
+                        if (nearbyEnemies.Sum(e => e.General.Data.ForceScore) > army.General.Data.ForceScore)
                         {
                             army.AICommand = BattleAICommand.Flee;
                         }
@@ -822,26 +822,26 @@ namespace Game.AI
         /// Example: Force 60 against 85 gives a gap of −25, so TurnKill is chosen without a rate
         /// check.
         /// </summary>
-        private static bool ThinkCastleFight(BattleArmy attaker, BattleArmy defender)
+        private static bool ThinkCastleFight(BattleArmy attacker, BattleArmy defender)
         {
-            var kingStrategyLeft = CoreMethod.Battle_GetStrategyCost(attaker, BattleStrategy.TurnKill);
-            var hasKingStrategy = CoreMethod.Battle_GetStrategiesByGeneral(attaker.General)
+            var kingStrategyCost = CoreMethod.Battle_GetStrategyCost(attacker, BattleStrategy.TurnKill);
+            var hasKingStrategy = CoreMethod.Battle_GetStrategiesByGeneral(attacker.General)
                 .Contains(BattleStrategy.TurnKill); //是否有混乱突击
-            var kingStrategyRate = CoreMethod.Battle_StrategySuccessRate(attaker, defender, BattleStrategy.TurnKill);
-            var forceGap = attaker.General.Force - defender.General.Force;
-            var anctionpoint = attaker.ActionPoint;
+            var kingStrategyRate = CoreMethod.Battle_StrategySuccessRate(attacker, defender, BattleStrategy.TurnKill);
+            var forceGap = attacker.General.Force - defender.General.Force;
+            var actionPoint = attacker.ActionPoint;
             if (hasKingStrategy && !defender.General.IsWeak()) // 如果敌方不弱且可以释放混乱突击
             {
                 if ((forceGap < -20) ||
                       (forceGap <= 0 && forceGap >= -20 && kingStrategyRate >= 30) ||
-                      (kingStrategyRate >= CalculateMinStrategyRate(attaker, defender, false)))
+                      (kingStrategyRate >= CalculateMinStrategyRate(attacker, defender, false)))
 
                 {
-                    if (anctionpoint >= kingStrategyLeft)
+                    if (actionPoint >= kingStrategyCost)
                     {
-                        attaker.AIStatus = BattleAIStatus.Strategy;
-                        attaker.AIStrategy = BattleStrategy.TurnKill;
-                        attaker.TargetArmy = defender;
+                        attacker.AIStatus = BattleAIStatus.Strategy;
+                        attacker.AIStrategy = BattleStrategy.TurnKill;
+                        attacker.TargetArmy = defender;
                         // At exactly 30% the status is still Strategy but false comes back, so the
                         // army is returned for this cast and removed from the queue afterwards.
                         return kingStrategyRate > 30;
@@ -853,10 +853,10 @@ namespace Game.AI
                     }
                 }
             }
-            if (anctionpoint >= 2)
+            if (actionPoint >= 2)
             {
-                attaker.AIStatus = BattleAIStatus.Attack;
-                attaker.TargetArmy = defender;
+                attacker.AIStatus = BattleAIStatus.Attack;
+                attacker.TargetArmy = defender;
                 return true;
             }
             return false;
@@ -1179,7 +1179,7 @@ namespace Game.AI
             var minDistance = active_armies.Min(a => Point.Distance(a.Location, target));
             var maxDistance = active_armies.Max(a => Point.Distance(a.Location, target));
             var distanceGap = distance - minDistance;
-            var generalData = army.General;
+            var general = army.General;
             var alive_armies = active_armies.Length;
             var alive_foot_soldiers = active_armies.Count(a => !a.IsLeader && a.General.Data.IsMilitary);
 
@@ -1196,13 +1196,13 @@ namespace Game.AI
                         : BattleAIStatus.Charge;
                 }
             }
-            else if (!generalData.Data.IsMilitary && alive_foot_soldiers > 0 && distanceGap <= GameMath.Rand(1, 2))
+            else if (!general.Data.IsMilitary && alive_foot_soldiers > 0 && distanceGap <= GameMath.Rand(1, 2))
             {
                 nextMove = BattleAIStatus.Stay;
             }
             else if (distance >= 9)
             {
-                var max = GameMath.Max(generalData.Intelligence, generalData.Force);
+                var max = GameMath.Max(general.Intelligence, general.Force);
                 var chargeRate = GameMath.Rand(max * max / 2, max * max);
                 // Charge odds grow with the square of the better of Intelligence and Force: at
                 // 100, chargeRate is drawn from 5000 to 10000 and passed to GameMath.Rate against
@@ -1248,10 +1248,10 @@ namespace Game.AI
             PathSpot bestPoint = null;
             var spots = BattleFieldLogic.FindPathForRange(battleArmy, false,
                 BattleFieldLogic.FindPathOption.NeverIgnoreArmy);
-            var towspots = BattleFieldLogic.GetForwardPoints(battleArmy.Location, target);
+            var forwardPoints = BattleFieldLogic.GetForwardPoints(battleArmy.Location, target);
             var field = battleArmy.Corps.Battle.BattleField;
             var disorderRate = GameMath.Clamp(10 - battleArmy.General.Intelligence / 10, 0, 99999);
-            bestPoint = spots.Where(p => towspots.Contains(p.SpotPoint)).OrderBy(p =>
+            bestPoint = spots.Where(p => forwardPoints.Contains(p.SpotPoint)).OrderBy(p =>
                 p.Cost + GameMath.Rand(-disorderRate, disorderRate) +
                 GetTerrainDangerValue(field.GetTerrainByPoint(p.SpotPoint))).FirstOrDefault();
 
@@ -1303,18 +1303,18 @@ namespace Game.AI
         /// </summary>
         internal static bool City_RecruitArmyCity(City city)
         {
-            var reashedRecruitTimes = false;
+            var recruited = false;
             var needArmy = CoreMethod.City_NeedArmy(city);
             if (needArmy > 0)
             {
                 var applyAmount = city.ForceScore < city.EnemyForceScore
                     ? city.Gold
                     : city.Gold - 200;
-                var gold = Math.Min(CoreMethod.City_RecruitArmy(city, applyAmount) + 100, needArmy);
-                reashedRecruitTimes = CityLogic.RecruitArmy(city, gold) > 0;
+                var army = Math.Min(CoreMethod.City_RecruitArmy(city, applyAmount) + 100, needArmy);
+                recruited = CityLogic.RecruitArmy(city, army) > 0;
             }
 
-            return reashedRecruitTimes;
+            return recruited;
         }
 
         /// <summary>
@@ -1388,7 +1388,7 @@ namespace Game.AI
             // EnemyForceScore.
             var cities = kingdom.GetCities().OrderBy(c => c.EnemyForceScore);
 
-            var failedAppelCount = 0;
+            var appeasedCount = 0;
             foreach (var city in cities)
             {
                 var leader = city.GetLeader();
@@ -1407,12 +1407,12 @@ namespace Game.AI
                     if (!resource.IsNothing())
                     {
                         CityLogic.GivePeople(city, resource);
-                        failedAppelCount++;
+                        appeasedCount++;
                     }
                 }
             }
 
-            var failedAntiDisasterCount = 0;
+            var antiDisasterCount = 0;
             foreach (var city in cities)
             {
                 var general = city.GetGenerals().OrderByDescending(g => g.Morality).FirstOrDefault();
@@ -1424,12 +1424,12 @@ namespace Game.AI
                     var addedPoints = CityLogic.DevelopAntiDisaster(city, general, applyGold);
                     if (addedPoints > 0)
                     {
-                        failedAntiDisasterCount++;
+                        antiDisasterCount++;
                     }
                 }
             }
 
-            var failedAppelGeneralCount = 0;
+            var rewardedCount = 0;
             foreach (var city in cities)
             {
                 var generals = city.GetGenerals().Where(g => g.Loyal < 90).OrderByDescending(g => g.Score).ToArray();
@@ -1461,7 +1461,7 @@ namespace Game.AI
                             general.Loyal += GameMath.Clamp(addPoints, 1, 10);
                         }
 
-                        failedAppelGeneralCount++;
+                        rewardedCount++;
                     }
                 }
             }
@@ -1476,12 +1476,11 @@ namespace Game.AI
         /// </summary>
         internal static void City_DevelopCity(Kingdom kingdom, GamePlay play)
         {
-            var max = 999;
             var isSummer = play.Month >= 4 && play.Month <= 10;
             var isWinter = !isSummer;
             // True only when no city has Farm below 999; commIsMax is the same test for Commerce.
-            var farmIsMax = kingdom.GetCities().Where(c => c.Farm < max).Count() == 0;
-            var commIsMax = kingdom.GetCities().Where(c => c.Commerce < max).Count() == 0;
+            var farmIsMax = kingdom.GetCities().Where(c => c.Farm < CityLogic.MAX_FARM).Count() == 0;
+            var commIsMax = kingdom.GetCities().Where(c => c.Commerce < CityLogic.MAX_COMMERCE).Count() == 0;
             while (play.CommandCount > 0)
             {
                 var instanceCommandCount = play.CommandCount;
@@ -1494,10 +1493,10 @@ namespace Game.AI
                         // level and below 999, and an empty band raises level by 200, up to the band
                         // of 801 to 998. Example: farms 150, 380 and 999: the 150 city is worked
                         // first, and once it passes 200 that band empties and the 380 city is taken.
-                        while (level - 200 < max)
+                        while (level - 200 < CityLogic.MAX_FARM)
                         {
                             var instanceCount = play.CommandCount;
-                            var city = kingdom.GetCities().Where(c => c.Farm <= level && c.Farm > level - 200 && c.Farm < max)
+                            var city = kingdom.GetCities().Where(c => c.Farm <= level && c.Farm > level - 200 && c.Farm < CityLogic.MAX_FARM)
                                 .OrderBy(c => c.EnemyForceScore).FirstOrDefault();
                             if (city == null)
                             {
@@ -1550,10 +1549,10 @@ namespace Game.AI
                     if (!commIsMax) //工商还没开满，开满了才急着开农田
                     {
                         var level = 200;
-                        while (level - 200 < max)
+                        while (level - 200 < CityLogic.MAX_COMMERCE)
                         {
                             var instanceCount = play.CommandCount;
-                            var city = kingdom.GetCities().Where(c => c.Commerce <= level && c.Commerce > level - 200 && c.Commerce < max)
+                            var city = kingdom.GetCities().Where(c => c.Commerce <= level && c.Commerce > level - 200 && c.Commerce < CityLogic.MAX_COMMERCE)
                                 .OrderBy(c => c.EnemyForceScore).FirstOrDefault();
                             if (city == null)
                             {
@@ -1741,7 +1740,7 @@ namespace Game.AI
             // Force gap 10 and stamina gap 20 give 6 + 8 = 14, leaving avoid 6; with stamina
             // ahead, 14 ÷ 3 = 4 goes to defence and 28 ÷ 3 = 9 to attack, and with stamina behind
             // the split is reversed.
-            var moreAvoidRate = (int)GameMath.Clamp(forceScoreGap * 0.6f + staminaGap * 0.4f, 0f, (float)avoidRate);
+            var moreAvoidRate = (int)GameMath.Clamp(forceScoreGap * 0.6f + staminaGap * 0.4f, 0f, avoidRate);
             if (moreAvoidRate > 0)
             {
                 avoidRate -= moreAvoidRate;
@@ -1838,7 +1837,7 @@ namespace Game.AI
 
             var aiArmyAmount = FightArmyLogic.GetArmyAmount(aiArmy, false);
             var playerArmyAmount = FightArmyLogic.GetArmyAmount(playerArmy, false);
-            var aiForceRate = (float)aiGeneral.Force / (float)playerGeneral.Force;
+            var aiForceRate = (float)aiGeneral.Force / playerGeneral.Force;
             // isWinSoon compares own troops plus leader, scaled by the Force ratio, with twice the
             // player's: with equal Force, 600 + 100 against 300 + 40 gives 700 > 680, so it holds.
             var isWinSoon = (aiArmyAmount + aiLeader.Amount) * aiForceRate > (playerArmyAmount + playerLeader.Amount) * 2;
@@ -1851,13 +1850,13 @@ namespace Game.AI
             var isAberrance = aiArmyAmount > playerArmyAmount && playerArmyAmount <= 200 && aiGeneral.Force > playerGeneral.Force;
 
             var allAttackersCount = FightFieldLogic.FindAttackingEnemies(aiLeader).Length;
-            var allDefencersCount = FightFieldLogic.FindAttackingEnemies(playerLeader).Length;
+            var allDefendersCount = FightFieldLogic.FindAttackingEnemies(playerLeader).Length;
             var soldierToLeaderAttackers = aiArmy.Units.Where(u => u.Type != FightUnitType.General)
                 .Sum(u => FightFieldLogic.FindAttackingEnemies(u).Length);
 
-            // aiArmyPriority1 gates both flee orders below: a leader with 10 or fewer men at a
+            // fleeAllowed gates both flee orders below: a leader with 10 or fewer men at a
             // difficulty not above Pawn is never ordered to flee.
-            var aiArmyPriority1 = aiLeader.Amount > 10 || GameDifficulty.HigherThanPawn;
+            var fleeAllowed = aiLeader.Amount > 10 || GameDifficulty.HigherThanPawn;
 
             var nearestUnitInRangeSize = FightFieldLogic.GetEnemyByRange(aiLeader, 3).Length;
 
@@ -1899,19 +1898,19 @@ namespace Game.AI
 
                 if (aiUnit.Type == FightUnitType.General)
                 {
-                    // minAmount is the total size of the enemies attacking the general, compared
+                    // attackersAmount is the total size of the enemies attacking the general, compared
                     // with 100 × the Force ratio: at a ratio of 1.2 the general advances once 120
                     // or more are on him, and flees above that if dying, not winning soon and
                     // allowed to flee; below it he waits.
-                    var minAmount =
+                    var attackersAmount =
                       FightFieldLogic.FindAttackingEnemies(aiUnit).Sum(u => u.Amount);
 
-                    if (FightArmyLogic.IsLeaderDying(aiArmy) && !isWinSoon && minAmount > 100f * aiForceRate
-                        && aiArmyPriority1)
+                    if (FightArmyLogic.IsLeaderDying(aiArmy) && !isWinSoon && attackersAmount > 100f * aiForceRate
+                        && fleeAllowed)
                     {
                         aiUnit.Command = FightCommand.Flee;
                     }
-                    else if (minAmount >= 100f * aiForceRate)
+                    else if (attackersAmount >= 100f * aiForceRate)
                     {
                         aiUnit.Command = FightCommand.Forward;
                     }
@@ -1955,7 +1954,7 @@ namespace Game.AI
                 // From turn 6 on, a leader neither captured nor dead flees when dying and under
                 // attack, or when the army is in danger and not winning soon.
                 if (fight.Turn > 5 && aiLeader.Status != FightUnitStatus.Capture &&
-                    aiLeader.Status != FightUnitStatus.Dead && aiArmyPriority1)
+                    aiLeader.Status != FightUnitStatus.Dead && fleeAllowed)
                 {
                     if ((allAttackersCount > 0 && _AI_Fight_Leader_Dying) || (!isWinSoon && _AI_Fight_InDanger))
                     {
@@ -1981,7 +1980,7 @@ namespace Game.AI
                                     && fight.Turn > 5;
                 var impossibleDirection = FightArmyLogic.GetBackwardDirection(aiArmy);
                 var retreatPoint = FightUnitLogic.GetFleeLocation(aiLeader);
-                var retreadDirection =
+                var retreatDirection =
                     FightFieldLogic.FindTowardLocation(aiLeader, retreatPoint, impossibleDirection);
                 var loyalRate = SkillLogic.ApplyFightAIFleeFixRate(aiGeneral);
                 // captureRate is 116 − 5 × RateSmallToBig plus the skill adjustment; loyalty above
@@ -1995,7 +1994,7 @@ namespace Game.AI
                     // men less loyalReduce and time is up, or under 25–30 less loyalReduce with no
                     // retreat direction while his X lies between 1 and 18.
                     if ((aiLeader.Amount < 10 * GameMath.Rand(2f, 2.5f) - loyalReduce && retreatTimeUp) ||
-                        aiLeader.Amount < 10 * GameMath.Rand(2.5f, 3f) - loyalReduce && retreadDirection == null &&
+                        aiLeader.Amount < 10 * GameMath.Rand(2.5f, 3f) - loyalReduce && retreatDirection == null &&
                         aiLeader.Location.X > 0 && aiLeader.Location.X < 19)
                     {
                         // The roll is captureRate − Loyal against 100: rate 2, no skill adjustment
@@ -2041,12 +2040,12 @@ namespace Game.AI
 
             var aiArmyAmount = FightArmyLogic.GetArmyAmount(aiArmy, false);
             var playerArmyAmount = FightArmyLogic.GetArmyAmount(playerArmy, false);
-            var aiForceRate = (float)aiGeneral.Force / (float)playerGeneral.Force;
+            var aiForceRate = (float)aiGeneral.Force / playerGeneral.Force;
             var canWinSoon = (aiArmyAmount + aiLeader.Amount) * aiForceRate >
                              (playerArmyAmount + playerLeader.Amount) * 2;
 
             var allAttackersCount = FightFieldLogic.FindAttackingEnemies(aiLeader).Length;
-            var allDefencersCount = FightFieldLogic.FindAttackingEnemies(playerLeader).Length;
+            var allDefendersCount = FightFieldLogic.FindAttackingEnemies(playerLeader).Length;
             var soldierToLeaderAttackers = aiArmy.Units.Where(u => u.Type != FightUnitType.General)
                 .Sum(u => FightFieldLogic.FindAttackingEnemies(u).Length);
 
@@ -2057,7 +2056,7 @@ namespace Game.AI
             var bombCost = CoreMethod.Fight_GetStrategyCost(FightStrategy.Bomb);
 
             // 使用撤退
-            if (allDefencersCount > 0 || (playerGeneral.IsWeak() && playerLeader.Command == FightCommand.Flee))
+            if (allDefendersCount > 0 || (playerGeneral.IsWeak() && playerLeader.Command == FightCommand.Flee))
             {
                 // Stop is used while the player's leader is under attack, or when the player's
                 // general is weak and fleeing, unless Stop is already active on the player's army.
@@ -2155,10 +2154,10 @@ namespace Game.AI
                 }
                 else
                 {
-                    var cavaryCount = CoreMethod.Fight_GetUnitCountByType(fight.AIArmy.General, false)[FightUnitType.Cavary];
+                    var cavalryCount = CoreMethod.Fight_GetUnitCountByType(fight.AIArmy.General, false)[FightUnitType.Cavary];
                     if (GameMath.Rate(fight.AIArmy.General.Intelligence,100))
                     {
-                        return cavaryCount < 4 ? FightFormat.Bird : FightFormat.SidetWind;
+                        return cavalryCount < 4 ? FightFormat.Bird : FightFormat.SidetWind;
                     }
                     return (FightFormat)GameMath.Rand(1, 2);
                 }
@@ -2275,7 +2274,7 @@ namespace Game.AI
         private static GameEvent[] _kingdom_Strategy(Kingdom kingdom, GamePlay play)
         {
             var events = new List<GameEvent>();
-            var discordEvent = Kingdom_SowDiscort(kingdom, play);
+            var discordEvent = Kingdom_SowDiscord(kingdom, play);
             if (discordEvent != null)
             {
                 events.Add(discordEvent);
@@ -2353,7 +2352,7 @@ namespace Game.AI
         /// using a wider threshold. A command is spent only on success, and null is returned with
         /// no command left or nothing to report.
         /// </summary>
-        internal static GameEvent Kingdom_SowDiscort(Kingdom kingdom, GamePlay play)
+        internal static GameEvent Kingdom_SowDiscord(Kingdom kingdom, GamePlay play)
         {
             if (play.CommandCount <= 0)
             {
@@ -2450,10 +2449,10 @@ namespace Game.AI
                 kingdomConnectedCityIds.AddRange(city.ConnectedCityIds);
             }
 
-            var childistis = kingdomConnectedCityIds.Distinct().Select(GameData.GetCityById).Where(c => c.KingdomId == 0);
+            var emptyCities = kingdomConnectedCityIds.Distinct().Select(GameData.GetCityById).Where(c => c.KingdomId == 0);
 
-            var targetCities = childistis.OrderByDescending(c => c.DevelopmentScore).ToArray();
-            var targetCity = (City)null;
+            var targetCities = emptyCities.OrderByDescending(c => c.DevelopmentScore).ToArray();
+            City targetCity = null;
             var minAmount = 9999f;
             foreach (var city in targetCities)
             {
@@ -2471,11 +2470,11 @@ namespace Game.AI
 
             Battle battle = null;
             var srcAdjust = CoreMethod.AI_Kingdom_AdjustRate(kingdom);
-            var srcRevice = CoreMethod.AI_Kingdom_ReduceRate(kingdom);
+            var srcRevise = CoreMethod.AI_Kingdom_ReduceRate(kingdom);
             // gainLoss falls by 0.01 a year from 0.8, so later in the game a smaller margin
             // suffices: year 10 gives 0.7, which is then scaled by AI_Kingdom_ReduceRate.
             var gainLoss = 0.8f - GameData.GetGamePlay().PassYear * 0.01f;
-            var shouldGain = gainLoss * srcRevice;
+            var shouldGain = gainLoss * srcRevise;
             if (targetCity != null)
             {
                 var forceGenerals = new List<General>();
@@ -2558,9 +2557,9 @@ namespace Game.AI
             }
 
             var srcAdjust = CoreMethod.AI_Kingdom_AdjustRate(kingdom);
-            var srcRevice = CoreMethod.AI_Kingdom_ReduceRate(kingdom);
+            var srcRevise = CoreMethod.AI_Kingdom_ReduceRate(kingdom);
 
-            float shouldGain = 0.8f * srcRevice;
+            float shouldGain = 0.8f * srcRevise;
 
             // Drawn once per call between srcAdjust and 1 and applied to every candidate, so one
             // estimate shapes the whole comparison.
@@ -2572,16 +2571,16 @@ namespace Game.AI
                 kingdomConnectedCityIds.AddRange(city.ConnectedCityIds);
             }
 
-            var targetCity = (City)null;
+            City targetCity = null;
             var attackForce = 0f;
             var forceGenerals = new List<General>();
             // Neighbours owned by another kingdom that KingdomLogic.IsAlliance with argument 1
             // does not report as allied.
             var hostileCities = kingdomConnectedCityIds.Distinct().Select(GameData.GetCityById)
                 .Where(c => c.KingdomId != 0 && c.KingdomId != kingdom.Id && !KingdomLogic.IsAlliance(kingdom, c.GetKingdom(), 1));
-            foreach (var targetCity2 in hostileCities)
+            foreach (var candidateCity in hostileCities)
             {
-                if (play.PassMonth <= Kingdom_GetAIWarSafeMonths() && !KingdomLogic.IsAI(targetCity2.GetKingdom()))
+                if (play.PassMonth <= Kingdom_GetAIWarSafeMonths() && !KingdomLogic.IsAI(candidateCity.GetKingdom()))
                 {
                     continue;
                 }
@@ -2592,7 +2591,7 @@ namespace Game.AI
                 {
                     var friendForce = friendCity.ForceScore;
                     var enemies = friendCity.GetConnectedCities()
-                        .Where(c => c.KingdomId != kingdom.Id && c.KingdomId != 0 && c.Id != targetCity2.Id);
+                        .Where(c => c.KingdomId != kingdom.Id && c.KingdomId != 0 && c.Id != candidateCity.Id);
                     // Each own city guards against its strongest other hostile neighbour, the
                     // candidate excluded, scaled by that kingdom's adjust rate; zero when it has
                     // none.
@@ -2610,7 +2609,7 @@ namespace Game.AI
                         // battle is built.
                         if (newSelfForce * practicalArmyRate > enemyForce * shouldGain && newSelfForce > 0 &&
                             general.Army > 500 &&
-                            targetForceGenerals.Count <= CoreMethod.Battle_CorpsMaxGenerals(KingdomLogic.IsAI(targetCity2.GetKingdom())))
+                            targetForceGenerals.Count <= CoreMethod.Battle_CorpsMaxGenerals(KingdomLogic.IsAI(candidateCity.GetKingdom())))
                         {
                             targetForceGenerals.Add(general);
                             friendForce -= general.ForceScore;
@@ -2622,25 +2621,25 @@ namespace Game.AI
                     }
                 }
 
-                var targetRequestFood = GameMath.Min(targetCity2.GetGenerals().Sum(g => g.Army), 10000);
+                var targetRequestFood = GameMath.Min(candidateCity.GetGenerals().Sum(g => g.Army), 10000);
                 var targetMonthlyCost = CoreMethod.Battle_MonthlyArmyFood(targetRequestFood) * (2 / 3f);
                 // targetRate weakens a target short of food: its need is two thirds of
                 // Battle_MonthlyArmyFood for its armies, counted up to 10000 troops, and 300 food
                 // against a 900 need gives 1/3.
-                var targetRate = targetMonthlyCost > 0 && targetCity2.Food < targetMonthlyCost
-                    ? targetCity2.Food / targetMonthlyCost
+                var targetRate = targetMonthlyCost > 0 && candidateCity.Food < targetMonthlyCost
+                    ? candidateCity.Food / targetMonthlyCost
                     : 1;
-                var targetPracyical = CoreMethod.AI_Kingdom_AdjustRate(targetCity2.GetKingdom());
-                var targetForceRate = targetCity2.ForceScore * targetRate * targetPracyical;
+                var targetPractical = CoreMethod.AI_Kingdom_AdjustRate(candidateCity.GetKingdom());
+                var targetForceRate = candidateCity.ForceScore * targetRate * targetPractical;
                 var hope = GameDifficulty.RateSmallToBig * 0.1f;
                 
                 // Defence margin: an AI target gets 0.9 − 0.005 × PassYear − hope ÷ 2, a player
                 // target 1 − 0.01 × PassYear − hope, with hope = 0.1 × RateSmallToBig; at rate 2
                 // in year 10 that is 0.75 and 0.7.
-                var defendBase = KingdomLogic.IsAI(targetCity2.GetKingdom()) 
+                var defendBase = KingdomLogic.IsAI(candidateCity.GetKingdom()) 
                     ? 0.9f - play.PassYear * 0.005f - hope / 2
                     : 1f - play.PassYear * 0.01f - hope;
-                var shouldLose = defendBase * srcRevice;
+                var shouldLose = defendBase * srcRevise;
                 var forceRate = targetForceGenerals.Sum(g => g.ForceScore) * practicalArmyRate -
                                 targetForceRate * shouldLose;
                 // attackForce starts at 0, so a target is chosen only with a positive margin, and
@@ -2648,7 +2647,7 @@ namespace Game.AI
                 if (forceRate > attackForce)
                 {
                     attackForce = forceRate;
-                    targetCity = targetCity2;
+                    targetCity = candidateCity;
                     forceGenerals = targetForceGenerals;
                 }
             }
@@ -2658,7 +2657,7 @@ namespace Game.AI
                 var monthlyCost = CoreMethod.Battle_MonthlyArmyFood(forceGenerals.Sum(g => g.Army));
                 // startCost is two thirds of a month's food for the whole group, scaled by
                 // AI_Kingdom_ReduceRate; the commander's city must hold that much.
-                var startCost = GameMath.Int(monthlyCost * (2 / 3f) * srcRevice);
+                var startCost = GameMath.Int(monthlyCost * (2 / 3f) * srcRevise);
                 var commander = forceGenerals.OrderByDescending(g => g.MilitaryScore).First();
                 var city = commander.GetCity();
                 Debug.LogWarning(
@@ -2713,28 +2712,28 @@ namespace Game.AI
             var attackRate = CoreMethod.AI_Kingdom_AdjustRate(battle.SourceKingdom);
             var defenderRate = CoreMethod.AI_Kingdom_AdjustRate(battle.TargetKingdom);
 
-            var srcRevise1 = CoreMethod.AI_Kingdom_ReduceRate(battle.SourceKingdom);
-            var srcRevise2 = CoreMethod.AI_Kingdom_ReduceRate(battle.TargetKingdom);
+            var attackRevise = CoreMethod.AI_Kingdom_ReduceRate(battle.SourceKingdom);
+            var defenderRevise = CoreMethod.AI_Kingdom_ReduceRate(battle.TargetKingdom);
 
             var attackForce = battle.AttackCorps.AllArmies.Sum(g => g.General.Data.ForceScore) * attackRate;
             var defendForce = battle.DefendCorps.AllArmies.Sum(g => g.General.Data.ForceScore) * defenderRate;
             var attackRequestFood = CoreMethod.Battle_MonthlyArmyFood(battle.AttackCorps.TotalArmy) * (2 / 3f) *
-                                    srcRevise1;
-            var attackRate1 = attackRequestFood > 0 && battle.AttackCorps.Food < attackRequestFood
+                                    attackRevise;
+            var attackFoodRate = attackRequestFood > 0 && battle.AttackCorps.Food < attackRequestFood
                 ? battle.AttackCorps.Food / attackRequestFood
                 : 1;
-            var defenderRequestFood = CoreMethod.Battle_MonthlyArmyFood(battle.DefendCorps.TotalArmy) * (2 / 3f) * srcRevise2;
-            var defenderRate1 = defenderRequestFood > 0 && battle.DefendCorps.Food < defenderRequestFood
+            var defenderRequestFood = CoreMethod.Battle_MonthlyArmyFood(battle.DefendCorps.TotalArmy) * (2 / 3f) * defenderRevise;
+            var defenderFoodRate = defenderRequestFood > 0 && battle.DefendCorps.Food < defenderRequestFood
                 ? battle.DefendCorps.Food / defenderRequestFood
                 : 1;
 
             // Example: 1200 against 1000, both fully fed: the attacking side wins only if the draw
             // is below 1.2.
-            battle.WinSide = attackForce * attackRate1 > defendForce * defenderRate1 * GameMath.Rand(1.1f, 1.3f)
+            battle.WinSide = attackForce * attackFoodRate > defendForce * defenderFoodRate * GameMath.Rand(1.1f, 1.3f)
                 ? BattleSide.Attack
                 : BattleSide.Defence;
             Debug.Log(
-                $"Attack Force:{attackForce} Attack Food Rate:{attackRate1} Attack Adjust Rate: {attackRate} <=> Defence Force: {defendForce} Defence Food Rate:{defenderRate1} Defence Adjust Rate: {defenderRate}");
+                $"Attack Force:{attackForce} Attack Food Rate:{attackFoodRate} Attack Adjust Rate: {attackRate} <=> Defence Force: {defendForce} Defence Food Rate:{defenderFoodRate} Defence Adjust Rate: {defenderRate}");
 
             var oldAttackArmyCount = battle.AttackCorps.TotalArmy;
             var oldDefendArmyCount = battle.DefendCorps.TotalArmy;
@@ -2755,21 +2754,21 @@ namespace Game.AI
 
             // 增加武将经验
             var levelRate = 1 + GameData.GetGamePlay().PassYear / (10f * GameDifficulty.RateBigToSmall);
-            var deadCount1 = oldDefendArmyCount - battle.DefendCorps.TotalArmy;
+            var defenderDeadCount = oldDefendArmyCount - battle.DefendCorps.TotalArmy;
             foreach (var general in battle.AttackCorps.Generals)
             {
                 // Each general gets an even share of the enemy's losses, scaled by (Force +
                 // Intelligence) ÷ 100 and levelRate = 1 + PassYear ÷ (10 × RateBigToSmall).
                 // Example: 900 enemy dead, 3 generals, Force plus Intelligence 150 and levelRate
                 // 1.5 give 300 × 1.5 × 1.5 = 675.
-                var exp = GameMath.Int((float)deadCount1 / (float)battle.AttackCorps.Generals.Length * (general.Force + general.Intelligence) / 100f * levelRate);
+                var exp = GameMath.Int((float)defenderDeadCount / battle.AttackCorps.Generals.Length * (general.Force + general.Intelligence) / 100f * levelRate);
                 CoreMethod.General_GetExperience(general.Data, exp);
             }
 
-            var deadCount2 = oldAttackArmyCount - battle.AttackCorps.TotalArmy;
+            var attackerDeadCount = oldAttackArmyCount - battle.AttackCorps.TotalArmy;
             foreach (var general in battle.DefendCorps.Generals)
             {
-                var exp = GameMath.Int((float)deadCount2 / (float)battle.DefendCorps.Generals.Length * (general.Force + general.Intelligence) / 100f * levelRate);
+                var exp = GameMath.Int((float)attackerDeadCount / battle.DefendCorps.Generals.Length * (general.Force + general.Intelligence) / 100f * levelRate);
                 CoreMethod.General_GetExperience(general.Data, exp);
             }
 
@@ -2801,21 +2800,21 @@ namespace Game.AI
             {
                 // A winning attacking side takes 30–50 percent of the defender's remaining gold
                 // and food; winning defenders take only 10–30 percent of the other side's.
-                var losedGold = battle.DefendCorps.Gold * GameMath.Rand(30, 50) / 100;
-                battle.DefendCorps.Gold -= losedGold;
-                battle.AttackCorps.Gold += losedGold;
-                var losedFood = battle.DefendCorps.Food * GameMath.Rand(30, 50) / 100;
-                battle.DefendCorps.Food -= losedFood;
-                battle.AttackCorps.Food += losedFood;
+                var lostGold = battle.DefendCorps.Gold * GameMath.Rand(30, 50) / 100;
+                battle.DefendCorps.Gold -= lostGold;
+                battle.AttackCorps.Gold += lostGold;
+                var lostFood = battle.DefendCorps.Food * GameMath.Rand(30, 50) / 100;
+                battle.DefendCorps.Food -= lostFood;
+                battle.AttackCorps.Food += lostFood;
             }
             else
             {
-                var losedGold = battle.AttackCorps.Gold * GameMath.Rand(10, 30) / 100;
-                battle.AttackCorps.Gold -= losedGold;
-                battle.DefendCorps.Gold += losedGold;
-                var losedFood = battle.AttackCorps.Food * GameMath.Rand(10, 30) / 100;
-                battle.AttackCorps.Food -= losedFood;
-                battle.DefendCorps.Food += losedFood;
+                var lostGold = battle.AttackCorps.Gold * GameMath.Rand(10, 30) / 100;
+                battle.AttackCorps.Gold -= lostGold;
+                battle.DefendCorps.Gold += lostGold;
+                var lostFood = battle.AttackCorps.Food * GameMath.Rand(10, 30) / 100;
+                battle.AttackCorps.Food -= lostFood;
+                battle.DefendCorps.Food += lostFood;
             }
 
             // 捕获战败方
