@@ -39,7 +39,7 @@ namespace Game.Core
         /// Caster intelligence bounds pair with a multiplier in tenths, from 8 (×0.8) up to 20
         /// (×2.0). Battle_StrategySuccessRateIntelligenceFix divides the lookup by 10 before use.
         /// </summary>
-        static readonly int[][] _intellgenceTable =
+        static readonly int[][] _intelligenceTable =
         {
             new[]{30,50,70,80,85,89,93,98,99,100}
             ,new[]{8,9,10,11,12,13,14,16,18,20}
@@ -76,7 +76,7 @@ namespace Game.Core
         /// {0,0,0.125,0.375,0,0.75,0,1}. A roll of 0.2 gives index 3 (treasure or gold), 0.5 gives
         /// index 5 (a general with a fee) and 0.8 gives index 7 (nothing).
         /// </summary>
-        static readonly SearchData[] _methodMatrix =
+        static readonly SearchData[] _searchMatrix =
         {
             new SearchData{MinMorality =0,MaxMorality = 40,MinIntelligence = 0,MaxIntelligence = 40,Rates = new []{0.25,0,0,0,0,0,0,1}}
             ,new SearchData{MinMorality =0,MaxMorality = 40,MinIntelligence = 41,MaxIntelligence = 80,Rates = new []{0.25,0.5,0,0,0,0,0,1}}
@@ -276,7 +276,7 @@ namespace Game.Core
         {
             var leader = city.GetLeader();
             int morality = leader != null ? leader.Morality : 0;
-            return Math.Max(0, 100 - city.AntiDisaster - city.Rule / 10f - morality / DIFFICULTY_FIX - GameMath.Rand(0, 20)) / 2 / 100;
+            return Math.Max(0, 100 - city.AntiDisaster - city.Rule / 10f - morality / 10 - GameMath.Rand(0, 20)) / 2 / 100;
         }
         #endregion
 
@@ -294,7 +294,7 @@ namespace Game.Core
                 return false;
             // The chance out of 100 is (60 - rule - morality/10 - roll 0..9) / 2, using integer
             // division. Example: rule 20, morality 30 and roll 4 give (60 - 20 - 3 - 4) / 2 = 16.
-            return GameMath.Rate((60 - city.Rule - morality / DIFFICULTY_FIX - GameMath.Rand(0, 9)) / 2, 100);
+            return GameMath.Rate((60 - city.Rule - morality / 10 - GameMath.Rand(0, 9)) / 2, 100);
         }
 
         /// <summary>
@@ -325,7 +325,7 @@ namespace Game.Core
         {
             // Example: ambition 70 rolls between 35 and 70, so with rate 1 the factor lands
             // roughly between 0.93 and 0.86.
-            return 1 - GameMath.Rand(source.Ambitious / 2, (int)source.Ambitious) / (rate * 500f);
+            return 1 - GameMath.Rand(source.Ambitious / 2, source.Ambitious) / (rate * 500f);
         }
         #endregion
         #endregion
@@ -357,11 +357,11 @@ namespace Game.Core
         internal static short Battle_ActionPoint(BattleCorps corps)
         {
             // This starting value is always overwritten by one of the bands below.
-            int point = DIFFICULTY_FIX;
+            int point = 10;
             int army = corps.TotalActiveArmy;
             short tactic = corps.ActionPoint;
             if (army <= 1000)
-                point = Math.Min(tactic + DIFFICULTY_FIX, 20);
+                point = Math.Min(tactic + 10, 20);
             else if (army <= 2000)
                 point = Math.Min(tactic + 16, 26);
             else if (army <= 3000)
@@ -480,10 +480,10 @@ namespace Game.Core
                 // Distance 6 is neutral. Each two tiles closer adds 5 and each two tiles farther
                 // subtracts 5: distance 4 gives +5 and distance 10 gives -10.
                 float distFix = (Point.Distance(caster.Location, target.Location) / 2 - 3) * -5f;
-                int intellgenceFix = Battle_StrategySuccessRateIntelligenceFix(caster.General.Intelligence, target.General.Intelligence);
+                int intelligenceFix = Battle_StrategySuccessRateIntelligenceFix(caster.General.Intelligence, target.General.Intelligence);
                 // Difficulties below the marshal level add (3 - RateSmallToBig) × 10. At step 2
                 // that adds 10 points.
-                float totalFix = distFix + intellgenceFix + levelDiffFix * 2 + ((GameDifficulty.LowerThanMarshal ? (3 - GameDifficulty.RateSmallToBig) * DIFFICULTY_FIX : 0));
+                float totalFix = distFix + intelligenceFix + levelDiffFix * 2 + ((GameDifficulty.LowerThanMarshal ? (3 - GameDifficulty.RateSmallToBig) * DIFFICULTY_FIX : 0));
                 // The 1..99 clamp comes before the skill hook, so skills can push the final rate
                 // outside that range.
                 int result = GameMath.Clamp(GameMath.Int(totalFix), 1, 99);
@@ -501,7 +501,7 @@ namespace Game.Core
         /// </summary>
         public static int Battle_StrategySuccessRateIntelligenceFix(int casterIntelligence, int targetIntelligence)
         {
-            float fix = GameMath.Lookup(_intellgenceTable, casterIntelligence) / 10f;
+            float fix = GameMath.Lookup(_intelligenceTable, casterIntelligence) / 10f;
             int difficultyFix = GameMath.Clamp(4 - (GameDifficulty.RateSmallToBig - 1), 1, 99999);
             return GameMath.Int((casterIntelligence - targetIntelligence) * fix * difficultyFix);
         }
@@ -709,7 +709,7 @@ namespace Game.Core
         #region search
 
         /// <summary>
-        /// Rolls the operator's search outcome from the matching _methodMatrix row. Indexes 4 and 5
+        /// Rolls the operator's search outcome from the matching _searchMatrix row. Indexes 4 and 5
         /// try to find a general, indexes 0-3 give gold, food or treasure, and any other index
         /// returns Resource.Empty.
         /// </summary>
@@ -717,15 +717,15 @@ namespace Game.Core
         {
             // Stays 7 (empty) when no row matches, for example when a stat is negative.
             int resultIndex = 7;
-            foreach (var searchData in _methodMatrix)
+            foreach (var searchData in _searchMatrix)
             {
                 if (operater.Morality >= searchData.MinMorality && operater.Morality <= searchData.MaxMorality
                     && operater.Intelligence >= searchData.MinIntelligence && operater.Intelligence <= searchData.MaxIntelligence)
                 {
-                    float rateInitiation = GameMath.Rand();
+                    float roll = GameMath.Rand();
                     for (int i = 0; i < searchData.Rates.Length; i++)
                     {
-                        if (rateInitiation < searchData.Rates[i])
+                        if (roll < searchData.Rates[i])
                         {
                             resultIndex = i;
                             break;
@@ -860,8 +860,8 @@ namespace Game.Core
             // population not already under arms or in reserve. Example: 130 gold buys 600. With
             // population 5000, 3000 soldiers held by generals and reserve 1250 (counted as 1200),
             // 800 are free, so 600 can be recruited.
-            int fossibleArmy = GameMath.Min(gold * 5 / 100 * 100, city.Population - generals.Sum(g => g.Army) - city.Redif / 100 * 100);
-            return GameMath.Clamp(fossibleArmy, 0, 99999);
+            int possibleArmy = GameMath.Min(gold * 5 / 100 * 100, city.Population - generals.Sum(g => g.Army) - city.Redif / 100 * 100);
+            return GameMath.Clamp(possibleArmy, 0, 99999);
         }
 
         internal static int City_NeedArmy(City city)
@@ -1389,8 +1389,7 @@ namespace Game.Core
         public static int Fight_GetBombDamage(FightUnit attacker, FightUnit defender)
         {
             // A fixed amount regardless of attacker: 50 against a general and 100 against troops.
-            int result = defender.Type == FightUnitType.General ? 50 : 100;
-            return result;
+            return defender.Type == FightUnitType.General ? 50 : 100;
         }
 
         public static int Fight_FleeDamage(GeneralWrapper general)
@@ -1686,15 +1685,15 @@ namespace Game.Core
         public static int General_GetPropertyLimitByForm(GeneralForm form)
         {
             // Ordinary forms are capped at 130, bosses and ghosts at 150, and gods at 140.
-            int limit = 130;
+            int limit = GameParams.GENERAL_MAX_PROPERTY_HIGH1;
             switch (form)
             {
                 case GeneralForm.Boss:
                 case GeneralForm.Ghost:
-                    limit = 150;
+                    limit = GameParams.GENERAL_MAX_PROPERTY_HIGH3;
                     break;
                 case GeneralForm.God:
-                    limit = 140;
+                    limit = GameParams.GENERAL_MAX_PROPERTY_HIGH2;
                     break;
             }
             return limit;

@@ -208,7 +208,7 @@ namespace Game.Logic {
 		public static void ApplyBattleStrategySuccessRate(BattleArmy caster, BattleArmy target, BattleStrategy strategy, ref int rate) {
 			var general = caster.General.Data;
 			var targetGeneral = target.General.Data;
-			var frinedGenerals = caster.Corps.ActiveArmies.Select(g => g.General.Data).ToArray();
+			var friendGenerals = caster.Corps.ActiveArmies.Select(g => g.General.Data).ToArray();
 			var targetFriendGenerals = target.Corps.ActiveArmies.Select(g => g.General.Data).ToArray();
 
 			if (general.AdaptSkill(125)) {
@@ -221,7 +221,7 @@ namespace Game.Logic {
 
 			// Skill 18 works both ways, adding 10 on the caster's side and taking 10 on the
 			// target's side, so when both corps have it the two cancel unless clamping intervenes.
-			if (frinedGenerals.AdaptSkill(18)) {
+			if (friendGenerals.AdaptSkill(18)) {
 				rate = GameMath.Clamp(rate + 10, 0, 100);
 			}
 
@@ -355,7 +355,7 @@ namespace Game.Logic {
 		/// </summary>
 		public static void ApplyBattleStrategySuccess(BattleArmy caster, BattleArmy target, BattleStrategy strategy, ref bool success) {
 			var general = caster.General;
-			var targetArmy = target.General;
+			var targetGeneral = target.General;
 
 			if (general.Data.AdaptSkill(39)) {
 				if (!success) {
@@ -366,7 +366,7 @@ namespace Game.Logic {
 
 			if (general.Data.AdaptSkill(93)) {
 				if (success) {
-					targetArmy.CurrentStamina = GameMath.Clamp(targetArmy.CurrentStamina - 5, 1, 99999);
+					targetGeneral.CurrentStamina = GameMath.Clamp(targetGeneral.CurrentStamina - 5, 1, 99999);
 				}
 			}
 
@@ -375,7 +375,7 @@ namespace Game.Logic {
 					if (strategy == BattleStrategy.False) {
 						if (!target.IsLeader) {
 							if (GameMath.Rate(30, 100)) {
-								targetArmy.AddBuff(general.Data.Id, BuffSource.Skill, 64, BuffType.Debuff, false);
+								targetGeneral.AddBuff(general.Data.Id, BuffSource.Skill, 64, BuffType.Debuff, false);
 							}
 						}
 					}
@@ -395,12 +395,12 @@ namespace Game.Logic {
 				range++;
 			}
 
-			General preeyDaughter;
-			if (generals.AdaptSkill(300, out preeyDaughter)) {
+			General generalHaveSkill300;
+			if (generals.AdaptSkill(300, out generalHaveSkill300)) {
 				var skill = GameData.GetSkillById(300);
 				// The holder was found among the corps' active armies, so GetArmyByGeneralId is
 				// expected to find its army in the same corps.
-				var relativeArmy = caster.Corps.GetArmyByGeneralId(preeyDaughter.Id);
+				var relativeArmy = caster.Corps.GetArmyByGeneralId(generalHaveSkill300.Id);
 				if (Point.Range(relativeArmy.Location, caster.Location) <= skill.GetRange()) {
 					range++;
 				}
@@ -548,8 +548,7 @@ namespace Game.Logic {
 		public static void ApplyBattleTurnStart(BattleCorps currentCorps) {
 			var currentGenerals = currentCorps.ActiveArmies.Select(a => a.General).ToArray();
 			var currentCorpsGenerals = currentGenerals.Select(g => g.Data).ToArray();
-			var oppenontGenerals = currentCorps.OppenontCorps.ActiveArmies.Select(g => g.General).ToArray();
-			var leaderArmy = currentCorps.Leader;
+			var opponentGenerals = currentCorps.OppenontCorps.ActiveArmies.Select(g => g.General).ToArray();
 			foreach (var army in currentCorps.ActiveArmies) {
 				var generalWrap = army.General;
 				var general = generalWrap.Data;
@@ -720,7 +719,7 @@ namespace Game.Logic {
 			// with the first holder as source id.
 			General generalHaveSkill110;
 			if (currentCorpsGenerals.AdaptSkill(110, out generalHaveSkill110)) {
-				foreach (var item in oppenontGenerals) {
+				foreach (var item in opponentGenerals) {
 					var buff = item.AddBuff(generalHaveSkill110.Id, BuffSource.Skill, 110, BuffType.Debuff, false);
 					buff.Force--;
 				}
@@ -735,10 +734,10 @@ namespace Game.Logic {
 				}
 			}
 
-			General generalHavekSkill304;
-			if (currentCorpsGenerals.AdaptSkill(304, out generalHavekSkill304)) {
+			General generalHaveSkill304;
+			if (currentCorpsGenerals.AdaptSkill(304, out generalHaveSkill304)) {
 				foreach (var item in currentGenerals) {
-					var buff = item.AddBuff(generalHavekSkill304.Id, BuffSource.Skill, 304, BuffType.Buff, false);
+					var buff = item.AddBuff(generalHaveSkill304.Id, BuffSource.Skill, 304, BuffType.Buff, false);
 					buff.Intelligence = 2;
 
 				}
@@ -746,7 +745,7 @@ namespace Game.Logic {
 
 			General generalHaveSkill25;
 			if (currentCorpsGenerals.AdaptSkill(25, out generalHaveSkill25)) {
-				foreach (var item in oppenontGenerals) {
+				foreach (var item in opponentGenerals) {
 					var buff = item.AddBuff(generalHaveSkill25.Id, BuffSource.Skill, 25, BuffType.Debuff, false);
 					buff.Intelligence = -5;
 				}
@@ -754,16 +753,16 @@ namespace Game.Logic {
 
 			General generalHaveSkill47;
 			if (currentCorpsGenerals.AdaptSkill(47, out generalHaveSkill47)) {
-				foreach (var item in oppenontGenerals) {
+				foreach (var item in opponentGenerals) {
 					var buff = item.AddBuff(generalHaveSkill47.Id, BuffSource.Skill, 47, BuffType.Debuff, false);
 					buff.Force = -5;
 				}
 			}
 
-			General generalHavekSkill306;
-			if (currentCorpsGenerals.AdaptSkill(306, out generalHavekSkill306)) {
-				foreach (var item in oppenontGenerals) {
-					var buff = item.AddBuff(generalHavekSkill306.Id, BuffSource.Skill, 306, BuffType.Debuff, false);
+			General generalHaveSkill306;
+			if (currentCorpsGenerals.AdaptSkill(306, out generalHaveSkill306)) {
+				foreach (var item in opponentGenerals) {
+					var buff = item.AddBuff(generalHaveSkill306.Id, BuffSource.Skill, 306, BuffType.Debuff, false);
 					buff.Intelligence = -2;
 				}
 			}
@@ -925,33 +924,33 @@ namespace Game.Logic {
 		/// type and size, overriding earlier reductions. The skill 120 debuff adds 2 last, after
 		/// any floor.
 		/// </summary>
-		public static void ApplyBattleMoveActionPoint(BattleArmy army, TerrainType terrain, ref int acountPoint) {
+		public static void ApplyBattleMoveActionPoint(BattleArmy army, TerrainType terrain, ref int actionPoint) {
 			var general = army.General.Data;
 
 			if (general.AdaptSkill(56)) {
 				if (terrain == TerrainType.Plain) {
-					acountPoint = GameMath.Clamp(acountPoint - 1, 1, 99999);
+					actionPoint = GameMath.Clamp(actionPoint - 1, 1, 99999);
 				}
 			}
 
 			if (general.AdaptSkill(26) || general.AdaptSkill(79)) {
 				if (terrain == TerrainType.Forest || terrain == TerrainType.Mounain) {
-					acountPoint = GameMath.Clamp(acountPoint - 1, 1, 99999);
+					actionPoint = GameMath.Clamp(actionPoint - 1, 1, 99999);
 				}
 			}
 
 			if (general.AdaptSkill(57) || general.AdaptSkill(108)) {
 				if (terrain == TerrainType.River) {
-					acountPoint = GameMath.Clamp(acountPoint - 1, 1, 99999);
+					actionPoint = GameMath.Clamp(actionPoint - 1, 1, 99999);
 				}
 			}
 
 			if (general.AdaptSkill(66)) {
-				acountPoint = CoreMethod.Battle_MoveActionPoint(army.General.Data.ArmyType, army.General.Army, TerrainType.Plain);
+				actionPoint = CoreMethod.Battle_MoveActionPoint(army.General.Data.ArmyType, army.General.Army, TerrainType.Plain);
 			}
 
 			if (army.General.HasBuff(BuffSource.Skill, 120)) {
-				acountPoint = acountPoint + 2;
+				actionPoint = actionPoint + 2;
 			}
 		}
 
@@ -987,10 +986,10 @@ namespace Game.Logic {
 		/// Refreshes the skill 201 aura for the moved army only: within the holder's range it gets
 		/// +2 force and intelligence, otherwise the buff is removed.
 		/// </summary>
-		public static void ApplyBattleArmySkillAfterMove(BattleArmy army, Data.Point previousLocatioin) {
+		public static void ApplyBattleArmySkillAfterMove(BattleArmy army, Data.Point previousLocation) {
 			var general = army.General.Data;
-			var on = army.Corps.ActiveArmies.Select(a => a.General).ToArray();
-			var generals = on.Select(g => g.Data).ToArray();
+			var generalWraps = army.Corps.ActiveArmies.Select(a => a.General).ToArray();
+			var generals = generalWraps.Select(g => g.Data).ToArray();
 
 			General generalHaveSkill201;
 			if (generals.AdaptSkill(201, out generalHaveSkill201)) {
@@ -1214,7 +1213,7 @@ namespace Game.Logic {
 			var defenceGeneral = defender.General.Data;
 
 			if (attackGeneral.AdaptSkill(88)) {
-				returnDamage = returnDamage + -damage / 4;
+				returnDamage -= damage / 4;
 			}
 
 			if (defenceGeneral.AdaptSkill(48)) {
@@ -1516,25 +1515,25 @@ namespace Game.Logic {
 		/// to 2, 302 sets archers to 2 with 20 in 100 odds, and 44 sets cavalry to 3 while the army
 		/// has the Raise strategy.
 		/// </summary>
-		public static int ApplyFightUnitActionCount(FightUnit unit, int actionAcount) {
+		public static int ApplyFightUnitActionCount(FightUnit unit, int actionCount) {
 			var general = unit.Army.General.Data;
 
 			if (general.AdaptSkill(41)) {
 				if (unit.Type == FightUnitType.General) {
-					actionAcount = 3;
+					actionCount = 3;
 				}
 			}
 
 			if (general.AdaptSkill(16)) {
 				if (unit.Type == FightUnitType.Archer) {
-					actionAcount = 2;
+					actionCount = 2;
 				}
 			}
 
 			if (general.AdaptSkill(302)) {
 				if (unit.Type == FightUnitType.Archer) {
 					if (GameMath.Rate(20, 100)) {
-						actionAcount = 2;
+						actionCount = 2;
 					}
 				}
 			}
@@ -1542,12 +1541,12 @@ namespace Game.Logic {
 			if (general.AdaptSkill(44)) {
 				if (unit.Type == FightUnitType.Cavary) {
 					if (FightArmyLogic.HasStrategy(unit.Army, FightStrategy.Raise)) {
-						actionAcount = 3;
+						actionCount = 3;
 					}
 				}
 			}
 
-			return actionAcount;
+			return actionCount;
 		}
 
 		/// <summary>
@@ -1747,27 +1746,27 @@ namespace Game.Logic {
 
 				if (generalWrap.Data.AdaptSkill(46)) {
 
-					var totalScore = fight.GetAllActiveUnits().Sum(u => u.Amount);
-					if (fight.Turn > 1 && totalScore < _fightTotalAmount) {
+					var totalAmount = fight.GetAllActiveUnits().Sum(u => u.Amount);
+					if (fight.Turn > 1 && totalAmount < _fightTotalAmount) {
 						var buff = opponentGeneralWrap.AddBuff(generalWrap.Data.Id, BuffSource.Skill, 46, BuffType.Debuff, false);
 						buff.Force--;
 					}
 
-					_fightTotalAmount = totalScore;
+					_fightTotalAmount = totalAmount;
 				}
 
 				if (generalWrap.Data.AdaptSkill(87)) {
 					var sideIndex = GameMath.Clamp((int)fightArmy.Side - 1, 0, 1);
-					var currentStamina = FightArmyLogic.GetArmyAmount(fightArmy, false);
+					var currentAmount = FightArmyLogic.GetArmyAmount(fightArmy, false);
 					var half = 500;
-					if ((fight.Turn == 1 && currentStamina < half) || (fight.Turn > 1 && _fightTotalArmies[sideIndex] >= half && currentStamina < half)) {
+					if ((fight.Turn == 1 && currentAmount < half) || (fight.Turn > 1 && _fightTotalArmies[sideIndex] >= half && currentAmount < half)) {
 						foreach (var rate in fightArmy.UnitDamageRate.Values) {
 							rate.AttackRate += 30;
 							rate.DefenceRate += 30;
 						}
 					}
 
-					_fightTotalArmies[sideIndex] = currentStamina;
+					_fightTotalArmies[sideIndex] = currentAmount;
 				}
 			}
 		}
@@ -1808,7 +1807,7 @@ namespace Game.Logic {
 			foreach (var general in GameData.GetEmployedGenerals()) {
 
 				if (general.IsEmperor) {
-					ApplyEmperorSkll(general.GetKingdom());
+					ApplyEmperorSkill(general.GetKingdom());
 				}
 
 				if (general.AdaptSkill(114)) {
@@ -1838,13 +1837,13 @@ namespace Game.Logic {
 		/// the way to 99, rounding down: loyalty 70 gains 3, rule 59 gains 4, and values within 9
 		/// of the target do not change.
 		/// </summary>
-		private static void ApplyEmperorSkll(Kingdom kingdom) {
+		private static void ApplyEmperorSkill(Kingdom kingdom) {
 			foreach (var general in kingdom.GetGenerals()) {
 				general.Loyal += (100 - general.Loyal) / 10;
 			}
 
 			foreach (var city in kingdom.GetCities()) {
-				city.Rule += (99 - city.Rule) / 10;
+				city.Rule += (CityLogic.MAX_RULE - city.Rule) / 10;
 			}
 		}
 
