@@ -113,8 +113,7 @@ namespace Game.Data
         {
             // Cells are stored row by row, WIDTH characters per row. Point (3, 2) reads character
             // 2*32+3 = 67, and that char's code is cast straight to TerrainType.
-            var terrain = Terrain[pos.Y * BattleField.WIDTH + pos.X];
-            return (TerrainType)terrain;
+            return (TerrainType)Terrain[pos.Y * BattleField.WIDTH + pos.X];
         }
     }
 }

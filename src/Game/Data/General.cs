@@ -27,7 +27,7 @@ namespace Game.Data
 		/// 起始方式
 		/// </summary>
 		[NonSerialized]
-		private GeneralStartMethod startMothod;
+		private GeneralStartMethod startMethod;
 
 		/// <summary>
 		/// 起始相关武将
@@ -182,32 +182,32 @@ namespace Game.Data
 		/// <summary>
 		/// 构造方法
 		/// </summary>
-		/// <param name="_id">ID</param>
-		/// <param name="_name">姓名</param>
-		/// <param name="_sex">性别</param>
-		/// <param name="_stamina">体力</param>
-		/// <param name="_force">武力</param>
-		/// <param name="_intelligence">智力</param>
-		/// <param name="_morality">道德</param>
-		/// <param name="_avatarId">头像ID</param>
-		public General(short _id, string _name, GeneralSex _sex, int _stamina, int _force, int _intelligence, int _morality, short _avatarId)
+		/// <param name="id">ID</param>
+		/// <param name="name">姓名</param>
+		/// <param name="sex">性别</param>
+		/// <param name="stamina">体力</param>
+		/// <param name="force">武力</param>
+		/// <param name="intelligence">智力</param>
+		/// <param name="morality">道德</param>
+		/// <param name="avatarId">头像ID</param>
+		public General(short id, string name, GeneralSex sex, int stamina, int force, int intelligence, int morality, short avatarId)
 		{
 			// 修正
 			this.Fix();
 
 			// Fix has already run above, so career exists when the Four1General flag is written at
 			// the end.
-			this.Id = _id;
-			this.Name = _name;
-			this.currentStamina = this.stamina = _stamina;
-			this.force = _force;
-			this.intelligence = _intelligence;
+			this.Id = id;
+			this.Name = name;
+			this.currentStamina = this.stamina = stamina;
+			this.force = force;
+			this.intelligence = intelligence;
 			this.loyal = 100;
-			this.morality = _morality;
+			this.morality = morality;
 			this.experience = 0;
 			this.level = 1;
 			this.status = GeneralStatus.Employed;
-			this.avatarId = _avatarId;
+			this.avatarId = avatarId;
 			this.cityId = 1;
 			this.army = 1000;
 			// Takes the first armor that GameData lists for the city shop, so that list must not
@@ -221,8 +221,8 @@ namespace Game.Data
 			// 289.
 			this.endYear = (short)(GameData.GetGamePlay().StartYear + 99);
 			this.startYear = GameData.GetGamePlay().StartYear;
-			this.startMothod = GeneralStartMethod.Any;
-			this.sex = _sex;
+			this.startMethod = GeneralStartMethod.Any;
+			this.sex = sex;
 			this.form = GeneralForm.Human;
 			// Four1General is true only when stamina, force, intelligence and morality are all
 			// exactly 1.
@@ -261,15 +261,14 @@ namespace Game.Data
 			{
 				// With level 10 and downLevel 3 the target is 7; with level 2 and downLevel 5 the
 				// result of -3 clamps up to 1.
-				int realLevelDown = GameMath.Clamp(this.level - downLevel, 1, 12);
+				int targetLevel = GameMath.Clamp(this.level - downLevel, 1, 12);
 				this.force = int.Parse(this.originalData[3]);
 				this.level = 1;
 				this.experience = 0;
 				// The target level is turned into an experience amount times 100 and granted to a
 				// fresh level-1 officer, so the level is rebuilt through the normal experience
 				// path.
-				int exp = CoreMethod.General_GetExperienceByLevel(realLevelDown) * 100;
-				CoreMethod.General_GetExperience(this, exp);
+				CoreMethod.General_GetExperience(this, CoreMethod.General_GetExperienceByLevel(targetLevel) * 100);
 			}
 
 			// Any other form (not Boss or God) reverts to Human after the stats are restored.
@@ -425,8 +424,7 @@ namespace Game.Data
 			if (this.level == 0)
 			{
 				this.level = 1;
-				int exp = int.Parse(data[8]) * 100;
-				CoreMethod.General_GetExperience(this, exp);
+				CoreMethod.General_GetExperience(this, int.Parse(data[8]) * 100);
 			}
 
 			// The name and sex are always overwritten from the row, unlike the fill-if-unset
@@ -440,7 +438,7 @@ namespace Game.Data
 			}
 
 			// 性别
-			this.sex = (GeneralSex)(byte)int.Parse(data[21]);
+			this.sex = (GeneralSex)int.Parse(data[21]);
 			
 			// 起始方式
 			if (data[17].StartsWith("*", StringComparison.Ordinal))
@@ -448,32 +446,32 @@ namespace Game.Data
 				// The first character of column 17 selects the start method. "&", "@" and "+" are
 				// followed by a related officer ID that is parsed as a short. Any other prefix
 				// leaves the method as it was.
-				this.startMothod = GeneralStartMethod.Any;
+				this.startMethod = GeneralStartMethod.Any;
 			}
 			else if (data[17].StartsWith("&", StringComparison.Ordinal))
 			{
-				this.startMothod = GeneralStartMethod.Folllow;
+				this.startMethod = GeneralStartMethod.Folllow;
 				this.startRelatedId = short.Parse(data[17].Substring(1));
 			}
 			else if (data[17].StartsWith("@", StringComparison.Ordinal))
 			{
-				this.startMothod = GeneralStartMethod.Persuade;
+				this.startMethod = GeneralStartMethod.Persuade;
 				this.startRelatedId = short.Parse(data[17].Substring(1));
 			}
 			else if (data[17].StartsWith("+", StringComparison.Ordinal))
 			{
-				this.startMothod = GeneralStartMethod.Join;
+				this.startMethod = GeneralStartMethod.Join;
 				this.startRelatedId = short.Parse(data[17].Substring(1));
 			}
 			else if (data[17].StartsWith("!", StringComparison.Ordinal))
 			{
 				// 特定武将
-				this.startMothod = GeneralStartMethod.Special;
+				this.startMethod = GeneralStartMethod.Special;
 			}
 			else if (data[17].StartsWith("#", StringComparison.Ordinal))
 			{
 				// 战场武将
-				this.startMothod = GeneralStartMethod.BattleField;
+				this.startMethod = GeneralStartMethod.BattleField;
 			}
 
 			// 武将特殊标记
@@ -586,7 +584,7 @@ namespace Game.Data
 			{
 				// The attack factor from force is multiplied by the army times 0.005 plus the
 				// level. With an army of 1000 and level 3, the multiplier is 8.
-				return GameMath.Int(GameMath.ScoreProperty(this.Force) + (GameMath.ScoreProperty(this.Intelligence) * 4) + CoreMethod.Army_AttackBaseFactor(this.Force) * ((float)this.Army * 0.005f + this.Level));
+				return GameMath.Int(GameMath.ScoreProperty(this.Force) + (GameMath.ScoreProperty(this.Intelligence) * 4) + CoreMethod.Army_AttackBaseFactor(this.Force) * (this.Army * 0.005f + this.Level));
 			}
 		}
 
@@ -682,20 +680,20 @@ namespace Game.Data
 			{
 				// The divisor is 10, or 15 at General difficulty; the later check overrides both
 				// with 20 for any harder level.
-				int diffculty = 10;
+				int divisor = 10;
 				if (GameDifficulty.Current == Difficulty.General)
 				{
-					diffculty = 15;
+					divisor = 15;
 				}
 
 				if (GameDifficulty.HigherThanGeneral)
 				{
-					diffculty = 20;
+					divisor = 20;
 				}
 
 				// For example, force 90, intelligence 60, stamina 80 and morality 70 with divisor
 				// 10 give (360+120+40+35)/10 = 55, which is inside the 5–99 range.
-				return GameMath.Clamp((GameMath.Max(this.Force, this.Intelligence) * 4 + GameMath.Min(this.Force, this.Intelligence) * 2 + this.Stamina / 2 + this.Morality / 2) / diffculty, 5, 99);
+				return GameMath.Clamp((GameMath.Max(this.Force, this.Intelligence) * 4 + GameMath.Min(this.Force, this.Intelligence) * 2 + this.Stamina / 2 + this.Morality / 2) / divisor, 5, 99);
 			}
 		}
 
@@ -984,7 +982,7 @@ namespace Game.Data
 		{
 			get
 			{
-				return this.startMothod;
+				return this.startMethod;
 			}
 		}
 
