@@ -71,7 +71,7 @@ namespace Game.Logic
                         var armyTypes =
                             Enum.GetValues(typeof(ArmyType)).OfType<ArmyType>().Where(
                                 type => type != ArmyType.None && type != general.ArmyType).ToArray();
-                        general.ArmyType = Game.Logic.GameMath.RandomItem(armyTypes);
+                        general.ArmyType = GameMath.RandomItem(armyTypes);
                         break;
                     case AdventureChoice.RecallDeadGeneral:
                         // RelateId holds the dead general's id. The fee is charged to the met

@@ -59,13 +59,13 @@ namespace Game.Logic
                     // The four development orders share one case, so each cap check also tests the
                     // order id. For example, farm at 999 blocks farming but not commerce. All four
                     // also need at least 26 gold in the city.
-                    if (command.CurrentCity.Farm >= 999 && command.Order.Id == GameOrder.COMMAND_FARM)
+                    if (command.CurrentCity.Farm >= CityLogic.MAX_FARM && command.Order.Id == GameOrder.COMMAND_FARM)
                         throw new GameException("该城市的农业已经无法发展");
-                    if (command.CurrentCity.Commerce >= 999 && command.Order.Id == GameOrder.COMMAND_COMMERCE)
+                    if (command.CurrentCity.Commerce >= CityLogic.MAX_COMMERCE && command.Order.Id == GameOrder.COMMAND_COMMERCE)
                         throw new GameException("该城市的商业已经无法发展");
-                    if (command.CurrentCity.AntiDisaster >= 99 && command.Order.Id == GameOrder.COMMAND_ANTIDISATER)
+                    if (command.CurrentCity.AntiDisaster >= CityLogic.MAX_ANTIDISASTER && command.Order.Id == GameOrder.COMMAND_ANTIDISATER)
                         throw new GameException("该城市的防灾已经无法发展");
-                    if (command.CurrentCity.Population >= 99000 && command.Order.Id == GameOrder.COMMAND_POPULATION)
+                    if (command.CurrentCity.Population >= CityLogic.MAX_POPULATION && command.Order.Id == GameOrder.COMMAND_POPULATION)
                         throw new GameException("该城市的人口已经无法增加");
                     if (command.CurrentCity.Gold < 26)
                         throw new GameException("本城金钱不足,无法进行相关开发");
@@ -94,7 +94,7 @@ namespace Game.Logic
                     command.NeedGeneralFilter = GeneralFilter.WithoutLeader;
                     break;
                 case GameOrder.COMMAND_RELIEF:
-                    if (command.CurrentCity.Rule >= 99)
+                    if (command.CurrentCity.Rule >= CityLogic.MAX_RULE)
                         throw new GameException("该城市民忠已经最高");
                     // Relief goes ahead if either gold or food is positive. Prepare then rejects a
                     // selection with neither.
@@ -173,10 +173,10 @@ namespace Game.Logic
                     // Adventure needs a current encounter, whose general becomes the target. The
                     // prompt is written here because Prepare only adds the command-point suffix
                     // for this order.
-                    var _Adventure = Logic.Adventure.Current;
-                    if (_Adventure == null)
+                    var adventure = Logic.Adventure.Current;
+                    if (adventure == null)
                         throw new GameException("未发现任何奇遇!");
-                    command.TargetGeneral = _Adventure.AdventureGeneral;   //奇遇的异族
+                    command.TargetGeneral = adventure.AdventureGeneral;   //奇遇的异族
                     command.Description = GameUI.Success("眼前出现一个相貌独特的异族人 是否将他拦住？");
                     break;
             }
@@ -264,25 +264,25 @@ namespace Game.Logic
                 case GameOrder.COMMAND_SEND:
                     // Perform rebuilds the same CityResource from the same three fields, so the
                     // amounts shown here are the ones moved unless they change in between.
-                    var _Resource = new CityResource
+                    var resource = new CityResource
                     {
                         Food = command.NeedFood,
                         Gold = command.NeedGold,
                         Treasure = command.NeedTreasure
                     };
-                    command.Description = string.Format("是否确认运送{0}到{1}", GameUI.Success(_Resource), GameUI.Success(command.TargetCity.Name));
+                    command.Description = string.Format("是否确认运送{0}到{1}", GameUI.Success(resource), GameUI.Success(command.TargetCity.Name));
                     break;
                 case GameOrder.COMMAND_RELIEF:
-                    var _Resource1 = new CityResource
+                    var relief = new CityResource
                     {
                         Food = command.NeedFood,
                         Gold = command.NeedGold
                     };
                     // Relief is rejected when neither food nor gold was chosen, as judged by
                     // CityResource.IsNothing.
-                    if (_Resource1.IsNothing())
+                    if (relief.IsNothing())
                         throw new GameException("你没有选择任何资源!");
-                    command.Description = string.Format("是否确认以{0}分发给{1}的百姓?", GameUI.Success(_Resource1), GameUI.Success(command.CurrentCity.Name));
+                    command.Description = string.Format("是否确认以{0}分发给{1}的百姓?", GameUI.Success(relief), GameUI.Success(command.CurrentCity.Name));
                     break;
                 case GameOrder.COMMAND_STUDY:
                     // Study is priced from the chosen general, and the fee is checked against the
@@ -368,39 +368,39 @@ namespace Game.Logic
         {
             // Stays true except in the second stage of Search and Ally, whose command points were
             // already charged on the first call.
-            bool _NeedConsume = true;
+            bool needConsume = true;
             // Performed is set before the switch, so a GameException thrown below leaves the
             // command marked as performed and later Perform calls do nothing. No points are
             // subtracted in that case, because that happens after the switch.
             command.Performed = true;
 
-            var _General = command.CurrentGeneral;
-            var _Order = command.Order;
-            var _City = command.CurrentCity;
-            var _GamePlay = GameData.GetGamePlay();
+            var general = command.CurrentGeneral;
+            var order = command.Order;
+            var city = command.CurrentCity;
+            var gamePlay = GameData.GetGamePlay();
 
-            var _OrderId = command.Order.Id;
-            int _Result = 0;
+            var orderId = command.Order.Id;
+            int result = 0;
 
-            switch (_OrderId)
+            switch (orderId)
             {
                 case GameOrder.COMMAND_FARM:
                 case GameOrder.COMMAND_COMMERCE:
                 case GameOrder.COMMAND_ANTIDISATER:
                     // Three separate ifs pick the CityLogic call. Each returned gain is reported
                     // with the order's own name.
-                    if (_OrderId == GameOrder.COMMAND_FARM)
-                        _Result = CityLogic.DevelopFarm(_City, _General, command.NeedGold);
-                    if (_OrderId == GameOrder.COMMAND_COMMERCE)
-                        _Result = CityLogic.DevelopCommerce(_City, _General, command.NeedGold);
-                    if (_OrderId == GameOrder.COMMAND_ANTIDISATER)
-                        _Result = CityLogic.DevelopAntiDisaster(_City, _General, command.NeedGold);
-                    command.ResultDescription = string.Format("{0}的{1}提高了{2}点!", _City.Name, _Order.Name, GameUI.Success(_Result));
+                    if (orderId == GameOrder.COMMAND_FARM)
+                        result = CityLogic.DevelopFarm(city, general, command.NeedGold);
+                    if (orderId == GameOrder.COMMAND_COMMERCE)
+                        result = CityLogic.DevelopCommerce(city, general, command.NeedGold);
+                    if (orderId == GameOrder.COMMAND_ANTIDISATER)
+                        result = CityLogic.DevelopAntiDisaster(city, general, command.NeedGold);
+                    command.ResultDescription = string.Format("{0}的{1}提高了{2}点!", city.Name, order.Name, GameUI.Success(result));
                     break;
                 // Population has its own case because its message does not use the order name.
                 case GameOrder.COMMAND_POPULATION:
-                    _Result = CityLogic.AddPopulation(_City, _General, command.NeedGold);
-                    command.ResultDescription = string.Format("{0}的人口提高了{1}!", _City.Name, GameUI.Success(_Result));
+                    result = CityLogic.AddPopulation(city, general, command.NeedGold);
+                    command.ResultDescription = string.Format("{0}的人口提高了{1}!", city.Name, GameUI.Success(result));
                     break;
                 case GameOrder.COMMAND_SEARCH:
                     // The first call runs the search and stores the find in Result. For a general,
@@ -409,20 +409,20 @@ namespace Game.Logic
                     // to close the command.
                     if (command.Result == null)
                     {
-                        var _SearchResult = CityLogic.Search(_City, _General);
-                        command.Result = _SearchResult;
-                        if (_SearchResult == Resource.Empty)
+                        var searchResult = CityLogic.Search(city, general);
+                        command.Result = searchResult;
+                        if (searchResult == Resource.Empty)
                             command.ResultDescription = "非常抱歉,什么也没有找到";
                         else
-                            command.ResultDescription = string.Format("经过四处寻访,我找到了{0}!", GameUI.Success(_SearchResult));
+                            command.ResultDescription = string.Format("经过四处寻访,我找到了{0}!", GameUI.Success(searchResult));
 
-                        if (_SearchResult is GeneralResource)
+                        if (searchResult is GeneralResource)
                         {
-                            var _GeneralResource = _SearchResult as GeneralResource;
+                            var generalResource = searchResult as GeneralResource;
                             command.Description = string.Format("经过明察暗访,我发现了{0},是否要招募?"
                                 , GameUI.Success(command.Result));
-                            if (_GeneralResource.RecruitmentFee > 0)
-                                command.Description += string.Format("(需要费用{0}两金)", GameUI.Danger(_GeneralResource.RecruitmentFee));
+                            if (generalResource.RecruitmentFee > 0)
+                                command.Description += string.Format("(需要费用{0}两金)", GameUI.Danger(generalResource.RecruitmentFee));
                         }
                         command.Performed = false;
                     }
@@ -433,31 +433,30 @@ namespace Game.Logic
                         // against the city's current gold before recruiting.
                         if (command.Result is GeneralResource)
                         {
-                            var _GeneralResource = command.Result as GeneralResource;
-                            if (command.CurrentCity.Gold < _GeneralResource.RecruitmentFee)
+                            var generalResource = command.Result as GeneralResource;
+                            if (command.CurrentCity.Gold < generalResource.RecruitmentFee)
                                 throw new GameException("本城经费不够只能放弃!");
-                            var _IsSucceed = CityLogic.RecruitGeneral(_City, _GeneralResource.General, _GeneralResource.RecruitmentFee);
+                            var succeeded = CityLogic.RecruitGeneral(city, generalResource.General, generalResource.RecruitmentFee);
 
                             // Switches the actor to the found general so the success text below
                             // names them.
-                            command.CurrentGeneral = _GeneralResource.General;
+                            command.CurrentGeneral = generalResource.General;
 
-                            if (!_IsSucceed)
+                            if (!succeeded)
                                 command.ResultDescription = GameUI.Danger("不共戴天，后会无期！");
-                            else if (string.IsNullOrEmpty(_GeneralResource.General.Comment))
+                            else if (string.IsNullOrEmpty(generalResource.General.Comment))
                                 command.ResultDescription = string.Format("{0}愿为主公效犬马之劳!", GameUI.Success(command.CurrentGeneral.Name));
                             else
-                                command.ResultDescription = GameUI.Warning(_GeneralResource.General.Comment);
+                                command.ResultDescription = GameUI.Warning(generalResource.General.Comment);
                         }
-                        _NeedConsume = false;
+                        needConsume = false;
                     }
                     break;
                 case GameOrder.COMMAND_ATTACK:
                     // The attacking side is built from the chosen food and gold, the leader's id
-                    // and the ids of all selected generals. (BattleSide)2 is passed as a raw enum
-                    // value.
-                    var _Attacker = new BattleCorpsData((BattleSide)2, command.NeedFood, command.NeedGold
-                       , _General.Id, command.TargetGenerals.Select(g => g.Id).ToArray());
+                    // and the ids of all selected generals.
+                    var attacker = new BattleCorpsData(BattleSide.Attack, command.NeedFood, command.NeedGold
+                       , general.Id, command.TargetGenerals.Select(g => g.Id).ToArray());
 
                     // A target with KingdomId 0 gets a Battle with no defender, marked as won by
                     // the attacker and stored in Result. Any other target starts a battle through
@@ -465,17 +464,17 @@ namespace Game.Logic
                     if (command.TargetCity.KingdomId == 0)
                     {
                         //城市并无敌人
-                        var _BattleData = new BattleData(BattleSide.Attack, _Attacker, null, command.TargetCity.Id);
-                        var _Battle = new Battle(_BattleData, false);
-                        _Battle.WinSide = BattleSide.Attack;
-                        command.Result = _Battle;
+                        var battleData = new BattleData(BattleSide.Attack, attacker, null, command.TargetCity.Id);
+                        var battle = new Battle(battleData, false);
+                        battle.WinSide = BattleSide.Attack;
+                        command.Result = battle;
                         command.ResultDescription = string.Format("{0}率领的军队成功占领了{1}!"
-                            , GameUI.Success(_General.Name), GameUI.Success(command.TargetCity.Name));
+                            , GameUI.Success(general.Name), GameUI.Success(command.TargetCity.Name));
                     }
                     else
                     {
                         //创建战斗
-                        BattleLogic.StartMyAttackBattle(_Attacker, command.TargetCity);
+                        BattleLogic.StartMyAttackBattle(attacker, command.TargetCity);
 
                         command.ResultDescription = "我军开始进攻" + GameUI.Success(command.TargetCity.Name);
                     }
@@ -483,9 +482,9 @@ namespace Game.Logic
                 case GameOrder.COMMAND_ADDRECRUIT:
                     // The message shows the gold returned by CityLogic.RecruitArmy, not the
                     // NeedGold that Prepare computed.
-                    var _Cost = CityLogic.RecruitArmy(_City, command.NeedArmy);
+                    var cost = CityLogic.RecruitArmy(city, command.NeedArmy);
                     command.ResultDescription = command.NeedArmy > 0
-                        ? string.Format("花费{0}两金招募{1}士兵,请分配预备兵!", GameUI.Success(_Cost), GameUI.Success(command.NeedArmy))
+                        ? string.Format("花费{0}两金招募{1}士兵,请分配预备兵!", GameUI.Success(cost), GameUI.Success(command.NeedArmy))
                         : "没有招募士兵,仅重新分配预备兵!";
                     break;
                 case GameOrder.COMMAND_SCOUT:
@@ -495,21 +494,21 @@ namespace Game.Logic
                 // still name them.
                 case GameOrder.COMMAND_APPOINT:
                     //获得原太守
-                    var _OnceLeader = _City.GetLeader();
+                    var formerLeader = city.GetLeader();
                     //任命太守
-                    CityLogic.AssignLeader(_City, _General, false);
+                    CityLogic.AssignLeader(city, general, false);
                     //原太守不满
                     command.ResultDescription = string.Format("{0}的太守现在变更为{1},{2}非常不满!"
-                        , _City.Name, GameUI.Success(_General.Name), GameUI.Danger(_OnceLeader.Name));
+                        , city.Name, GameUI.Success(general.Name), GameUI.Danger(formerLeader.Name));
                     break;
                 case GameOrder.COMMAND_TRANSFER:
                     // As in Prepare, the message names only the first moved general and gives the
                     // count.
-                    CityLogic.MoveGenerals(_City, command.TargetCity, command.TargetGenerals);
+                    CityLogic.MoveGenerals(city, command.TargetCity, command.TargetGenerals);
                     command.ResultDescription = string.Format("{0}等{1}武将调派完毕!", GameUI.Success(command.TargetGenerals[0].Name), GameUI.Success(command.TargetGenerals.Length));
                     break;
                 case GameOrder.COMMAND_SEND:
-                    var _Resource = new CityResource
+                    var resource = new CityResource
                     {
                         Food = command.NeedFood,
                         Gold = command.NeedGold,
@@ -517,31 +516,31 @@ namespace Game.Logic
                     };
                     // Moves the three chosen amounts from this city to the target city through
                     // CityLogic.MoveResource.
-                    CityLogic.MoveResource(_City, command.TargetCity, _Resource);
+                    CityLogic.MoveResource(city, command.TargetCity, resource);
                     command.ResultDescription = string.Format("已经把物资成功运送到{0}!", GameUI.Success(command.TargetCity.Name));
                     break;
                 case GameOrder.COMMAND_RELIEF:
-                    var _Relief = new CityResource
+                    var relief = new CityResource
                     {
                         Food = command.NeedFood,
                         Gold = command.NeedGold
                     };
                     // Relief uses the chosen food and gold. GivePeople returns the rise in rule,
                     // which is shown to the player.
-                    var _Rule = CityLogic.GivePeople(_City, _Relief);
-                    command.ResultDescription = string.Format("{0}的统治上升{1}!", GameUI.Success(_City.Name), GameUI.Success(_Rule));
+                    var ruleGain = CityLogic.GivePeople(city, relief);
+                    command.ResultDescription = string.Format("{0}的统治上升{1}!", GameUI.Success(city.Name), GameUI.Success(ruleGain));
                     break;
                 case GameOrder.COMMAND_STUDY:
                     // Acts on CurrentGeneral and reports the intelligence gain that
                     // GeneralLogic.Study returns.
-                    var _Study = GeneralLogic.Study(_General, true);
-                    command.ResultDescription = string.Format("通过学习,{0}的智力上升{1}!", GameUI.Success(_General.Name), GameUI.Success(_Study));
+                    var intelligenceGain = GeneralLogic.Study(general, true);
+                    command.ResultDescription = string.Format("通过学习,{0}的智力上升{1}!", GameUI.Success(general.Name), GameUI.Success(intelligenceGain));
                     break;
                 case GameOrder.COMMAND_CURE:
                     // Acts on CurrentGeneral and reports the stamina that GeneralLogic.Cure
                     // returns.
-                    var _Cure = GeneralLogic.Cure(_General, true);
-                    command.ResultDescription = string.Format("通过治疗,{0}的体力恢复{1}!", GameUI.Success(_General.Name), GameUI.Success(_Cure));
+                    var staminaGain = GeneralLogic.Cure(general, true);
+                    command.ResultDescription = string.Format("通过治疗,{0}的体力恢复{1}!", GameUI.Success(general.Name), GameUI.Success(staminaGain));
                     break;
                 case GameOrder.COMMAND_ALLY:
                     // The first call asks the target kingdom. On agreement, the demanded tribute
@@ -549,14 +548,14 @@ namespace Game.Logic
                     // the command, and its points are still charged.
                     if (command.Result == null)
                     {
-                        CityResource _NeedResource;
-                        var _IsSucceed = KingdomLogic.AskAlliance(_City.GetKingdom(), command.TargetKingdom, command.CurrentGeneral, out _NeedResource);
+                        CityResource needResource;
+                        var succeeded = KingdomLogic.AskAlliance(city.GetKingdom(), command.TargetKingdom, command.CurrentGeneral, out needResource);
 
-                        if (_IsSucceed)
+                        if (succeeded)
                         {
-                            command.Result = _NeedResource;
+                            command.Result = needResource;
                             command.Description = string.Format("{0}同意同盟,但需要我们给出{1}以示诚意!"
-                                , GameUI.Success(command.TargetKingdom.Name), GameUI.Danger(_NeedResource));
+                                , GameUI.Success(command.TargetKingdom.Name), GameUI.Danger(needResource));
                             command.Performed = false;
                         }
                         else
@@ -569,26 +568,26 @@ namespace Game.Logic
                         // On the second call, the tribute stored on the first call must still be
                         // affordable, or GameException is thrown. On success, the tribute is
                         // handed to MakeAlliance and no further points are charged.
-                        var _Tribute = command.Result as CityResource;
-                        if (!CityLogic.HasResource(_City, _Tribute))
+                        var tribute = command.Result as CityResource;
+                        if (!CityLogic.HasResource(city, tribute))
                             throw new GameException("本城资源不够只能放弃!");
-                        KingdomLogic.MakeAlliance(_City.GetKingdom(), command.TargetKingdom, command.CurrentGeneral, _Tribute);
+                        KingdomLogic.MakeAlliance(city.GetKingdom(), command.TargetKingdom, command.CurrentGeneral, tribute);
                         command.ResultDescription = string.Format("同盟成功,{0}与我军达成了1年的同盟!", GameUI.Success(command.TargetKingdom.Name));
-                        _NeedConsume = false;
+                        needConsume = false;
                     }
                     break;
                 case GameOrder.COMMAND_COLLECT:
                     // SowDiscord returns the drop in the target's loyalty; zero or less is
                     // reported as failure.
-                    var _Cmp = GeneralLogic.SowDiscord(_General, command.TargetGeneral);
-                    command.ResultDescription = _Cmp > 0
-                        ? string.Format("离间成功,降低{0}的忠诚度{1}!", GameUI.Success(command.TargetGeneral.Name), GameUI.Success(_Cmp))
+                    var loyaltyDrop = GeneralLogic.SowDiscord(general, command.TargetGeneral);
+                    command.ResultDescription = loyaltyDrop > 0
+                        ? string.Format("离间成功,降低{0}的忠诚度{1}!", GameUI.Success(command.TargetGeneral.Name), GameUI.Success(loyaltyDrop))
                         : "非常遗憾,对方不为所动!";
                     break;
                 case GameOrder.COMMAND_STEALTH:
                     // InstigateDefection returns whether the target general was won over.
-                    var _Reclaim = GeneralLogic.InstigateDefection(command.CurrentGeneral, command.TargetGeneral);
-                    command.ResultDescription = _Reclaim
+                    var wonOver = GeneralLogic.InstigateDefection(command.CurrentGeneral, command.TargetGeneral);
+                    command.ResultDescription = wonOver
                         ? string.Format("笼络成功,{0}已经加入我军!", GameUI.Success(command.TargetGeneral.Name))
                         : "非常遗憾,对方不为所动!";
                     break;
@@ -598,7 +597,7 @@ namespace Game.Logic
                 case GameOrder.COMMAND_REWARDMONEY:
                 case GameOrder.COMMAND_REWARDTREASURE:
                     // Both reward orders build one CityResource from NeedGold and NeedTreasure.
-                    var _Reward = new CityResource
+                    var reward = new CityResource
                     {
                         Gold = command.NeedGold,
                         Treasure = command.NeedTreasure
@@ -606,27 +605,27 @@ namespace Game.Logic
                     // The sign of the result picks the message. A negative value means the general
                     // leaves, zero gives a loyal reply, and a positive value is the loyalty
                     // gained; for example, 5 is shown as an increase of 5.
-                    var _Result1 = CityLogic.RewardGeneral(_City, _General, _Reward);
-                    if (_Result1 < 0)
-                        command.ResultDescription = string.Format("士可杀不可辱,{0}就此告别主公,另寻明主!", GameUI.Danger(_General.Name));
-                    else if (_Result1 == 0)
-                        command.ResultDescription = string.Format("{0}愿为主公赴汤蹈火在所不辞!", GameUI.Success(_General.Name));
+                    var loyaltyChange = CityLogic.RewardGeneral(city, general, reward);
+                    if (loyaltyChange < 0)
+                        command.ResultDescription = string.Format("士可杀不可辱,{0}就此告别主公,另寻明主!", GameUI.Danger(general.Name));
+                    else if (loyaltyChange == 0)
+                        command.ResultDescription = string.Format("{0}愿为主公赴汤蹈火在所不辞!", GameUI.Success(general.Name));
                     else
-                        command.ResultDescription = string.Format("多谢主公赏赐(忠诚度提高了{0})!", GameUI.Success(_Result1));
+                        command.ResultDescription = string.Format("多谢主公赏赐(忠诚度提高了{0})!", GameUI.Success(loyaltyChange));
                     break;
                 case GameOrder.COMMAND_SELLFOOD:
                     // Each trade returns the amount the city received, and the message pairs it
                     // with the amount given.
-                    var _Food = CityLogic.SellFood(_City, command.NeedFood);
-                    command.ResultDescription = string.Format("通过卖出{0}石米换取了{1}两金!", GameUI.Danger(command.NeedFood), GameUI.Success(_Food));
+                    var goldForFood = CityLogic.SellFood(city, command.NeedFood);
+                    command.ResultDescription = string.Format("通过卖出{0}石米换取了{1}两金!", GameUI.Danger(command.NeedFood), GameUI.Success(goldForFood));
                     break;
                 case GameOrder.COMMAND_BUYFOOD:
-                    var _Food1 = CityLogic.BuyFood(_City, command.NeedGold);
-                    command.ResultDescription = string.Format("通过支付{0}两金换取了{1}石米!", GameUI.Danger(command.NeedGold), GameUI.Success(_Food1));
+                    var foodForGold = CityLogic.BuyFood(city, command.NeedGold);
+                    command.ResultDescription = string.Format("通过支付{0}两金换取了{1}石米!", GameUI.Danger(command.NeedGold), GameUI.Success(foodForGold));
                     break;
                 case GameOrder.COMMAND_SELLTREASURE:
-                    var _Gold = CityLogic.SellTreasure(_City, command.NeedTreasure);
-                    command.ResultDescription = string.Format("通过卖出{0}个宝换取了{1}两金!", GameUI.Danger(command.NeedTreasure), GameUI.Success(_Gold));
+                    var goldForTreasure = CityLogic.SellTreasure(city, command.NeedTreasure);
+                    command.ResultDescription = string.Format("通过卖出{0}个宝换取了{1}两金!", GameUI.Danger(command.NeedTreasure), GameUI.Success(goldForTreasure));
                     break;
                 case GameOrder.COMMAND_PURCHASE_WEAPON:
                 case GameOrder.COMMAND_PURCHASE_SWORD:
@@ -634,7 +633,7 @@ namespace Game.Logic
                 case GameOrder.COMMAND_PURCHASE_ARMOR:
                     // Buys TargetEquipment for the actor, whose price Prepare checked against the
                     // city's gold.
-                    GeneralLogic.PurchaseEquipment(_General, command.TargetEquipment);
+                    GeneralLogic.PurchaseEquipment(general, command.TargetEquipment);
                     command.ResultDescription = string.Format("我已经装备了{0},多谢主公!", GameUI.Success(command.TargetEquipment.Name));
                     break;
                 case GameOrder.COMMAND_ATTORNEY:
@@ -646,9 +645,9 @@ namespace Game.Logic
                 case GameOrder.COMMAND_EXCHANGE_EQUIPMENT:
                     // A false result still reports the exchange and then adds a warning about
                     // discontent.
-                    bool _Success = GeneralLogic.ExchangeEquipment(command.CurrentGeneral, command.TargetGeneral, command.ExchangeEquipment);
+                    bool success = GeneralLogic.ExchangeEquipment(command.CurrentGeneral, command.TargetGeneral, command.ExchangeEquipment);
                     command.ResultDescription = string.Format("{0}和{1}交换了武器.", GameUI.Success(command.CurrentGeneral.Name), GameUI.Warning(command.TargetGeneral.Name));
-                    if (!_Success)
+                    if (!success)
                     {
                         command.ResultDescription += GameUI.Danger("部分武将非常的不满!");
                     }
@@ -664,8 +663,8 @@ namespace Game.Logic
                     break;
             }
             // Points are charged last, so an order that throws earlier in this method costs none.
-            if (_NeedConsume)
-                _GamePlay.CommandCount -= command.Order.NeedCommand;
+            if (needConsume)
+                gamePlay.CommandCount -= command.Order.NeedCommand;
         }
     }
 }

@@ -47,8 +47,8 @@ namespace Game.Logic
         /// </summary>
         private void ShuffleProperties(int add = 0)
         {
-            var _Min = 1;
-            var _Max = GameDifficulty.CustomGeneralPropertyLimit; //最大值根据难度调节
+            var min = 1;
+            var max = GameDifficulty.CustomGeneralPropertyLimit; //最大值根据难度调节
 
             if (Sex == GeneralSex.Woman)
                 add += 5; //女性额外加点
@@ -61,13 +61,13 @@ namespace Game.Logic
             if (Name.IndexOf("蘑菇") > -1)
                 add -= 100;
 
-            // Each stat is a base roll between _Min and _Max plus a second roll between 0 and add,
+            // Each stat is a base roll between min and max plus a second roll between 0 and add,
             // clamped back into that range. A bonus therefore makes high values more likely
             // without ever passing the difficulty cap.
-            Stamina = GameMath.Clamp(GameMath.Rand(_Min, _Max) + GameMath.Rand(0, add), _Min, _Max);
-            Force = GameMath.Clamp(GameMath.Rand(_Min, _Max) + GameMath.Rand(0, add), _Min, _Max);
-            Intelligence = GameMath.Clamp(GameMath.Rand(_Min, _Max) + GameMath.Rand(0, add), _Min, _Max);
-            Morality = GameMath.Clamp(GameMath.Rand(_Min, _Max) + GameMath.Rand(0, add), _Min, _Max);
+            Stamina = GameMath.Clamp(GameMath.Rand(min, max) + GameMath.Rand(0, add), min, max);
+            Force = GameMath.Clamp(GameMath.Rand(min, max) + GameMath.Rand(0, add), min, max);
+            Intelligence = GameMath.Clamp(GameMath.Rand(min, max) + GameMath.Rand(0, add), min, max);
+            Morality = GameMath.Clamp(GameMath.Rand(min, max) + GameMath.Rand(0, add), min, max);
 
             //让无用属性出现
             if (AvatarId == 1227) //月英

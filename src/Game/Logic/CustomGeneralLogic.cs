@@ -35,13 +35,13 @@ namespace Game.Logic
         /// </summary>
         public static void GenerateGeneral()
         {
-            var _Generals = GameData.GetActiveGenerals();
-            var _Max = _Generals.Where(g=>g.IsCustom).OrderByDescending(g => g.Id).FirstOrDefault(); //最后一个自定义 
+            var generals = GameData.GetActiveGenerals();
+            var lastCustom = generals.Where(g=>g.IsCustom).OrderByDescending(g => g.Id).FirstOrDefault(); //最后一个自定义 
             // New ids continue one past the highest custom id among the active generals, or start
             // at 1000 when there is none. For example, a highest custom id of 1004 gives 1005.
-            short _Id = (_Max == null ? (short)1000 : (short)(_Max.Id+1) );
+            short id = (lastCustom == null ? (short)1000 : (short)(lastCustom.Id+1) );
 
-            CustomizedGeneral = new General(_Id, CustomInfo.Name, CustomInfo.Sex
+            CustomizedGeneral = new General(id, CustomInfo.Name, CustomInfo.Sex
                 , CustomInfo.Stamina, CustomInfo.Force, CustomInfo.Intelligence
                 , CustomInfo.Morality, (short)CustomInfo.AvatarId);
         }

@@ -53,7 +53,7 @@ namespace Game.Logic
         /// </summary>
         public static GamePlay StartPlay(GameScenario scenario, Difficulty difficulty)
         {
-            var play = new GamePlay()
+            return new GamePlay()
                             {
                                 ScenarioId = scenario.Id,
                                 ScenarioName = scenario.Name,
@@ -61,7 +61,6 @@ namespace Game.Logic
                                 Year = scenario.StartYear,
                                 Difficulty = difficulty
                             };
-            return play;
         }
 
         public static GameEvent[] StartMonth(this GamePlay play)

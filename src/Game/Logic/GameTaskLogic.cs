@@ -34,10 +34,10 @@ namespace Game.Logic
         /// return result, false is complete failed
         /// </summary>
         /// <param name="task"></param>
-        /// <param name="operater"></param>
+        /// <param name="actor"></param>
         /// <param name="reward"></param>
         /// <returns></returns>
-        public static bool CompleteTask(this GameTask task, General operater, object reward)
+        public static bool CompleteTask(this GameTask task, General actor, object reward)
         {
             var result = true;
             // Success is set before the checks, so a task whose operator fails the condition still
@@ -48,34 +48,33 @@ namespace Game.Logic
             {
                 case TaskReward.GainGeneral:
                     // Only a king receives the general, into the king's city.
-                    result = operater.IsKing;
+                    result = actor.IsKing;
                     if (result)
                     {
-                        operater.GetCity().GetGeneral(reward as General);
+                        actor.GetCity().GetGeneral(reward as General);
                     }
                     break;
                 case TaskReward.GainSkill4:
                     // Requires a custom king with no normal skill yet; GainSkill8 checks the same
                     // for advanced skills.
-                    result = operater.IsKing && operater.IsCustom && !operater.Skills.Any(s => s.IsNormal);
+                    result = actor.IsKing && actor.IsCustom && !actor.Skills.Any(s => s.IsNormal);
                     if (result)
                     {
-                        operater.AddSkill((reward as Skill).Id);
+                        actor.AddSkill((reward as Skill).Id);
                     }
                     break;
                 case TaskReward.GainSkill8:
-                    result = operater.IsKing && operater.IsCustom && !operater.Skills.Any(s => s.IsAdvanced);
+                    result = actor.IsKing && actor.IsCustom && !actor.Skills.Any(s => s.IsAdvanced);
                     if (result)
                     {
-                        operater.AddSkill((reward as Skill).Id);
+                        actor.AddSkill((reward as Skill).Id);
                     }
                     break;
                 case TaskReward.GainEquipment:
-                    result = operater.Status == GeneralStatus.Employed;
+                    result = actor.Status == GeneralStatus.Employed;
                     if (result)
                     {
-                        var equip = reward as Equipment;
-                        EquipmentLogic.ToGeneral(equip, operater);
+                        EquipmentLogic.ToGeneral(reward as Equipment, actor);
                     }
                     break;
             }

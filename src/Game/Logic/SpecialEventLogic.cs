@@ -102,9 +102,9 @@ namespace Game.Logic
             {
                 return null;
             }
-            // Despite the name, this is true when an employed Boss-form general already exists,
-            // and in that case the event is aborted below.
-            bool noBoss = (from g in GameData.GetActiveGenerals() where g.Status == GeneralStatus.Employed && g.Form == GeneralForm.Boss select g).Any();
+            // True when an employed Boss-form general already exists, and in that case the event
+            // is aborted below.
+            bool hasBoss = (from g in GameData.GetActiveGenerals() where g.Status == GeneralStatus.Employed && g.Form == GeneralForm.Boss select g).Any();
             // These are the fallen generals to be revived, excluding bosses. The status value
             // times 10000 dominates the sort key, so generals are grouped by status, and within a
             // group a higher Score sorts first. For example, scores 300 and 100 in the same status
@@ -124,7 +124,7 @@ namespace Game.Logic
             {
                 return null;
             }
-            if (wei != play.PlayerKingdom || chao.IsKing || noBoss || frontCities.Count() < 1)
+            if (wei != play.PlayerKingdom || chao.IsKing || hasBoss || frontCities.Count() < 1)
             {
                 return null;
             }
@@ -177,13 +177,13 @@ namespace Game.Logic
             GamePlay play = GameData.GetGamePlay();
             Kingdom wei = GameData.GetAllActiveKingdoms().First();
             int rate = CoreMethod.Kingdom_GetDominationRate(play.PlayerKingdom);
-            General liubei = GameData.GetGeneralById(GENERAL_HAN);
+            General emperor = GameData.GetGeneralById(GENERAL_HAN);
             // Activates only when three things hold. General 997 is not serving the player. It is
             // within the first ten years or the player's domination rate is at most 100. The
             // player is the first active kingdom and holds at least a third of all cities, using
             // integer division (50 cities need 16). When this does not hold, the else branch tears
             // the state down.
-            if (!GeneralLogic.IsEmployedInKingdom(liubei, play.PlayerKingdom) && (play.PassYear <= 10 || rate <= 100) && (wei == play.PlayerKingdom && wei.GetCities().Length >= GameData.GetAllCities().Length / 3))
+            if (!GeneralLogic.IsEmployedInKingdom(emperor, play.PlayerKingdom) && (play.PassYear <= 10 || rate <= 100) && (wei == play.PlayerKingdom && wei.GetCities().Length >= GameData.GetAllCities().Length / 3))
             {
                 // The announcement is produced only on the turn the target is first set; the
                 // penalties below repeat every turn the condition holds.
@@ -323,7 +323,7 @@ namespace Game.Logic
             GamePlay play = GameData.GetGamePlay();
             Kingdom wei = GameData.GetAllActiveKingdoms().First();
             General xingcai = GameData.GetGeneralById(GENERAL_MU);
-            General liubei = GameData.GetGeneralById(GENERAL_HAN);
+            General emperor = GameData.GetGeneralById(GENERAL_HAN);
             if (xingcai == null)
             {
                 return null;
@@ -332,10 +332,10 @@ namespace Game.Logic
             // general 998 must be an employed non-king of that kingdom. Domination must be at most
             // 120. She must be in a different city from general 997. The kingdom must hold more
             // than a third of all cities. Finally a 30% roll must pass.
-            if (wei == play.PlayerKingdom && xingcai.Status == GeneralStatus.Employed && xingcai.GetKingdom() == wei && CoreMethod.Kingdom_GetDominationRate(wei) <= 120 && !xingcai.IsKing && xingcai.CityId != liubei.CityId && wei.GetCities().Length > GameData.GetAllCities().Length / 3 && GameMath.Percentage(0.3f))
+            if (wei == play.PlayerKingdom && xingcai.Status == GeneralStatus.Employed && xingcai.GetKingdom() == wei && CoreMethod.Kingdom_GetDominationRate(wei) <= 120 && !xingcai.IsKing && xingcai.CityId != emperor.CityId && wei.GetCities().Length > GameData.GetAllCities().Length / 3 && GameMath.Percentage(0.3f))
             {
                 List<City> raisedCities = new List<City>();
-                City sentinel = null;
+                City capital = null;
                 foreach (var city in wei.GetCities())
                 {
                     var leader = city.GetLeader();
@@ -348,7 +348,7 @@ namespace Game.Logic
                     if (leader == xingcai)
                     {
                         raisedCities.Add(city);
-                        sentinel = city;
+                        capital = city;
                     }
                     else
                     {
@@ -366,16 +366,16 @@ namespace Game.Logic
                 {
                     // When she leads no city herself, the joined city with the highest ForceScore
                     // becomes the capital.
-                    if (sentinel == null)
+                    if (capital == null)
                     {
-                        sentinel = (from c in raisedCities orderby c.ForceScore descending select c).First();
+                        capital = (from c in raisedCities orderby c.ForceScore descending select c).First();
                     }
-                    Kingdom newKingdom = CoreMethod.Kingdom_Create(xingcai, sentinel);
+                    Kingdom newKingdom = CoreMethod.Kingdom_Create(xingcai, capital);
                     if (newKingdom != null)
                     {
                         // The capital is removed from the list because Kingdom_Create already
                         // received it; only the remaining cities are reassigned below.
-                        raisedCities.Remove(sentinel);
+                        raisedCities.Remove(capital);
                         var description = string.Format("各路英雄豪杰，{0}并非我心目中的英雄|有违当初与我定下的匡扶社稷的宏愿|如今我准备重举义旗，请大家助我打下美人江山！", GameUI.Danger(wei.GetKing().Name));
                         events.Add(new GameEvent(GameEventType.Play_BeautyRaise, "江山美人")
                         {
@@ -488,8 +488,7 @@ namespace Game.Logic
                     chanceRate *= 4;
                     baseRate = GameMath.Clamp(GameDifficulty.RateBigToSmall * 1000 - play.PassYear * 50, 500, 99999);
                 }
-                bool rate = GameMath.Rate(chanceRate, baseRate);
-                if (!rate)
+                if (!GameMath.Rate(chanceRate, baseRate))
                 {
                     continue;
                 }
