@@ -89,15 +89,15 @@ namespace Game.Logic
             // Takes the city's leader and generals with at least 200 troops, in the city's list
             // order, up to the corps limit. The BattleCorpsData constructor adds the leader
             // separately and drops the leader's id from this list.
-            var selectedGenerals = targetGenerals.Where(g => g.IsLeader || g.Army >= 200).Take(CoreMethod.Battle_CorpsMaxGenerals(true)).ToArray();
+            var selectedGenerals = targetGenerals.Where(g => g.IsLeader || g.Army >= GeneralWrapper.WEAK_ARMY).Take(CoreMethod.Battle_CorpsMaxGenerals(true)).ToArray();
             var targetLeader = targetCity.GetLeader();
             // The defending corps carries the city's whole food and gold. FinalizeBattle later
             // hands the corps' amounts to the retreat city, the captured city or back to the
             // target city.
             var corpsData = new BattleCorpsData(BattleSide.Defence, targetCity.Food, targetCity.Gold,
                 targetLeader.Id, selectedGenerals.Select(g => g.Id).ToArray());
-            var battle_data = new BattleData(Data.BattleSide.Attack, myCorpsData, corpsData, targetCity.Id);
-            var battle = new Battle(battle_data, false);
+            var battleData = new BattleData(BattleSide.Attack, myCorpsData, corpsData, targetCity.Id);
+            var battle = new Battle(battleData, false);
             StartBattle(battle);
             // The target joins the current month's attacked-city list only after the battle has
             // been started.
@@ -252,10 +252,10 @@ namespace Game.Logic
                     }
                     //city loser
                     //防守方与进攻方的武将可能被俘虏
-                    var capturedGeneros = battle.DefendCorps.AllArmies.Where(a => a.Status == BattleArmyStatus.Captured).Select(a => a.General);
+                    var capturedGenerals = battle.DefendCorps.AllArmies.Where(a => a.Status == BattleArmyStatus.Captured).Select(a => a.General);
                     // Captured defenders are imprisoned in the target city after it has passed to
                     // the attacker.
-                    foreach (var g in capturedGeneros)
+                    foreach (var g in capturedGenerals)
                     {
                         battle.TargetCity.CaptureGeneral(g.Data);
                     }
@@ -333,14 +333,14 @@ namespace Game.Logic
                         retreatCity.MoveResource(battle.TargetCity, sourceLoss * 0.5f);
                     }
                     //捕虏入狱
-                    var capturedGeneros = battle.AttackCorps.AllArmies.Where(a => a.Status == BattleArmyStatus.Captured).Select(a => a.General);
+                    var capturedGenerals = battle.AttackCorps.AllArmies.Where(a => a.Status == BattleArmyStatus.Captured).Select(a => a.General);
                     // Captured attackers are imprisoned in the defending city.
-                    foreach (var g in capturedGeneros)
+                    foreach (var g in capturedGenerals)
                     {
                         battle.TargetCity.CaptureGeneral(g.Data);
                     }
-                    var capturedGeneros2 = battle.DefendCorps.AllArmies.Where(a => a.Status == BattleArmyStatus.Captured).Select(a => a.General);
-                    foreach (var g in capturedGeneros2)
+                    var capturedDefenders = battle.DefendCorps.AllArmies.Where(a => a.Status == BattleArmyStatus.Captured).Select(a => a.General);
+                    foreach (var g in capturedDefenders)
                     {
                         retreatCity.CaptureGeneral(g.Data); //防守方被俘武将关押在撤退城
                     }
@@ -376,7 +376,7 @@ namespace Game.Logic
             // AI reactions run when the player took part, or on harder difficulty also for AI-only
             // battles. Both belligerents go first, then each distinct non-null neighbouring
             // kingdom of the target city once.
-            if (battle.PlayerSide != Data.BattleSide.Observer || GameDifficulty.HigherThanGeneral)
+            if (battle.PlayerSide != BattleSide.Observer || GameDifficulty.HigherThanGeneral)
             {
                 //let AI have a chance to think
                 AIMethod.Kingdom_AI_Strategy(battle.SourceKingdom);
@@ -395,8 +395,7 @@ namespace Game.Logic
                 // whatever their army's final status.
                 foreach (var g in battle.PlayerCorps.Generals)
                 {
-                    var c = g.Data.Career;
-                    c.BattleWin++;
+                    g.Data.Career.BattleWin++;
                 }
             }
             // Runs last, after ownership changes, so it reads the target city's leader as it is
@@ -438,7 +437,7 @@ namespace Game.Logic
             {
                 return new BattleArmy[0];
             }
-            var reinforced = corps.FromCity.GetGenerals().Except(corps.Generals.Select(g => g.Data)).Where(g => g.Army >= 200).OrderByDescending(g => g.MilitaryScore).Take(count).ToArray();
+            var reinforced = corps.FromCity.GetGenerals().Except(corps.Generals.Select(g => g.Data)).Where(g => g.Army >= GeneralWrapper.WEAK_ARMY).OrderByDescending(g => g.MilitaryScore).Take(count).ToArray();
             if (reinforced.Length == 0)
             {
                 return new BattleArmy[0];
@@ -470,13 +469,13 @@ namespace Game.Logic
         static void SpecialHandleByTurn(Battle battle)
         {
             //赵云
-            var strategyZhaoyun = battle.AICorps.ActiveArmies.Where(a => a.General.Data.Form == GeneralForm.Boss).FirstOrDefault();
+            var zhaoyunArmy = battle.AICorps.ActiveArmies.Where(a => a.General.Data.Form == GeneralForm.Boss).FirstOrDefault();
             // The first active AI army whose general has Boss form is set back to 1000 troops and
             // 100 stamina at every turn start.
-            if (strategyZhaoyun != null)
+            if (zhaoyunArmy != null)
             {
-                strategyZhaoyun.General.Army = 1000;
-                strategyZhaoyun.General.CurrentStamina = 100;
+                zhaoyunArmy.General.Army = 1000;
+                zhaoyunArmy.General.CurrentStamina = 100;
             }
         }
         static void SpecialHandleAfterBattle(Battle battle)

@@ -8,9 +8,9 @@ namespace Game.Logic
 {
     public class BattleStrategyDamage
     {
-        public BattleStrategyDamage(BattleArmy reciever, bool isMainTarget)
+        public BattleStrategyDamage(BattleArmy receiver, bool isMainTarget)
         {
-            Reciever = reciever;
+            Reciever = receiver;
             IsMainTarget = isMainTarget;
         }
 
@@ -20,7 +20,7 @@ namespace Game.Logic
         public int StaminaReduce { get; set; }
         public int FoodReduce { get; set; }
         /// <summary>
-        /// Turns the reciever stands in confusion, unable to act.
+        /// Turns the receiver stands in confusion, unable to act.
         /// </summary>
         public int StopTurn { get; set; }
         public bool Betray { get; set; }

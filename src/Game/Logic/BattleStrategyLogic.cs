@@ -48,51 +48,51 @@ namespace Game.Logic
             if (target.Status != BattleArmyStatus.Active || target.Corps == caster.Corps) return false;
             var terrain = target.Terrain;
             var friends = _roundFriends(target);
-            bool useable;
+            bool usable;
             switch (strategy)
             {
                 case BattleStrategy.Fire:
                 case BattleStrategy.FireArrow:
                 case BattleStrategy.Flame:
-                    useable = terrain != TerrainType.River;
+                    usable = terrain != TerrainType.River;
                     break;
                 case BattleStrategy.Trap:
-                    useable = terrain == TerrainType.Plain || terrain == TerrainType.Forest || terrain == TerrainType.Mounain;
+                    usable = terrain == TerrainType.Plain || terrain == TerrainType.Forest || terrain == TerrainType.Mounain;
                     break;
                 case BattleStrategy.Hit:
                 case BattleStrategy.False:
                 case BattleStrategy.Ambush:
-                    useable = terrain != TerrainType.Castle;
+                    usable = terrain != TerrainType.Castle;
                     break;
                 case BattleStrategy.Water:
-                    useable = terrain == TerrainType.River;
+                    usable = terrain == TerrainType.River;
                     break;
                 case BattleStrategy.TurnKill:
-                    useable = friends.Length > 0;
+                    usable = friends.Length > 0;
                     break;
                 case BattleStrategy.Together:
-                    useable = friends.Length > 1;
+                    usable = friends.Length > 1;
                     break;
                 case BattleStrategy.Befriend:
-                    useable = !target.IsLeader;
+                    usable = !target.IsLeader;
                     break;
                 case BattleStrategy.Rock:
-                    useable = terrain == TerrainType.Mounain;
+                    usable = terrain == TerrainType.Mounain;
                     break;
                 case BattleStrategy.Chain:
-                    useable = terrain == TerrainType.River && friends.Any(f => f.Terrain == TerrainType.River);
+                    usable = terrain == TerrainType.River && friends.Any(f => f.Terrain == TerrainType.River);
                     break;
                 case BattleStrategy.Flood:
-                    useable = terrain == TerrainType.Castle || terrain == TerrainType.Plain;
+                    usable = terrain == TerrainType.Castle || terrain == TerrainType.Plain;
                     break;
                 case BattleStrategy.CrossBow:
                 case BattleStrategy.Voodoo:
-                    useable = true;
+                    usable = true;
                     break;
                 default:
                     return false;
             }
-            return SkillLogic.ApplyBattleStrategyUsable(caster, target, strategy, friends, useable);
+            return SkillLogic.ApplyBattleStrategyUsable(caster, target, strategy, friends, usable);
         }
 
         /// <summary>
@@ -212,8 +212,8 @@ namespace Game.Logic
             var turn = caster.Corps.Battle.Turn;
             foreach (var d in damages)
             {
-                var reciever = d.Reciever;
-                var general = reciever.General;
+                var receiver = d.Reciever;
+                var general = receiver.General;
                 d.ArmyReduce = GameMath.Clamp(d.ArmyReduce, 0, general.Army);
                 if (!d.Betray)
                 {
@@ -221,18 +221,18 @@ namespace Game.Logic
                     career.ArmyKillByStategy += d.ArmyReduce;
                 }
                 if (d.StaminaReduce > 0) general.CurrentStamina = GameMath.Clamp(general.CurrentStamina - d.StaminaReduce, 1, 99999);
-                d.FoodReduce = GameMath.Clamp(d.FoodReduce, 0, reciever.Corps.Food);
-                reciever.Corps.Food -= d.FoodReduce;
+                d.FoodReduce = GameMath.Clamp(d.FoodReduce, 0, receiver.Corps.Food);
+                receiver.Corps.Food -= d.FoodReduce;
                 caster.General.Army += d.SelfArmyRestore - d.SelfArmyReduce;
                 if (d.StopTurn > 0)
-                    reciever.SetDelayStrategy(BattleDelayStrategyType.Debuff, new BattleDelayStrategy(BattleDelayStrategyType.Debuff, strategy, caster, reciever, reciever.Location, turn, turn + d.StopTurn * 2 - 1) {Stop = true});
+                    receiver.SetDelayStrategy(BattleDelayStrategyType.Debuff, new BattleDelayStrategy(BattleDelayStrategyType.Debuff, strategy, caster, receiver, receiver.Location, turn, turn + d.StopTurn * 2 - 1) {Stop = true});
                 if (strategy == BattleStrategy.Ambush && d.IsMainTarget && d.SelfArmyReduce > 0)
-                    reciever.SetDelayStrategy(BattleDelayStrategyType.Trigger, new BattleDelayStrategy(BattleDelayStrategyType.Trigger, strategy, caster, reciever, reciever.Location, turn, int.MaxValue) {Damage = d.SelfArmyReduce});
+                    receiver.SetDelayStrategy(BattleDelayStrategyType.Trigger, new BattleDelayStrategy(BattleDelayStrategyType.Trigger, strategy, caster, receiver, receiver.Location, turn, int.MaxValue) {Damage = d.SelfArmyReduce});
                 if (d.Betray)
                 {
-                    reciever.Status = BattleArmyStatus.Hidden;
+                    receiver.Status = BattleArmyStatus.Hidden;
                     var joined = caster.Corps.Join(general.Data);
-                    joined.Location = reciever.Location;
+                    joined.Location = receiver.Location;
                 }
             }
         }
