@@ -90,7 +90,7 @@ public class AllGenerals : MonoBehaviour
         GameUI.MoveIn(gameObject, Vector2.zero, Vector2.down);
         _generals = GameData.GetAllGenerals().Where((g) => !g.IsAdvanced);
 
-        _orderGeneras();
+        _orderGenerals();
 
         // Rounds up the division: 25 generals give 25 / 12 = 2 plus 1 for the remainder, so 3
         // pages; 24 give exactly 2.
@@ -103,7 +103,7 @@ public class AllGenerals : MonoBehaviour
     public void Sort(string property)
     {
         // Choosing the current key again flips the direction; a new key always starts descending.
-        // A key that _orderGeneras does not know leaves the generals in source order.
+        // A key that _orderGenerals does not know leaves the generals in source order.
         if (OrderProperty == property)
         {
             OrderDesc = !OrderDesc;
@@ -114,7 +114,7 @@ public class AllGenerals : MonoBehaviour
             OrderDesc = true;
             OrderProperty = property;
         }
-        _orderGeneras();
+        _orderGenerals();
         _pageIndex = 0;
         AddGenerals();
     }
@@ -141,7 +141,7 @@ public class AllGenerals : MonoBehaviour
             instance.Find("Face").GetComponent<Image>().sprite = GameUI.GetGeneralImage(general);
             instance.Find("Name").GetComponent<Text>().text = "<color=lime>" + general.Name + "</color>";
             // The form column shows only the first character of the form's description.
-            instance.Find("Form/Text").GetComponent<Text>().text = (general.Form.GetDescription()).Substring(0, 1);
+            instance.Find("Form/Text").GetComponent<Text>().text = general.Form.GetDescription().Substring(0, 1);
             instance.Find("Level").GetComponent<Text>().text = general.Level.ToString();
             instance.Find("Stamina").GetComponent<Text>().text = GameUI.FormatProperty(general.Stamina);
             instance.Find("Force").GetComponent<Text>().text = GameUI.FormatProperty(general.Force);
@@ -168,7 +168,7 @@ public class AllGenerals : MonoBehaviour
                 instance.Find("Skill" + j + "/Text").GetComponent<Text>().text = (skills.Length > j ? skills[j].Name : string.Empty);
             }
 
-            (instance.GetComponent<Button>()).onClick.AddListener(() =>
+            instance.GetComponent<Button>().onClick.AddListener(() =>
             {
                 GameUI.ShowGeneralPanel(new General[] { general }, null);
             });
@@ -225,7 +225,7 @@ public class AllGenerals : MonoBehaviour
         }
     }
 
-    private void _orderGeneras()
+    private void _orderGenerals()
     {
         // Every branch sorts the filtered source, not the previous ordering; if no key matches,
         // the source order is used.

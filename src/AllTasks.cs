@@ -14,34 +14,34 @@ public class AllTasks : MonoBehaviour
     private Button _confirm;
 
     private Transform _content;
-    private Transform _tempalte;
+    private Transform _template;
 
     public AllTasks() { }
 
     private void Awake()
     {
         _content = transform.Find("ListView/Viewport/Content");
-        _tempalte = _content.GetChild(0);
+        _template = _content.GetChild(0);
 
         _confirm = transform.Find("Confirm").GetComponent<Button>();
         _confirm.onClick.AddListener(() =>
             {
                 DestroyObject(gameObject);
             });
-        _tempalte.gameObject.SetActive(false);
+        _template.gameObject.SetActive(false);
     }
 
     public void Show()
     {
         GameUI.MoveIn(gameObject, Vector2.zero, Vector2.down);
 
-        var startPoint = _tempalte.localPosition;
-        var templateSize = _tempalte.GetComponent<RectTransform>().sizeDelta;
+        var startPoint = _template.localPosition;
+        var templateSize = _template.GetComponent<RectTransform>().sizeDelta;
         GameTask[] tasks = GameData.GetGamePlay().Tasks.ToArray();
         for (int i = 0; i < tasks.Length; i++)
         {
             var task = tasks[i];
-            var instance = Instantiate(_tempalte, _content);
+            var instance = Instantiate(_template, _content);
             // Rows are spaced by the template height plus 3 units: with a height of 60, row 2 sits
             // 126 below row 0.
             instance.localPosition = new Vector2(startPoint.x, startPoint.y - (templateSize.y + 3) * i);
@@ -58,7 +58,7 @@ public class AllTasks : MonoBehaviour
         var size = _content.GetComponent<RectTransform>().sizeDelta;
         // The content height covers every row and its gap, so 5 tasks at height 60 give 315 and
         // the scroll view can reach the last row.
-        size.y = (tasks.Length) * (templateSize.y + 3);
+        size.y = tasks.Length * (templateSize.y + 3);
         _content.GetComponent<RectTransform>().sizeDelta = size;
     }
 }

@@ -73,22 +73,22 @@ public static partial class AlleriaUnity
 	/// </summary>
 	/// <typeparam name="T">资源类型</typeparam>
 	/// <param name="name">资源名</param>
-	/// <param name="userCache">是否使用缓存</param>
+	/// <param name="useCache">是否使用缓存</param>
 	/// <returns>资源</returns>
-	public static T[] LoadAll<T>(string name, bool userCache = true) where T : UnityEngine.Object
+	public static T[] LoadAll<T>(string name, bool useCache = true) where T : UnityEngine.Object
 	{
 		// Lowercasing makes the lookup case-insensitive, and names that differ only in case share
 		// one entry.
 		string key = name.ToLower();
 		if (_objectCache.ContainsKey(key))
 		{
-			// A cached entry is returned even when userCache is false. If the entry was stored as
+			// A cached entry is returned even when useCache is false. If the entry was stored as
 			// another type, the as cast yields null.
 			return _objectCache[key] as T[];
 		}
 
 		T[] ret = Resources.LoadAll<T>(name);
-		if (userCache)
+		if (useCache)
 		{
 			_objectCache.Add(key, ret);
 		}
@@ -100,9 +100,9 @@ public static partial class AlleriaUnity
 	/// 加载文本
 	/// </summary>
 	/// <param name="name">文本名</param>
-	/// <param name="userCache">是否使用缓存</param>
+	/// <param name="useCache">是否使用缓存</param>
 	/// <returns>文本</returns>
-	public static string LoadText(string name, bool userCache = false)
+	public static string LoadText(string name, bool useCache = false)
 	{
 		string key = name.ToLower();
 		if (_objectCache.ContainsKey(key))
@@ -114,7 +114,7 @@ public static partial class AlleriaUnity
 
 		TextAsset asset = (TextAsset)Resources.Load(name, typeof(TextAsset));
 		string ret = asset.text;
-		if (userCache)
+		if (useCache)
 		{
 			_objectCache.Add(key, ret);
 		}
@@ -278,8 +278,7 @@ public static partial class AlleriaUnity
 		// Find accepts a direct child name or a slash path; if nothing matches, child is null and
 		// GetComponent cannot run.
 		Transform child = transform.Find(childName);
-		T ret = child.GetComponent<T>();
-		return ret;
+		return child.GetComponent<T>();
 	}
 
 	/// <summary>
@@ -357,7 +356,7 @@ public static partial class AlleriaUnity
 	/// </summary>
 	/// <param name="transform">Transform</param>
 	/// <returns>Vector3</returns>
-	public static Vector3 GetLocalPostionInCanvas(this Transform transform)
+	public static Vector3 GetLocalPositionInCanvas(this Transform transform)
 	{
 		Vector3 pos = Vector3.zero;
 

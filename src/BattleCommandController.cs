@@ -51,10 +51,10 @@ public class BattleCommandController : MonoBehaviour
     private Transform _setting;
 
     /// <summary>
-    /// Retreat destination set in _selectFleetCity. The Flee branches of ShowConfirm and _confirm
+    /// Retreat destination set in _selectFleeCity. The Flee branches of ShowConfirm and _confirm
     /// read its Name, so it must be set before either runs.
     /// </summary>
-    private City _fleetCity;
+    private City _fleeCity;
 
     /// <summary>
     /// Item picked in selectEquipment. The Shop branches of ShowConfirm, _confirm and
@@ -155,14 +155,14 @@ public class BattleCommandController : MonoBehaviour
     }
 
     /// <summary>
-    /// tagetArmy is stored as TargetArmy even when it is null, so a confirm for a command without a
-    /// target clears any earlier one. The caller sets CurrentCommand first. Flee needs _fleetCity,
-    /// Shop needs _equipment, and Strategy and Attack need a non-null tagetArmy.
+    /// targetArmy is stored as TargetArmy even when it is null, so a confirm for a command without a
+    /// target clears any earlier one. The caller sets CurrentCommand first. Flee needs _fleeCity,
+    /// Shop needs _equipment, and Strategy and Attack need a non-null targetArmy.
     /// </summary>
-    internal void ShowConfirm(BattleArmy currentArmy, BattleArmy tagetArmy = null)
+    internal void ShowConfirm(BattleArmy currentArmy, BattleArmy targetArmy = null)
     {
         _currentArmy = currentArmy;
-        _currentArmy.TargetArmy = tagetArmy;
+        _currentArmy.TargetArmy = targetArmy;
         HideAllCommands();
         _btnConfirm.gameObject.SetActive(true);
         _btnBack.gameObject.SetActive(true);
@@ -180,17 +180,17 @@ public class BattleCommandController : MonoBehaviour
                 // general.
                 message = string.Format("是否确认{0}向{1}撤退?",
                     currentArmy.IsLeader ? GameUI.Success("全军") : GameUI.Success(currentArmy.General.Data.Name),
-                    GameUI.Warning(_fleetCity.Name));
+                    GameUI.Warning(_fleeCity.Name));
                 break;
             case BattleCommand.Move:
                 message = "是否确认移动到这里?";
                 break;
             case BattleCommand.Strategy:
                 var strategyName = BattleStrategyLogic.CurrentStrategy.GetDescription();
-                message = string.Format("是否确认对{0}释放{1}?", GameUI.Warning(tagetArmy.General.Data.Name), GameUI.Danger(strategyName));
+                message = string.Format("是否确认对{0}释放{1}?", GameUI.Warning(targetArmy.General.Data.Name), GameUI.Danger(strategyName));
                 break;
             case BattleCommand.Attack:
-                message = string.Format("是否确认对{0}发起进攻?", GameUI.Danger(tagetArmy.General.Data.Name));
+                message = string.Format("是否确认对{0}发起进攻?", GameUI.Danger(targetArmy.General.Data.Name));
                 break;
             case BattleCommand.Shop:
                 // Picks the general's currently equipped armor or weapon, matching the kind of
@@ -220,12 +220,12 @@ public class BattleCommandController : MonoBehaviour
     /// Used while waiting for a choice on the field or in a selector. Only Back remains, and
     /// pressing it calls _back.
     /// </summary>
-    internal void ShowBackOnly(string messsage)
+    internal void ShowBackOnly(string message)
     {
         HideAllCommands();
         _btnBack.gameObject.SetActive(true);
         _btnBack.localPosition = new Vector3(-142, _btnBack.localPosition.y);
-        BattleInstance.ShowOnlyMessage(messsage);
+        BattleInstance.ShowOnlyMessage(message);
     }
 
     /// <summary>
@@ -264,9 +264,9 @@ public class BattleCommandController : MonoBehaviour
     {
         BattleLogic.CurrentCommand = BattleCommand.Flee;
         // ShowBackOnly must come before the selector opens, because its HideAllCommands closes the
-        // retreat-city selector. The chosen city, or null, comes back through _selectFleetCity.
+        // retreat-city selector. The chosen city, or null, comes back through _selectFleeCity.
         ShowBackOnly("请选择撤退的城市?");
-        BattleInstance.ShowFleeCitySelect(BattleLogic.GetSelectedBattleArmy(), _selectFleetCity);
+        BattleInstance.ShowFleeCitySelect(BattleLogic.GetSelectedBattleArmy(), _selectFleeCity);
     }
 
     private void _performMoveCommand()
@@ -281,10 +281,10 @@ public class BattleCommandController : MonoBehaviour
     private void _performAttackCommand()
     {
         BattleLogic.CurrentCommand = BattleCommand.Attack;
-        var result = BattleLogic.GetSelectedBattleArmy();
+        var currentArmy = BattleLogic.GetSelectedBattleArmy();
         // Attack needs at least 2 action points. With 1 or 0 the command stops here, although
         // CurrentCommand is already set to Attack.
-        if (result.ActionPoint < 2)
+        if (currentArmy.ActionPoint < 2)
         {
             BattleInstance.ShowOnlyMessage(GameUI.Warning("没有足够的行动力进行攻击!"));
             return;
@@ -292,10 +292,10 @@ public class BattleCommandController : MonoBehaviour
         // Only adjacent enemies that report CanAttack count. With exactly one, the confirm opens
         // with it as the target. With two or more, each is Marked and only Back is shown. With
         // none, a warning appears.
-        var battleArmies = BattleFieldLogic.GetAroundEnemyAmies(result).Where((BattleArmy a) => a.CanAttack).ToArray();
+        var battleArmies = BattleFieldLogic.GetAroundEnemyAmies(currentArmy).Where((BattleArmy a) => a.CanAttack).ToArray();
         if (battleArmies.Length == 1)
         {
-            ShowConfirm(result, battleArmies[0]);
+            ShowConfirm(currentArmy, battleArmies[0]);
             return;
         }
         if (battleArmies.Length > 1)
@@ -325,8 +325,8 @@ public class BattleCommandController : MonoBehaviour
         // As with Flee, the equipment selector opens after ShowBackOnly. The chosen id comes back
         // through selectEquipment.
         ShowBackOnly("请选择需要购买的装备?");
-        var result = BattleLogic.GetSelectedBattleArmy();
-        BattleInstance.ShowEquipmentSelect(result.General.Data, selectEquipment);
+        var army = BattleLogic.GetSelectedBattleArmy();
+        BattleInstance.ShowEquipmentSelect(army.General.Data, selectEquipment);
     }
 
     private void _performSchoolCommand()
@@ -386,7 +386,7 @@ public class BattleCommandController : MonoBehaviour
             case BattleCommand.Flee:
                 message = string.Format("<color=red>{0}</color>向<color=orange>{1}</color>撤退了",
                     _currentArmy.IsLeader ? "全军" : _currentArmy.General.Data.Name,
-                    _fleetCity.Name);
+                    _fleeCity.Name);
                 BattleInstance.ShowEventResult(BattleEvent.ArmyFlee, message, _finalizeCommand);
                 break;
             case BattleCommand.Move:
@@ -459,13 +459,13 @@ public class BattleCommandController : MonoBehaviour
         BattleInstance.BattleController.StartBattle();
     }
 
-    private void _selectFleetCity(City city)
+    private void _selectFleeCity(City city)
     {
         // A null city means no retreat destination exists. The warning replaces the message, and
         // the back-only state remains.
         if (city != null)
         {
-            _fleetCity = city;
+            _fleeCity = city;
             ShowConfirm(BattleLogic.GetSelectedBattleArmy());
         }
         else
@@ -498,16 +498,16 @@ public class BattleCommandController : MonoBehaviour
                 BattleLogic.EndTurn();
                 break;
             case BattleCommand.Flee:
-                // A leader's retreat sends the whole corps to _fleetCity. Otherwise only this army
+                // A leader's retreat sends the whole corps to _fleeCity. Otherwise only this army
                 // leaves, and MoveToMyLeader is called afterwards.
                 if (_currentArmy.IsLeader)
                 {
-                    _currentArmy.Corps.Flee(_fleetCity);
+                    _currentArmy.Corps.Flee(_fleeCity);
                     BattleInstance.ShowOnlyMessage(GameUI.Danger("我军全军撤退!"));
                 }
                 else
                 {
-                    _currentArmy.Flee(_fleetCity);
+                    _currentArmy.Flee(_fleeCity);
                     BattleInstance.MoveToMyLeader();
                 }
                 break;
@@ -537,8 +537,8 @@ public class BattleCommandController : MonoBehaviour
             case BattleCommand.School:
                 // General_DeepStudy returns the resulting intelligence value, which is shown in
                 // the army's message.
-                var intelligent = CoreMethod.General_DeepStudy(_currentArmy.General.Data);
-                BattleInstance.ShowArmyMessage(_currentArmy, "该武将的智力提升到" + GameUI.Success(intelligent) + "!");
+                var intelligence = CoreMethod.General_DeepStudy(_currentArmy.General.Data);
+                BattleInstance.ShowArmyMessage(_currentArmy, "该武将的智力提升到" + GameUI.Success(intelligence) + "!");
                 break;
             case BattleCommand.Search:
                 // Reads the same BattleTask that ShowForGeneral tested before offering Search,

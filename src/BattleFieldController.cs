@@ -132,10 +132,10 @@ public class BattleFieldController : MonoBehaviour
     /// <summary>
     /// Moves the selected army to the given spot, or to the one the player picked when it is null.
     /// </summary>
-    public void StartMoveArmy(PathSpot startSpot, Action callback)
+    public void StartMoveArmy(PathSpot destination, Action callback)
     {
         ClearSelectTileButtons();
-        StartCoroutine(_move(BattleLogic.GetSelectedBattleArmy(), startSpot ?? _selectedSpot, callback));
+        StartCoroutine(_move(BattleLogic.GetSelectedBattleArmy(), destination ?? _selectedSpot, callback));
     }
 
     private IEnumerator _move(BattleArmy army, PathSpot spot, Action callback)

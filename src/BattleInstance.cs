@@ -40,7 +40,7 @@ static class BattleInstance
     private static BattleCommandController _battleCommandController;
     private static BattleMessageController _battleMessageController;
     private static BattleEventController _battleEventController;
-    private static BattleFleeCitySelectController _battleItemSelectController;
+    private static BattleFleeCitySelectController _battleFleeCitySelectController;
     private static EquipmentSelectController _equipmentSelectController;
     private static BattleResultController _battleResultController;
     private static GeneralSelectController _generalSelectController;
@@ -81,9 +81,7 @@ static class BattleInstance
         _battleCommandController = _battleCommand.GetComponent<BattleCommandController>();
         _battleEventController = _battleEvent.GetComponent<BattleEventController>();
         _battleMessageController = _battleMessage.GetComponent<BattleMessageController>();
-        // The field is named for item selection, but it holds the flee-city picker used by
-        // ShowFleeCitySelect.
-        _battleItemSelectController = _battle.Find("BattleFleeCitySelect").GetComponent<BattleFleeCitySelectController>();
+        _battleFleeCitySelectController = _battle.Find("BattleFleeCitySelect").GetComponent<BattleFleeCitySelectController>();
         _equipmentSelectController = _equipmentSelect.GetComponent<EquipmentSelectController>();
         _battleResultController = _battleResult.GetComponent<BattleResultController>();
         _generalSelectController = _generalSelect.GetComponent<GeneralSelectController>();
@@ -153,11 +151,11 @@ static class BattleInstance
                     {
                         _battleMessageController.ShowGeneralMessage(self, "君主已经" + statusName + ",请选择继任者继续我的梦想!");
 
-                        // Despite its name, activeGenerals holds the generals of this corps whose
-                        // armies are captured or dead. Example: kingdom generals A, B and C, with
-                        // A dead in this corps and B active, give candidates B and C.
-                        var activeGenerals = self.Corps.AllArmies.Where(a => a.Status == BattleArmyStatus.Captured || a.Status == BattleArmyStatus.Dead).Select(a => a.General.Data);
-                        var kingGenerals = self.General.Data.GetKingdom().GetGenerals().Except(activeGenerals).ToArray();
+                        // fallenGenerals holds the generals of this corps whose armies are
+                        // captured or dead. Example: kingdom generals A, B and C, with A dead in
+                        // this corps and B active, give candidates B and C.
+                        var fallenGenerals = self.Corps.AllArmies.Where(a => a.Status == BattleArmyStatus.Captured || a.Status == BattleArmyStatus.Dead).Select(a => a.General.Data);
+                        var kingGenerals = self.General.Data.GetKingdom().GetGenerals().Except(fallenGenerals).ToArray();
                         // Succession finishes asynchronously in alterKingAfterKingFailForPlayer
                         // once the player picks, and that handler also makes the player corps
                         // flee.
@@ -388,9 +386,9 @@ static class BattleInstance
         return BattleFieldController.ShowPathForCurrentArmy(currentArmy);
     }
 
-    public static void StartMove(PathSpot startSpot = null, System.Action callback = null)
+    public static void StartMove(PathSpot destination = null, System.Action callback = null)
     {
-        BattleFieldController.StartMoveArmy(startSpot, callback);
+        BattleFieldController.StartMoveArmy(destination, callback);
     }
 
     #region message
@@ -411,11 +409,11 @@ static class BattleInstance
 
     public static void ShowFleeCitySelect(BattleArmy army, Action<City> callback)
     {
-        _battleItemSelectController.Show(army, callback);
+        _battleFleeCitySelectController.Show(army, callback);
     }
     public static void HideFleeCitySelect()
     {
-        _battleItemSelectController.Hide();
+        _battleFleeCitySelectController.Hide();
     }
 
     /// <summary>
@@ -536,8 +534,7 @@ static class BattleInstance
                 // Rescue spawn points lie at least 27 from the player leader and at least 15 from
                 // the AI leader.
                 var points = BattleFieldLogic.GetAllPoints().Where(p => (Point.Distance(p, attackLocation) >= 27 && Point.Distance(p, castleLocation) >= 15));
-                var taskLocation = points.RandomItem();
-                army.Location = taskLocation;
+                army.Location = points.RandomItem();
                 army.SetActive();
                 BattleFieldController.PlaceArmy(army);
                 // The player leader can't flee while the rescue runs; ProcessTaskEachTurn restores
@@ -569,8 +566,7 @@ static class BattleInstance
                 // Uses the same spawn distance rules as the rescue, but the task army is not
                 // announced and the leader can still flee.
                 var points2 = BattleFieldLogic.GetAllPoints().Where(p => (Point.Distance(p, attackLocation) >= 27 && Point.Distance(p, castleLocation) >= 15));
-                var taskLocation2 = points2.RandomItem();
-                army.Location = taskLocation2;
+                army.Location = points2.RandomItem();
                 army.SetActive();
                 BattleFieldController.PlaceArmy(army);
                 CenterBattleField(army.Location, true, delegate
@@ -749,13 +745,13 @@ static class BattleInstance
             return;
         }
         var loc = searcher.Location;
-        string direct = string.Empty;
+        string direction = string.Empty;
         // Builds a two-part direction hint from the task army relative to the searcher. Example:
         // task at (3,8), searcher at (5,2): 3<5 gives "西", 8<2 is false so "南". Equal coordinates
         // fall to the second option.
-        direct += taskArmy.Location.X < loc.X ? "西" : "东";
-        direct += taskArmy.Location.Y < loc.Y ? "北" : "南";
-        string area = GameUI.Success(direct);
+        direction += taskArmy.Location.X < loc.X ? "西" : "东";
+        direction += taskArmy.Location.Y < loc.Y ? "北" : "南";
+        string area = GameUI.Success(direction);
         string sex = GameUI.Warning(taskArmy.General.Data.Sex.GetDescription());
         string message = string.Format("这位{0}豪杰好像还在{1}山林中 我们要继续寻找!", sex, area);
 
@@ -777,8 +773,8 @@ static class BattleInstance
     /// Shared between ShowStrategyEffect and _finalizeStrategyEffect. A new cast before the effect
     /// callback fires overwrites them.
     /// </summary>
-    static BattleStrategyDamage[] _stragtegyDamages;
-    static bool _stragtegySuccess;
+    static BattleStrategyDamage[] _strategyDamages;
+    static bool _strategySuccess;
     static BattleStrategy _currentStrategy;
     static BattleArmy _currentStrategyArmy;
     private static Action _currentStrategyCallback;
@@ -794,13 +790,13 @@ static class BattleInstance
         _currentStrategy = strategy;
         _currentStrategyCallback = callback;
 
-        _stragtegySuccess = BattleStrategyLogic.CheckStrategySuccess(caster, caster.TargetArmy, strategy);
-        if (_stragtegySuccess)
+        _strategySuccess = BattleStrategyLogic.CheckStrategySuccess(caster, caster.TargetArmy, strategy);
+        if (_strategySuccess)
         {
-            _stragtegyDamages = BattleStrategyLogic.CalculateStrategyDamage(_currentStrategyArmy, _currentStrategyArmy.TargetArmy, strategy);
-            BattleStrategyLogic.FinalizeStrategy(_currentStrategyArmy, _stragtegyDamages, _currentStrategy);
+            _strategyDamages = BattleStrategyLogic.CalculateStrategyDamage(_currentStrategyArmy, _currentStrategyArmy.TargetArmy, strategy);
+            BattleStrategyLogic.FinalizeStrategy(_currentStrategyArmy, _strategyDamages, _currentStrategy);
 
-            foreach (var d in _stragtegyDamages)
+            foreach (var d in _strategyDamages)
             {
                 var position = BattleFieldLogic.GetBattleFieldPosition(d.Reciever.Location);
                 var effect = GameUI.GetBattleStrategyEffect(strategy, BattleField, position);
@@ -823,33 +819,33 @@ static class BattleInstance
     /// </summary>
     static void _finalizeStrategyEffect()
     {
-        if (_stragtegySuccess)
+        if (_strategySuccess)
         {
-            var mainTarget = _stragtegyDamages.Where(s => s.IsMainTarget).First();
-            var reciever = mainTarget.Reciever;
-            string message = GameUI.Warning(reciever.General.Data.Name);
+            var mainTarget = _strategyDamages.Where(s => s.IsMainTarget).First();
+            var receiver = mainTarget.Reciever;
+            string message = GameUI.Warning(receiver.General.Data.Name);
             // The count includes the main target: three entries read as the main target's name
             // plus "3" generals.
-            if (_stragtegyDamages.Length > 1)
+            if (_strategyDamages.Length > 1)
             {
-                message += string.Format("等{0}名武将", _stragtegyDamages.Length);
+                message += string.Format("等{0}名武将", _strategyDamages.Length);
             }
 
-            var armyReduce = _stragtegyDamages.Sum(d => d.ArmyReduce);
+            var armyReduce = _strategyDamages.Sum(d => d.ArmyReduce);
             // Soldiers lost and remaining are summed over all receivers, but the stamina and food
             // remainders come from the main target alone.
-            var armyRemain = _stragtegyDamages.Sum(d => d.Reciever.General.Army);
+            var armyRemain = _strategyDamages.Sum(d => d.Reciever.General.Army);
             if (armyReduce > 0) message += string.Format("士兵阵亡{0}名,还剩{1}名.", GameUI.Danger(armyReduce), GameUI.Warning(armyRemain));
-            var staminaReduce = _stragtegyDamages.Sum(d => d.StaminaReduce);
-            if (staminaReduce > 0) message += string.Format("体力减少{0},还剩{1}.", GameUI.Danger(staminaReduce), GameUI.Warning(reciever.General.CurrentStamina));
-            var foodReduce = _stragtegyDamages.Sum(d => d.FoodReduce);
-            if (foodReduce > 0) message += string.Format("粮草损失{0},还剩{1}.", GameUI.Danger(foodReduce), GameUI.Warning(reciever.Corps.Food));
+            var staminaReduce = _strategyDamages.Sum(d => d.StaminaReduce);
+            if (staminaReduce > 0) message += string.Format("体力减少{0},还剩{1}.", GameUI.Danger(staminaReduce), GameUI.Warning(receiver.General.CurrentStamina));
+            var foodReduce = _strategyDamages.Sum(d => d.FoodReduce);
+            if (foodReduce > 0) message += string.Format("粮草损失{0},还剩{1}.", GameUI.Danger(foodReduce), GameUI.Warning(receiver.Corps.Food));
             // Betrayal wins over confusion when both appear among the entries.
-            if (_stragtegyDamages.Count(d => d.Betray) > 0)
+            if (_strategyDamages.Count(d => d.Betray) > 0)
             {
                 message += "加入对方阵营.";
             }
-            else if (_stragtegyDamages.Count(d => d.StopTurn > 0) > 0)
+            else if (_strategyDamages.Count(d => d.StopTurn > 0) > 0)
             {
                 message += "陷入混乱,无法行动.";
             }
@@ -885,7 +881,7 @@ static class BattleInstance
     /// State for a delayed strategy, kept until the camera finishes centering.
     /// </summary>
     static BattleDelayStrategy _delayStrategyDamage;
-    static Action _delayStategyCallback;
+    static Action _delayStrategyCallback;
     /// <summary>
     /// Also writes _currentStrategyArmy, the field the immediate strategy flow uses. The delay is
     /// calculated before centering and applied in _finalizeDelayStrategy afterwards.
@@ -895,7 +891,7 @@ static class BattleInstance
         _currentStrategyArmy = target;
         BattleStrategyLogic.CalculateDelayStrategy(delayDamage, _currentStrategyArmy);
         _delayStrategyDamage = delayDamage;
-        _delayStategyCallback = delayCallBack;
+        _delayStrategyCallback = delayCallBack;
         CenterBattleField(delayDamage.Location, false, _finalizeDelayStrategy);
     }
     /// <summary>
@@ -914,7 +910,7 @@ static class BattleInstance
             // set.
             if (_delayStrategyDamage.Damage > 0) message += string.Format("士兵阵亡{0}名.", GameUI.Danger(_delayStrategyDamage.Damage));
             if (_delayStrategyDamage.Stop) message += "陷入混乱,无法行动.";
-            ShowOnlyMessage(message, _delayStategyCallback, 1.5f);
+            ShowOnlyMessage(message, _delayStrategyCallback, 1.5f);
         }
     }
 }

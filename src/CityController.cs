@@ -83,9 +83,9 @@ public class CityController : MonoBehaviour {
 			_flagAnimation += _flagAnimationSpeed * Time.deltaTime;
 			if (_flagAnimation > _flagAnimationNum)
 				_flagAnimation = 0;
-			var no = (int)_flagAnimation % _flagAnimationNum;
+			var frame = (int)_flagAnimation % _flagAnimationNum;
 			// Only the kingdom whose turn it is waves its flag; every other kingdom shows frame 0.
-			_imgFlag.sprite = isCurrentKingdom ? _flags[kingdom.FlagIndex + no * _flagKingdomNum] : _flags[kingdom.FlagIndex];
+			_imgFlag.sprite = isCurrentKingdom ? _flags[kingdom.FlagIndex + frame * _flagKingdomNum] : _flags[kingdom.FlagIndex];
 			_imgMask.gameObject.SetActive(isPlayerKingdom);
 			_title.gameObject.SetActive(true);
 			_titleText.text = kingdom.GetKing().Name.Substring(0, 1);
@@ -102,9 +102,9 @@ public class CityController : MonoBehaviour {
 		if (_checkTimer > CHECK_TIME) {
 			// An officer counts as free when it is in this city and is either dismissed or started
 			// with method Any.
-			bool hasFreeGennerals = Game.GameData.GetActiveGenerals().Any(g =>
+			bool hasFreeGenerals = Game.GameData.GetActiveGenerals().Any(g =>
 					g.CityId == City.Id && (g.Status == GeneralStatus.Dismissed || (g.Status == GeneralStatus.Started && g.StartMothod == GeneralStartMethod.Any)));
-			_general.gameObject.SetActive(hasFreeGennerals);
+			_general.gameObject.SetActive(hasFreeGenerals);
 			_titleText.color = kingdom.IsTarget() ? Color.red : Color.white;
 			_imgCity.transform.localScale = Vector3.one * GetCitySizeByPopulation();
 			_checkTimer = 0;

@@ -117,16 +117,16 @@ public class EquipmentExchangeController : MonoBehaviour {
             _callback(_mode);
     }
 
-    private void ShowExchange(Transform one, Transform two, Button excahngeButton) {
+    private void ShowExchange(Transform one, Transform two, Button exchangeButton) {
         // The button is disabled during the move so a second click can't start a swap from
         // mid-animation positions. It is re-enabled after 0.6 s, when the tweens end.
-        excahngeButton.interactable = false;
+        exchangeButton.interactable = false;
         // The first icon's position is saved before its tween is set up, so the second tween
         // targets where the first icon started.
         var tmpPos = one.localPosition;
         iTweenHelper.LocalMoveTo(one.gameObject, two.localPosition, 0.6f, 0, false, iTween.EaseType.easeOutCubic);
         iTweenHelper.LocalMoveTo(two.gameObject, tmpPos, 0.6f, 0, false, iTween.EaseType.easeOutCubic);
-        AlleriaUnity.Invoke(this, () => excahngeButton.interactable = true, 0.6f);
+        AlleriaUnity.Invoke(this, () => exchangeButton.interactable = true, 0.6f);
     }
 
     public void Hide() {

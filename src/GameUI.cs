@@ -51,14 +51,14 @@ public static class GameUI {
     /// Static, so once InitGameUI has cleared it the flag stays false for the whole process. Later
     /// calls then leave alone any resolution set afterwards through SetScreenResolution.
     /// </summary>
-    static bool fistEntry = true;
+    static bool firstEntry = true;
 
     /// <summary>
     /// 游戏初始化入口，把分辨率设置成可用状态。
     /// 在Title场景中调用此方法后再切换到其它场景。
     /// </summary>
     public static void InitGameUI() {
-        if (fistEntry) {
+        if (firstEntry) {
             //设置游戏画面大小
             if (Application.isMobilePlatform) {
                 // Mobile and Normal both use the 1280x768 size in SetScreenResolution. Mobile asks
@@ -67,7 +67,7 @@ public static class GameUI {
             } else {
                 SetScreenResolution(ScreenMode.Normal);
             }
-            fistEntry = false;
+            firstEntry = false;
         }
     }
 
@@ -522,8 +522,8 @@ public static class GameUI {
         AlleriaUnity.Instantiate<GameObject>(effectName, go.transform, true);
     }
 
-    public static Sprite GetEquipmentImage(Equipment euipment) {
-        return AlleriaUnity.Load<Sprite>("Equipment/image" + euipment.Id);
+    public static Sprite GetEquipmentImage(Equipment equipment) {
+        return AlleriaUnity.Load<Sprite>("Equipment/image" + equipment.Id);
     }
 
     public static Sprite GetGeneralImage(General general) {

@@ -119,7 +119,7 @@ public class GeneralPanel : MonoBehaviour
 
         Transform modalNode = transform.Find("Modal");
         modalNode.Find("Level/Amount").GetComponent<Text>().text = currentGeneral.Level.ToString();
-        // Experience is shown divided by 100; if it is an integer type, 250 displays as 2.
+        // Experience is shown in whole hundreds, so 250 displays as 2.
         modalNode.Find("Exp/Amount").GetComponent<Text>().text = (currentGeneral.Experience / 100).ToString();
         modalNode.Find("Name1/Text").GetComponent<Text>().text = currentGeneral.IsSuper ? "名将" : "普将";
         modalNode.Find("Name2/Text").GetComponent<Text>().text = currentGeneral.Form.GetDescription();

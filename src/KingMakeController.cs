@@ -48,7 +48,7 @@ public class KingMakeController : MonoBehaviour {
         _confirm = transform.Find("Confirm");
 
         _close.GetComponent<Button>().onClick.AddListener(() => gameObject.SetActive(false));
-        _refresh.GetComponent<Button>().onClick.AddListener(RereshProperties);
+        _refresh.GetComponent<Button>().onClick.AddListener(RefreshProperties);
         _confirm.GetComponent<Button>().onClick.AddListener(Confirm);
         _man.GetComponent<Toggle>().onValueChanged.AddListener(ChangeSexToMan);
         _woman.GetComponent<Toggle>().onValueChanged.AddListener(ChangeSexToWoman);
@@ -95,7 +95,7 @@ public class KingMakeController : MonoBehaviour {
         var oldPos = avatarButton.localPosition;
         var i = 0;
         for (var faceId = fromId; faceId <= toId; faceId++) {
-            var avatar = (Transform)GameObject.Instantiate(avatarButton);
+            var avatar = GameObject.Instantiate(avatarButton);
             avatar.gameObject.SetActive(true);
             avatar.SetParent(GeneralList, false);
             // Face i goes to column i % 5 and row i / 5, so the seventh face (i = 6) sits one cell
@@ -115,18 +115,18 @@ public class KingMakeController : MonoBehaviour {
         GeneralList.GetComponent<RectTransform>().sizeDelta = contentSize;
     }
 
-    void ChangeSexToMan(bool arg0) {
+    void ChangeSexToMan(bool isOn) {
         // The toggle reports both on and off. Only the switch to on acts, so one toggle turning
         // off as the other turns on doesn't reload the grid twice.
-        if (arg0) {
+        if (isOn) {
             CustomGeneralLogic.CustomInfo.Sex = GeneralSex.Man;
             LoadAvatarForSex(GeneralSex.Man);
             SelectAvatar(1100);
         }
     }
 
-    void ChangeSexToWoman(bool arg0) {
-        if (arg0) {
+    void ChangeSexToWoman(bool isOn) {
+        if (isOn) {
             CustomGeneralLogic.CustomInfo.Sex = GeneralSex.Woman;
             LoadAvatarForSex(GeneralSex.Woman);
             SelectAvatar(1200);
@@ -142,7 +142,7 @@ public class KingMakeController : MonoBehaviour {
         CustomGeneralLogic.CustomInfo.Name = name.Trim();
     }
 
-    void RereshProperties() {
+    void RefreshProperties() {
         // The record returned by Shuffle replaces the shared one, and the stats are then
         // redisplayed from it.
         CustomGeneralLogic.CustomInfo = CustomGeneralLogic.CustomInfo.Shuffle();

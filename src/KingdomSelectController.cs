@@ -19,7 +19,7 @@ public class KingdomSelectController : MonoBehaviour {
     /// Buttons built by the last ShowForDiplomacy, kept so the next show or Hide can destroy them;
     /// null until the first show.
     /// </summary>
-    private GameObject[] _kingdomButtoms;
+    private GameObject[] _kingdomButtons;
     private Sprite[] _flags;
     private Transform _content;
 
@@ -38,12 +38,12 @@ public class KingdomSelectController : MonoBehaviour {
         GameUI.MoveIn(gameObject, ShowPosition, Vector2.down);
         // Clears the buttons from any previous showing so that reopening the panel doesn't stack
         // duplicates.
-        _destoryKingdomButtons();
-        var player = Game.GameData.GetGamePlay();
+        _destroyKingdomButtons();
+        var gamePlay = Game.GameData.GetGamePlay();
         _flags = AlleriaUnity.LoadAll<Sprite>("Scenario/KingdomFlags", false);
         var kingdoms = Game.GameData.GetAllActiveKingdoms();
-        var playerKingdom = player.PlayerKingdom;
-        _kingdomButtoms = new GameObject[kingdoms.Length];
+        var playerKingdom = gamePlay.PlayerKingdom;
+        _kingdomButtons = new GameObject[kingdoms.Length];
         for (var i = 0; i < kingdoms.Length; i++) {
             var kingdom = kingdoms[i];
             // Rows stack 32 units apart from y -10, so the third kingdom (i = 2) sits at y -74.
@@ -63,13 +63,13 @@ public class KingdomSelectController : MonoBehaviour {
             // clicked.
             btnKingdom.GetComponent<Button>().interactable = (kingdom != playerKingdom && diplomacy == null);
             btnKingdom.GetComponent<Button>().onClick.AddListener(_selectKingdom);
-            _kingdomButtoms[i] = btnKingdom;
+            _kingdomButtons[i] = btnKingdom;
         }
 
-        var v = _content.GetComponent<RectTransform>().sizeDelta;
+        var contentSize = _content.GetComponent<RectTransform>().sizeDelta;
         // The height leaves room for one extra 32-unit row, so five kingdoms give 192.
-        v.y = (kingdoms.Length + 1) * 32;
-        _content.GetComponent<RectTransform>().sizeDelta = v;
+        contentSize.y = (kingdoms.Length + 1) * 32;
+        _content.GetComponent<RectTransform>().sizeDelta = contentSize;
     }
 
     private void _selectKingdom() {
@@ -82,13 +82,13 @@ public class KingdomSelectController : MonoBehaviour {
     }
 
     public void Hide() {
-        _destoryKingdomButtons();
+        _destroyKingdomButtons();
         GameUI.MoveOut(gameObject, Vector2.up);
     }
 
-    private void _destoryKingdomButtons() {
-        if (_kingdomButtoms != null)
-            foreach (var btn in _kingdomButtoms)
+    private void _destroyKingdomButtons() {
+        if (_kingdomButtons != null)
+            foreach (var btn in _kingdomButtons)
                 DestroyObject(btn);
     }
 }

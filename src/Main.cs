@@ -49,7 +49,7 @@ public partial class Main : MonoBehaviour
 
     private DominationController _domination;
     private ResultController _result;
-    private GeneralSelectController _generalList;
+    private GeneralSelectController _generalSelect;
 
     private GameBaseController _baseCtrl;
     private Button _allTasks;
@@ -86,7 +86,7 @@ public partial class Main : MonoBehaviour
         _domination = transform.GetComponentInChildren<DominationController>();
         _result = transform.GetComponentInChildren<ResultController>();
         _baseCtrl = GetComponent<GameBaseController>();
-        _generalList = transform.Find("imgGeneralSelect").GetComponent<GeneralSelectController>();
+        _generalSelect = transform.Find("imgGeneralSelect").GetComponent<GeneralSelectController>();
         _allTasks = transform.Find("AllTasks").GetComponent<Button>();
 
         // The settings dialog is told whether no result message is currently showing.
@@ -364,9 +364,9 @@ public partial class Main : MonoBehaviour
                                                         // StartPlayerDefendBattle adds the city leader
                                                         // itself; with no other generals the battle starts
                                                         // at once with the leader alone.
-                                                        var sGenerals = city.GetGenerals().Where(g => !g.IsLeader)
+                                                        var generals = city.GetGenerals().Where(g => !g.IsLeader)
                                                                             .ToArray();
-                                                        if (sGenerals.Length == 0)
+                                                        if (generals.Length == 0)
                                                         {
                                                             StartPlayerDefendBattle(new General[0]);
                                                         }
@@ -378,10 +378,10 @@ public partial class Main : MonoBehaviour
                                                             // The selection list is sorted by Military, highest
                                                             // first, with no filter; StartPlayerDefendBattle
                                                             // receives the chosen generals.
-                                                            _generalList.OrderProperty = "Military";
-                                                            _generalList.OrderDesc = true;
-                                                            _generalList.Filter = GeneralFilter.All;
-                                                            _generalList.ShowForSelect(sGenerals,
+                                                            _generalSelect.OrderProperty = "Military";
+                                                            _generalSelect.OrderDesc = true;
+                                                            _generalSelect.Filter = GeneralFilter.All;
+                                                            _generalSelect.ShowForSelect(generals,
                                                                                        StartPlayerDefendBattle,
                                                                                        GeneralSelectMode.Multiple, 9, 0);
                                                         }

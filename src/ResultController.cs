@@ -41,7 +41,7 @@ public class ResultController : MonoBehaviour
 
     private DominationController _domination;
     private MessageController _message;
-    private CitiesController _cites;
+    private CitiesController _cities;
     /// <summary>
     /// Continuation run once by _endMessage; null for kingdom banners, whose callback goes to the
     /// message controller instead.
@@ -69,7 +69,7 @@ public class ResultController : MonoBehaviour
         _btnOK = transform.Find("btnOK");
         _btnCancel = transform.Find("btnCancel");
         _main = transform.GetComponentInParent<Main>();
-        _cites = transform.parent.GetComponentInChildren<CitiesController>();
+        _cities = transform.parent.GetComponentInChildren<CitiesController>();
         // OK always leads to _nextStep; the cancel listener is replaced for each command in
         // ShowCommandConfirm.
         _btnOK.GetComponent<Button>().onClick.AddListener(_nextStep);
@@ -198,9 +198,9 @@ public class ResultController : MonoBehaviour
         _needClick = false;
         _showingResult = ResultStatus.Showing;
         _nextAction = null;
-        var generalImage = kingdom.GetKing();
-        _imgMessage.Find("imgGeneralFace").GetComponent<Image>().sprite = GameUI.GetGeneralImage(generalImage);
-        _imgMessage.Find("txtGeneralName").GetComponent<Text>().text = generalImage.Name;
+        var king = kingdom.GetKing();
+        _imgMessage.Find("imgGeneralFace").GetComponent<Image>().sprite = GameUI.GetGeneralImage(king);
+        _imgMessage.Find("txtGeneralName").GetComponent<Text>().text = king.Name;
 
 
         _show();
@@ -377,7 +377,7 @@ public class ResultController : MonoBehaviour
                 continue;
             }
 
-            var ctrl = _cites.GetCityControllerByData(city);
+            var ctrl = _cities.GetCityControllerByData(city);
             ctrl.IsTarget = highlight;
         }
 

@@ -15,7 +15,7 @@ using UnityEngine.UI;
 public class ScenarioSelectController : MonoBehaviour
 {
     private const string SCENARIO_PREFIX = "scenario";
-    private Difficulty _currentDiffculty;
+    private Difficulty _currentDifficulty;
 
     public void Awake()
     {
@@ -42,21 +42,21 @@ public class ScenarioSelectController : MonoBehaviour
         var diffTransform = transform.Find("Difficulty");
         var playedDifficulty = GameInstance.PlayedDifficulty;
 
-        _currentDiffculty = Difficulty.General;
+        _currentDifficulty = Difficulty.General;
         // Each child toggle maps to the difficulty numbered i + 1, so the first child is value 1;
         // General starts selected.
         for (var i = 0; i < diffTransform.childCount; i++)
         {
             var toggle = diffTransform.GetChild(i).GetComponent<Toggle>();
-            var difficult = (Difficulty)(i + 1);
-            toggle.isOn = (difficult == _currentDiffculty);
+            var difficulty = (Difficulty)(i + 1);
+            toggle.isOn = (difficulty == _currentDifficulty);
             toggle.onValueChanged.AddListener((result) =>
             {
                 if (result)
                 {
                     // Only a toggle turning on updates the choice, and the loop-local copy gives
                     // each listener its own value.
-                    _currentDiffculty = difficult;
+                    _currentDifficulty = difficulty;
                 }
             });
         }
@@ -82,11 +82,11 @@ public class ScenarioSelectController : MonoBehaviour
     {
         // The clicked button is the event system's selected object, and its name suffix carries
         // the scenario id.
-        var saveFile = EventSystem.current.currentSelectedGameObject;
-        var id = Int16.Parse(saveFile.name.Substring(SCENARIO_PREFIX.Length));
+        var button = EventSystem.current.currentSelectedGameObject;
+        var id = Int16.Parse(button.name.Substring(SCENARIO_PREFIX.Length));
         var scenario = GameData.GetScenarioById(id);
         AlleriaUnity.PlaySound(gameObject, "Common/ButtonEnter");
-        GameData.StartGamePlay(scenario, _currentDiffculty);
+        GameData.StartGamePlay(scenario, _currentDifficulty);
         GameUI.FadeOut("Select");
     }
 

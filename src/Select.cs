@@ -29,14 +29,14 @@ public class Select : MonoBehaviour
     // UI datas.
     private GameObject[] _cityImages;
     private const string CITY_PREFIX = "SmallCity";
-    private Kingdom _selectedKingom;
+    private Kingdom _selectedKingdom;
     private Sprite _randomHead;
     public Kingdom SelectedKingdom
     {
-        get { return _selectedKingom; }
-        set { _selectedKingom = value; }
+        get { return _selectedKingdom; }
+        set { _selectedKingdom = value; }
     }
-    private GameObject[] _kingdomButtoms;
+    private GameObject[] _kingdomButtons;
 
     void Awake()
     {
@@ -68,7 +68,7 @@ public class Select : MonoBehaviour
         var kingdoms = new List<Kingdom>(GameData.GetAllKingdoms());
         // The array is sized before the null entry is appended, so the extra slot holds the
         // custom-ruler button; 3 kingdoms give 4 buttons.
-        _kingdomButtoms = new GameObject[kingdoms.Count + 1];
+        _kingdomButtons = new GameObject[kingdoms.Count + 1];
         kingdoms.Add(null);
         var content = transform.Find("Kingdoms/Viewport/Content");
         for (var i = 0; i < kingdoms.Count; i++)
@@ -76,18 +76,18 @@ public class Select : MonoBehaviour
             // Buttons stack 30 units apart from y = -10, so the fourth one (i = 3) sits at y =
             // -100.
             var btnObj = AlleriaUnity.Instantiate<GameObject>("Select/btnKingdomSelect", content, new Vector3(15, -10 - i * 30));
-            var btn = btnObj.transform.GetComponent<KingdomController>();
-            btn.Kingdom = kingdoms[i];
-            btn.OnSelected = _selectKingdom;
-            _kingdomButtoms[i] = btnObj;
+            var controller = btnObj.transform.GetComponent<KingdomController>();
+            controller.Kingdom = kingdoms[i];
+            controller.OnSelected = _selectKingdom;
+            _kingdomButtons[i] = btnObj;
         }
 
-        var viewportRectTransform = content.GetComponent<RectTransform>();
-        var sizeDelta = viewportRectTransform.sizeDelta;
+        var contentRectTransform = content.GetComponent<RectTransform>();
+        var sizeDelta = contentRectTransform.sizeDelta;
         // Count already includes the null entry, and one more row of space is added on top: 4
         // buttons give a content height of 150.
         sizeDelta.y = 30 * (kingdoms.Count + 1);
-        viewportRectTransform.sizeDelta = sizeDelta;
+        contentRectTransform.sizeDelta = sizeDelta;
         // Selecting the first kingdom fills the panel at once, which reads the city markers, so
         // _showAllCities must already have run.
         _selectKingdom(kingdoms[0]);
@@ -96,7 +96,7 @@ public class Select : MonoBehaviour
     private void _selectKingdom(Kingdom kingdom)
     {
         SelectedKingdom = kingdom;
-        foreach (var gObj in _kingdomButtoms)
+        foreach (var gObj in _kingdomButtons)
         {
             var controller = gObj.transform.GetComponent<KingdomController>();
             // Only the button whose kingdom matches by reference is highlighted; when the custom
@@ -135,9 +135,9 @@ public class Select : MonoBehaviour
             transform.Find("txtKingForce").GetComponent<Text>().text = king.Force.ToString();
             transform.Find("txtKingIntelligence").GetComponent<Text>().text = king.Intelligence.ToString();
             transform.Find("txtKingMorality").GetComponent<Text>().text = king.Morality.ToString();
-            transform.Find("txtCityNum").GetComponent<Text>().text = _selectedKingom.GetCities().Length.ToString();
-            transform.Find("txtGeneralNum").GetComponent<Text>().text = _selectedKingom.GetGenerals().Length.ToString();
-            transform.Find("imgDifficulty").GetComponent<Image>().sprite = Difficulty[_selectedKingom.Difficulty - 1];
+            transform.Find("txtCityNum").GetComponent<Text>().text = _selectedKingdom.GetCities().Length.ToString();
+            transform.Find("txtGeneralNum").GetComponent<Text>().text = _selectedKingdom.GetGenerals().Length.ToString();
+            transform.Find("imgDifficulty").GetComponent<Image>().sprite = Difficulty[_selectedKingdom.Difficulty - 1];
 
             foreach (var imgObj in _cityImages)
             {
@@ -145,7 +145,7 @@ public class Select : MonoBehaviour
                 // 12, then marks the city if the kingdom owns it.
                 var cityId = Int16.Parse(imgObj.name.Substring(CITY_PREFIX.Length));
                 var city = GameData.GetCityById(cityId);
-                imgObj.transform.Find("imgSelect").gameObject.SetActive(_selectedKingom.HasCity(city));
+                imgObj.transform.Find("imgSelect").gameObject.SetActive(_selectedKingdom.HasCity(city));
             }
             transform.Find("CustomKing").gameObject.SetActive(false);
             // Choosing a real kingdom hides the custom-ruler button and discards any customized

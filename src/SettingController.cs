@@ -38,7 +38,7 @@ public class SettingController : MonoBehaviour
     /// <summary>
     /// 音量设置。
     /// </summary>
-    private SliderBar _volSilder;
+    private SliderBar _volumeSlider;
 
     /// <summary>
     /// 叛逆度。
@@ -72,7 +72,7 @@ public class SettingController : MonoBehaviour
         _mapLine = transform.Find("Options/MapLine").GetComponent<Toggle>();
         _generalNeverDie = transform.Find("Options/GeneralNeverDie").GetComponent<Toggle>();
         _specialGeneral = transform.Find("Options/SpecialGeneral").GetComponent<Toggle>();
-        _volSilder = transform.Find("Options/Volumn/Silder").GetComponent<SliderBar>();
+        _volumeSlider = transform.Find("Options/Volumn/Silder").GetComponent<SliderBar>();
         _betrayLevels = transform.Find("Options/BetrayLevel").GetComponentsInChildren<Toggle>();
         // By default the Load button is shown and no scene is assumed, which hides BattleSave.
         NeedLoadGame = true;
@@ -92,7 +92,7 @@ public class SettingController : MonoBehaviour
         _specialGeneral.isOn = GameInstance.SpecialGeneral;
         // Volume is stored from 0 to 1 and the slider uses whole numbers, so 0.75 becomes 75; the
         // int cast drops any fraction.
-        _volSilder.CurrentValue = (int)(GameInstance.Volumn * 100);
+        _volumeSlider.CurrentValue = (int)(GameInstance.Volumn * 100);
         for (int i = 0; i < _betrayLevels.Length; i++)
         {
             // Only the toggle whose index equals the stored level is switched on.
@@ -122,7 +122,7 @@ public class SettingController : MonoBehaviour
         GameInstance.MapLine = _mapLine.isOn;
         GameInstance.GeneralNeverDie = _generalNeverDie.isOn;
         GameInstance.SpecialGeneral = _specialGeneral.isOn;
-        GameInstance.Volumn = _volSilder.CurrentValue / 100.0f;
+        GameInstance.Volumn = _volumeSlider.CurrentValue / 100.0f;
         // Applying the volume every frame lets slider changes be heard immediately.
         AlleriaUnity.SetGlobalAudioVolumn(GameInstance.Volumn);
         for (int i = 0; i < _betrayLevels.Length; i++)

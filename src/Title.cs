@@ -94,7 +94,7 @@ public class Title : MonoBehaviour
     /// <summary>
     /// Player-preferences key under which the last received reply JSON is stored.
     /// </summary>
-    private const string NOTIFICATIOIN_JSON = "notificatioin_json";
+    private const string NOTIFICATION_JSON = "notificatioin_json";
 
     public void Awake()
     {
@@ -129,7 +129,7 @@ public class Title : MonoBehaviour
         // The resume-battle button appears only when a battle save exists, and the notification
         // button is enabled only once a reply has been stored.
         transform.Find("palBack/BattleLoad").gameObject.SetActive(GameData.HasBattleSave());
-        _notification.interactable = PlayerPrefs.HasKey(NOTIFICATIOIN_JSON);
+        _notification.interactable = PlayerPrefs.HasKey(NOTIFICATION_JSON);
     }
 
     // Update is called once per frame
@@ -243,10 +243,10 @@ public class Title : MonoBehaviour
             Debug.Log(entryResult.Url);
             // The reply is compared as raw text, so any change counts as new: a reply that differs
             // only in Version is shown again. In the editor it is shown every time.
-            if (!PlayerPrefs.HasKey(NOTIFICATIOIN_JSON) || PlayerPrefs.GetString(NOTIFICATIOIN_JSON) != result || Application.isEditor)
+            if (!PlayerPrefs.HasKey(NOTIFICATION_JSON) || PlayerPrefs.GetString(NOTIFICATION_JSON) != result || Application.isEditor)
             {
                 GameUI.ShowNotification(entryResult.NotificationTitle, entryResult.NotificationContent);
-                PlayerPrefs.SetString(NOTIFICATIOIN_JSON, result);
+                PlayerPrefs.SetString(NOTIFICATION_JSON, result);
                 _notification.interactable = true;
             }
         }
@@ -254,13 +254,13 @@ public class Title : MonoBehaviour
 
     private void _showNotification()
     {
-        if (!PlayerPrefs.HasKey(NOTIFICATIOIN_JSON))
+        if (!PlayerPrefs.HasKey(NOTIFICATION_JSON))
         {
             return;
         }
 
         // Re-shows the stored reply; nothing happens until a reply has been received.
-        var entryResult = JsonUtility.FromJson<UnityEntryResult>(PlayerPrefs.GetString(NOTIFICATIOIN_JSON));
+        var entryResult = JsonUtility.FromJson<UnityEntryResult>(PlayerPrefs.GetString(NOTIFICATION_JSON));
         if (entryResult != null)
         {
             GameUI.ShowNotification(entryResult.NotificationTitle, entryResult.NotificationContent);
