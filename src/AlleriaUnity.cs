@@ -295,7 +295,7 @@ public static partial class AlleriaUnity
 	/// </summary>
 	/// <param name="gameObject">GameObject</param>
 	/// <param name="active">State</param>
-	public static void SetActiveWithChiidren(this GameObject gameObject, bool active)
+	public static void SetActiveWithChildren(this GameObject gameObject, bool active)
 	{
 		// Only direct children are set; deeper descendants keep their own active flags.
 		for (int i = 0; i < gameObject.transform.childCount; i++)
@@ -430,7 +430,7 @@ public static partial class AlleriaUnity
 	/// 设置声音大小
 	/// </summary>
 	/// <param name="vol">Vol</param>
-	public static void SetGlobalAudioVolumn(float vol = 1f)
+	public static void SetGlobalAudioVolume(float vol = 1f)
 	{
 		AudioListener.volume = vol;
 	}

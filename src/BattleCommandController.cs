@@ -292,7 +292,7 @@ public class BattleCommandController : MonoBehaviour
         // Only adjacent enemies that report CanAttack count. With exactly one, the confirm opens
         // with it as the target. With two or more, each is Marked and only Back is shown. With
         // none, a warning appears.
-        var battleArmies = BattleFieldLogic.GetAroundEnemyAmies(currentArmy).Where((BattleArmy a) => a.CanAttack).ToArray();
+        var battleArmies = BattleFieldLogic.GetAroundEnemyArmies(currentArmy).Where((BattleArmy a) => a.CanAttack).ToArray();
         if (battleArmies.Length == 1)
         {
             ShowConfirm(currentArmy, battleArmies[0]);

@@ -364,7 +364,7 @@ static class BattleInstance
         }
         // The LINQ query is lazy, so Except, Count() and the foreach each run it again, calling
         // CheckStrategyUsable each time.
-        var enableEnemies = BattleFieldLogic.GetDistanceEnemyAmies(currentArmy, CoreMethod.Battle_GetStrategyCastRange(currentArmy)).Where(e => BattleStrategyLogic.CheckStrategyUsable(currentArmy, e, strategy));
+        var enableEnemies = BattleFieldLogic.GetDistanceEnemyArmies(currentArmy, CoreMethod.Battle_GetStrategyCastRange(currentArmy)).Where(e => BattleStrategyLogic.CheckStrategyUsable(currentArmy, e, strategy));
         var enablePoints = enableEnemies.Select(e => e.Location);
 
         var points = BattleFieldLogic.GetRangePoints(currentArmy.Location, CoreMethod.Battle_GetStrategyCastRange(currentArmy));
@@ -798,7 +798,7 @@ static class BattleInstance
 
             foreach (var d in _strategyDamages)
             {
-                var position = BattleFieldLogic.GetBattleFieldPosition(d.Reciever.Location);
+                var position = BattleFieldLogic.GetBattleFieldPosition(d.Receiver.Location);
                 var effect = GameUI.GetBattleStrategyEffect(strategy, BattleField, position);
                 if (d.IsMainTarget) effect.GetComponent<EffectController>().CallBack = _finalizeStrategyEffect;
             }
@@ -822,7 +822,7 @@ static class BattleInstance
         if (_strategySuccess)
         {
             var mainTarget = _strategyDamages.Where(s => s.IsMainTarget).First();
-            var receiver = mainTarget.Reciever;
+            var receiver = mainTarget.Receiver;
             string message = GameUI.Warning(receiver.General.Data.Name);
             // The count includes the main target: three entries read as the main target's name
             // plus "3" generals.
@@ -834,7 +834,7 @@ static class BattleInstance
             var armyReduce = _strategyDamages.Sum(d => d.ArmyReduce);
             // Soldiers lost and remaining are summed over all receivers, but the stamina and food
             // remainders come from the main target alone.
-            var armyRemain = _strategyDamages.Sum(d => d.Reciever.General.Army);
+            var armyRemain = _strategyDamages.Sum(d => d.Receiver.General.Army);
             if (armyReduce > 0) message += string.Format("士兵阵亡{0}名,还剩{1}名.", GameUI.Danger(armyReduce), GameUI.Warning(armyRemain));
             var staminaReduce = _strategyDamages.Sum(d => d.StaminaReduce);
             if (staminaReduce > 0) message += string.Format("体力减少{0},还剩{1}.", GameUI.Danger(staminaReduce), GameUI.Warning(receiver.General.CurrentStamina));
@@ -862,7 +862,7 @@ static class BattleInstance
             }
             // A Forge skill buff on the main target replaces the whole summary with the retreat
             // notice.
-            if (mainTarget.Reciever.General.HasBuff(BuffSource.Skill, (int)SkillType.Forge))
+            if (mainTarget.Receiver.General.HasBuff(BuffSource.Skill, (int)SkillType.Forge))
             {
                 message = "敌军受到伪报影响,全军撤退!";
             }

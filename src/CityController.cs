@@ -103,7 +103,7 @@ public class CityController : MonoBehaviour {
 			// An officer counts as free when it is in this city and is either dismissed or started
 			// with method Any.
 			bool hasFreeGenerals = Game.GameData.GetActiveGenerals().Any(g =>
-					g.CityId == City.Id && (g.Status == GeneralStatus.Dismissed || (g.Status == GeneralStatus.Started && g.StartMothod == GeneralStartMethod.Any)));
+					g.CityId == City.Id && (g.Status == GeneralStatus.Dismissed || (g.Status == GeneralStatus.Started && g.StartMethod == GeneralStartMethod.Any)));
 			_general.gameObject.SetActive(hasFreeGenerals);
 			_titleText.color = kingdom.IsTarget() ? Color.red : Color.white;
 			_imgCity.transform.localScale = Vector3.one * GetCitySizeByPopulation();

@@ -67,7 +67,7 @@ public class FightController : MonoBehaviour
     {
         transform.Find("Format").gameObject.SetActive(false);
         FightLogic.StartFight(_fight, format, AIMethod.Fight_AI_SelectFormat(_fight));
-        AIMethod.FIght_AIPrepare();
+        AIMethod.Fight_AIPrepare();
         _toggleCommands(true);
         _showStatus();
         _running = true;
@@ -75,7 +75,7 @@ public class FightController : MonoBehaviour
 
     private void _nextTurn()
     {
-        AIMethod.FIght_AICommand();
+        AIMethod.Fight_AICommand();
         FightLogic.NextTurn(_fight);
         _showStatus();
         if (_fight.Status == FightStatus.Duel)

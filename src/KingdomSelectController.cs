@@ -57,7 +57,7 @@ public class KingdomSelectController : MonoBehaviour {
 
             // First diplomacy entry the player's kingdom holds toward this kingdom, or null when
             // there is none.
-            var diplomacy = playerKingdom.Diplomacies.Where(d => d.TagertKingdomId == kingdom.Id).FirstOrDefault();
+            var diplomacy = playerKingdom.Diplomacies.Where(d => d.TargetKingdomId == kingdom.Id).FirstOrDefault();
             btnKingdom.transform.Find("txtAlliance").GetComponent<Text>().text = "同盟 " + (diplomacy == null ? "--" : diplomacy.LeftMonths + "个月");
             // Only kingdoms other than the player's own with no existing diplomacy entry can be
             // clicked.

@@ -69,7 +69,7 @@ public partial class Main : MonoBehaviour
             GameData.StartDemoGamePlay(3, 1);
         }
 
-        GameInstance.RecyleResource();
+        GameInstance.RecycleResource();
         // _gamePlay holds the turn state that the rest of this class reads and advances: year,
         // month, queue, indices, command count and status.
         _gamePlay = GameData.GetGamePlay();

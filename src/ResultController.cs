@@ -114,7 +114,7 @@ public class ResultController : MonoBehaviour
     {
         _main.ToggleHelp(true);
         HighlightCity(false);
-        AlleriaUnity.SetActiveWithChiidren(gameObject, false);
+        AlleriaUnity.SetActiveWithChildren(gameObject, false);
     }
 
     /// <summary>

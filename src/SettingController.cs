@@ -92,7 +92,7 @@ public class SettingController : MonoBehaviour
         _specialGeneral.isOn = GameInstance.SpecialGeneral;
         // Volume is stored from 0 to 1 and the slider uses whole numbers, so 0.75 becomes 75; the
         // int cast drops any fraction.
-        _volumeSlider.CurrentValue = (int)(GameInstance.Volumn * 100);
+        _volumeSlider.CurrentValue = (int)(GameInstance.Volume * 100);
         for (int i = 0; i < _betrayLevels.Length; i++)
         {
             // Only the toggle whose index equals the stored level is switched on.
@@ -122,9 +122,9 @@ public class SettingController : MonoBehaviour
         GameInstance.MapLine = _mapLine.isOn;
         GameInstance.GeneralNeverDie = _generalNeverDie.isOn;
         GameInstance.SpecialGeneral = _specialGeneral.isOn;
-        GameInstance.Volumn = _volumeSlider.CurrentValue / 100.0f;
+        GameInstance.Volume = _volumeSlider.CurrentValue / 100.0f;
         // Applying the volume every frame lets slider changes be heard immediately.
-        AlleriaUnity.SetGlobalAudioVolumn(GameInstance.Volumn);
+        AlleriaUnity.SetGlobalAudioVolume(GameInstance.Volume);
         for (int i = 0; i < _betrayLevels.Length; i++)
         {
             // If several toggles are on, the highest index wins, because later matches overwrite

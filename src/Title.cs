@@ -107,7 +107,7 @@ public class Title : MonoBehaviour
 
         GameInstance.LoadSetting();
         EnterGame();
-        GameInstance.RecyleResource();
+        GameInstance.RecycleResource();
 
         _notification = transform.Find("palBack/Notification").GetComponent<Button>();
         _notification.onClick.AddListener(_showNotification);

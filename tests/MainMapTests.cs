@@ -162,7 +162,7 @@ namespace Tests
             Kingdom wei = GameData.GetKingdomById(1), wu = GameData.GetKingdomById(3);
             KingdomLogic.MakeAlliances(new[] { wei, wu });
             Assert.Equal(0, play.TargetKingdomId);
-            SpecialEventLogic.HandleSpecialEvens(play, new List<GameEvent>());
+            SpecialEventLogic.HandleSpecialEvents(play, new List<GameEvent>());
             Assert.True(KingdomLogic.IsAlliance(wei, wu, 1));
         }
 

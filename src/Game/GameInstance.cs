@@ -45,7 +45,7 @@ namespace Game
         public static bool Music = true;
         public static bool MapLine;
         public static bool GeneralNeverDie;
-        public static float Volumn = 0.6f;
+        public static float Volume = 0.6f;
         public static int BetrayLevel = 1;
         public static bool SpecialGeneral = true;
         public static void LoadSetting()
@@ -68,14 +68,14 @@ namespace Game
             }
             if (UnityEngine.PlayerPrefs.HasKey("Volumn"))
             {
-                Volumn = UnityEngine.PlayerPrefs.GetFloat("Volumn");
+                Volume = UnityEngine.PlayerPrefs.GetFloat("Volumn");
             }
             if (UnityEngine.PlayerPrefs.HasKey("BetrayLevel"))
             {
                 BetrayLevel = UnityEngine.PlayerPrefs.GetInt("BetrayLevel");
             }
             // The volume is applied even when no key was stored, using the 0.6 default.
-            AlleriaUnity.SetGlobalAudioVolumn(Volumn);
+            AlleriaUnity.SetGlobalAudioVolume(Volume);
         }
         public static void SaveSetting()
         {
@@ -85,10 +85,10 @@ namespace Game
             UnityEngine.PlayerPrefs.SetString("MapLine", MapLine.ToString());
             UnityEngine.PlayerPrefs.SetString("GeneralNeverDie", GeneralNeverDie.ToString());
             UnityEngine.PlayerPrefs.SetString("SpecialGeneral", SpecialGeneral.ToString());
-            UnityEngine.PlayerPrefs.SetFloat("Volumn", Volumn);
+            UnityEngine.PlayerPrefs.SetFloat("Volumn", Volume);
             UnityEngine.PlayerPrefs.SetInt("BetrayLevel", BetrayLevel);
         }
-        public static void RecyleResource()
+        public static void RecycleResource()
         {
             AlleriaUnity.ClearCache();
         }

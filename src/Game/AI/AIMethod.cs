@@ -5,8 +5,8 @@
  * reshuffle, then at most one attack, settled at once unless a player city is hit. In battle,
  * Battle_PrepareAICommand sets each army's command and target, then repeated
  * Battle_PerformAICommand calls drain a static queue that _Battle_StartAITurn rebuilds while
- * action points keep being spent. Skirmishes reset static flags in FIght_AIPrepare before each
- * FIght_AICommand run; duels weight their moves in Duel_Command.
+ * action points keep being spent. Skirmishes reset static flags in Fight_AIPrepare before each
+ * Fight_AICommand run; duels weight their moves in Duel_Command.
  */
 using System;
 using System.Collections.Generic;
@@ -37,16 +37,16 @@ namespace Game.AI
         private static int _Last_AI_ActionPoint;
         /// <summary>
         /// Set once the skirmish army turns weak while not about to win; it stays set until
-        /// FIght_AIPrepare and, with the dying flag, lets the leader be ordered to flee.
+        /// Fight_AIPrepare and, with the dying flag, lets the leader be ordered to flee.
         /// </summary>
         private static bool _AI_Fight_InDanger;
         /// <summary>
         /// Set the first turn the AI leader is dying; from then on it enables fleeing and the
-        /// capture roll in FIght_AICommand for the rest of the skirmish.
+        /// capture roll in Fight_AICommand for the rest of the skirmish.
         /// </summary>
         private static bool _AI_Fight_Leader_Dying;
         /// <summary>
-        /// Turn on which the leader was first seen dying; the capture timer in FIght_AICommand
+        /// Turn on which the leader was first seen dying; the capture timer in Fight_AICommand
         /// counts turns from this value.
         /// </summary>
         private static int _AI_Fight_EnterDyingTurn;
@@ -501,7 +501,7 @@ namespace Game.AI
                     // that leader starts out covered by the whole corps. Example: an enemy of 80
                     // with Priority 10 already covered by two armies of 50 (100 ≥ 90) is passed
                     // over.
-                    var enemiesInDistance = BattleFieldLogic.GetDistanceEnemyAmies(army, 32);
+                    var enemiesInDistance = BattleFieldLogic.GetDistanceEnemyArmies(army, 32);
                     foreach (var enemy in enemiesInDistance.OrderByDescending(e =>
                         (e.IsLeader ? 9999 : 0) + e.Priority + e.General.Data.ForceScore))
                     {
@@ -514,10 +514,10 @@ namespace Game.AI
                     }
                 }
 
-                // GetDistanceEnemyAmies around the AI leader: any enemy within 12 of it turns
+                // GetDistanceEnemyArmies around the AI leader: any enemy within 12 of it turns
                 // non-leaders around (Back) toward the uncovered enemy nearest that leader, with
                 // the same coverage test; this runs after the forward targeting and overrides it.
-                var enemiesNearLeader = BattleFieldLogic.GetDistanceEnemyAmies(aiCorps.Leader, 12);
+                var enemiesNearLeader = BattleFieldLogic.GetDistanceEnemyArmies(aiCorps.Leader, 12);
                 if (enemiesNearLeader.Length > 0)
                 {
                     foreach (var army in aiArmies)
@@ -567,7 +567,7 @@ namespace Game.AI
 
                     // The same coverage rule as in defence, but with a radius of 16, a larger
                     // leader bonus, and Priority left out of the threshold.
-                    var enemiesInDistance = BattleFieldLogic.GetDistanceEnemyAmies(army, 16);
+                    var enemiesInDistance = BattleFieldLogic.GetDistanceEnemyArmies(army, 16);
                     foreach (var enemy in enemiesInDistance.OrderByDescending(e =>
                         (e.IsLeader ? 99999 : 0) + e.Priority + e.General.Data.ForceScore))
                     {
@@ -583,7 +583,7 @@ namespace Game.AI
                 // Any enemy within 10 of the attacking leader pulls every non-leader back onto the
                 // enemy closest to that leader, with no coverage test, so they all converge on one
                 // unit.
-                var enemiesNearLeader = BattleFieldLogic.GetDistanceEnemyAmies(aiCorps.Leader, 10);
+                var enemiesNearLeader = BattleFieldLogic.GetDistanceEnemyArmies(aiCorps.Leader, 10);
                 if (enemiesNearLeader.Length > 0)
                 {
                     foreach (var army in aiArmies)
@@ -666,7 +666,7 @@ namespace Game.AI
             var bestRate = 0;
             var armyStrategies = CoreMethod.Battle_GetStrategiesByGeneral(army.General)
                 .Where(s => s != BattleStrategy.Ambush).OrderByDescending(s => s);
-            var targetableArmies = BattleFieldLogic.GetDistanceEnemyAmies(army,
+            var targetableArmies = BattleFieldLogic.GetDistanceEnemyArmies(army,
                     CoreMethod.Battle_GetStrategyCastRange(army))
                 .OrderBy(a => a.General.Data.ForceScore);
             foreach (var strategy in armyStrategies)
@@ -803,7 +803,7 @@ namespace Game.AI
                     }
                     else
                     {
-                        var nearbyEnemies = BattleFieldLogic.GetDistanceEnemyAmies(army, 6);
+                        var nearbyEnemies = BattleFieldLogic.GetDistanceEnemyArmies(army, 6);
                         if (nearbyEnemies.Sum(e => e.General.Data.ForceScore) > army.General.Data.ForceScore)
                         {
                             army.AICommand = BattleAICommand.Flee;
@@ -905,7 +905,7 @@ namespace Game.AI
                          battleArmy.AICommand == BattleAICommand.Strategy)
                 {
                     //继续执行之前的策略，之后再考虑艹别人
-                    var aroundEnemies = BattleFieldLogic.GetAroundEnemyAmies(battleArmy);
+                    var aroundEnemies = BattleFieldLogic.GetAroundEnemyArmies(battleArmy);
                     // Holding or casting armies still answer an adjacent enemy that can attack:
                     // when it carries TurnKill with at least 30% against this army while this army
                     // is 20 or more Force stronger, or when the gap is under 20, this army is not
@@ -955,7 +955,7 @@ namespace Game.AI
                 if (battleArmy.AICommand == BattleAICommand.Forward || battleArmy.AICommand == BattleAICommand.Wait ||
                     battleArmy.AICommand == BattleAICommand.Back)
                 {
-                    var aroundEnemies = BattleFieldLogic.GetAroundEnemyAmies(battleArmy);
+                    var aroundEnemies = BattleFieldLogic.GetAroundEnemyArmies(battleArmy);
                     // An adjacent unit on castle terrain outranks every other adjacent enemy;
                     // ThinkCastleFight decides, and a false result drops the army from the queue
                     // until the next rebuild.
@@ -1418,7 +1418,7 @@ namespace Game.AI
                 var general = city.GetGenerals().OrderByDescending(g => g.Morality).FirstOrDefault();
                 var applyGold = CoreMethod.City_DevelopmentFee(general);
                 if ((city.AntiDisaster < 50 && city.Gold >= applyGold + 100) ||
-                    (city.AntiDisaster < 90 && CoreMethod.AI_Kingdom_Posible(city.GetKingdom(), 0.25f) &&
+                    (city.AntiDisaster < 90 && CoreMethod.AI_Kingdom_Possible(city.GetKingdom(), 0.25f) &&
                      city.Gold >= applyGold + 200))
                 {
                     var addedPoints = CityLogic.DevelopAntiDisaster(city, general, applyGold);
@@ -1449,7 +1449,7 @@ namespace Game.AI
                         resource.Gold = 10;
                     }
 
-                    if (!resource.IsNothing() && CoreMethod.AI_Kingdom_Posible(kingdom,
+                    if (!resource.IsNothing() && CoreMethod.AI_Kingdom_Possible(kingdom,
                         GameDifficulty.RateSmallToBig))
                     {
                         var addPoints = CityLogic.RewardGeneral(city, general, resource);
@@ -1645,7 +1645,7 @@ namespace Game.AI
         /// </summary>
         internal static void City_StudyGenerals(Kingdom kingdom)
         {
-            if (CoreMethod.AI_Kingdom_Posible(kingdom, 0.15f * GameDifficulty.RateSmallToBig))
+            if (CoreMethod.AI_Kingdom_Possible(kingdom, 0.15f * GameDifficulty.RateSmallToBig))
             {
                 var general = kingdom.GetGenerals().Where(g => g.Intelligence < GameParams.GENERAL_CANSTUDY_INTELLIGENCE)
                     .OrderByDescending(g => g.Force).FirstOrDefault();
@@ -1667,7 +1667,7 @@ namespace Game.AI
             var generals = kingdom.GetGenerals().OrderByDescending(g => g.Score);
             foreach (var general in generals)
             {
-                if (!CoreMethod.AI_Kingdom_Posible(kingdom, 0.15f * GameDifficulty.RateSmallToBig)
+                if (!CoreMethod.AI_Kingdom_Possible(kingdom, 0.15f * GameDifficulty.RateSmallToBig)
                     || general.GetCity().Gold < 2000)
                 {
                     continue;
@@ -1806,10 +1806,10 @@ namespace Game.AI
         }
 
         /// <summary>
-        /// Resets the skirmish flags; it has to run before the first FIght_AICommand of each
+        /// Resets the skirmish flags; it has to run before the first Fight_AICommand of each
         /// skirmish, since the flags are only ever set, not cleared, during a fight.
         /// </summary>
-        internal static void FIght_AIPrepare()
+        internal static void Fight_AIPrepare()
         {
             _AI_Fight_InDanger = false;
             _AI_Fight_Leader_Dying = false;
@@ -1824,7 +1824,7 @@ namespace Game.AI
         /// Flee if the leader flees, otherwise the first soldier's command, or the leader's when no
         /// soldier is listed.
         /// </summary>
-        internal static FightCommand FIght_AICommand()
+        internal static FightCommand Fight_AICommand()
         {
             var fight = FightLogic.Current;
             var playerArmy = fight.PlayerArmy;
@@ -1862,7 +1862,7 @@ namespace Game.AI
 
             Fight_AI_ThinkStrategy();
 
-            SkillLogic.AI_ApplyeFightStart(fight, ref isRetreatAvoid);
+            SkillLogic.AI_ApplyFightStart(fight, ref isRetreatAvoid);
 
             foreach (var aiUnit in aiArmy.Units)
             {
@@ -2385,7 +2385,7 @@ namespace Game.AI
                 ).OrderBy(g => g.Loyal).FirstOrDefault();
 
             // 叛变
-            if (CoreMethod.AI_Kingdom_Posible(kingdom, 0.5f * GameDifficulty.RateSmallToBig) && betray != null)
+            if (CoreMethod.AI_Kingdom_Possible(kingdom, 0.5f * GameDifficulty.RateSmallToBig) && betray != null)
             {
                 var targetKingdom = betray.GetKingdom();
                 if (GeneralLogic.InstigateDefection(spyMaker, betray))
@@ -2411,7 +2411,7 @@ namespace Game.AI
                         g.Status == GeneralStatus.Employed && g.GetCity().KingdomId != kingdom.Id &&
                         g.Loyal < dangerLoyal
                     ).OrderBy(g => g.Loyal).FirstOrDefault();
-                if (CoreMethod.AI_Kingdom_Posible(kingdom, 0.5f * GameDifficulty.RateSmallToBig) && sow != null &&
+                if (CoreMethod.AI_Kingdom_Possible(kingdom, 0.5f * GameDifficulty.RateSmallToBig) && sow != null &&
                     GeneralLogic.SowDiscord(spyMaker, sow) > 0)
                 {
                     // Discord is reported only when the target belongs to the player; otherwise it
@@ -2522,7 +2522,7 @@ namespace Game.AI
                     // possible = 0.4 + 0.1 × RateSmallToBig + 0.01 × PassYear: rate 2 in year 10
                     // gives 0.7.
                     var possible = 0.4f + GameDifficulty.RateSmallToBig * 0.1f + GameData.GetGamePlay().PassYear * 0.01f;
-                    if (CoreMethod.AI_Kingdom_Posible(kingdom, possible))
+                    if (CoreMethod.AI_Kingdom_Possible(kingdom, possible))
                     {
                         var commander = forceGenerals.OrderByDescending(g => g.MilitaryScore).First();
                         var attacker = new BattleCorpsData(BattleSide.Attack, 0, 0, commander.Id, forceGenerals.Select(g => g.Id).ToArray());
@@ -2668,7 +2668,7 @@ namespace Game.AI
                     var possible = KingdomLogic.IsAI(targetCity.GetKingdom())
                         ? 0.3f + GameDifficulty.RateSmallToBig * 0.1f + play.PassYear * 0.01f
                         : 0.2f + GameDifficulty.RateSmallToBig * 0.1f + play.PassYear * 0.01f;
-                    if (CoreMethod.AI_Kingdom_Posible(kingdom, possible))
+                    if (CoreMethod.AI_Kingdom_Possible(kingdom, possible))
                     {
                         var generals =
                             forceGenerals.OrderByDescending(g => g.ForceScore)

@@ -311,7 +311,7 @@ namespace Game.Core
         /// The chance passed to GameMath.Percentage grows with the kingdom's ambition and with
         /// rate.
         /// </summary>
-        internal static bool AI_Kingdom_Posible(Kingdom source, float rate = 1)
+        internal static bool AI_Kingdom_Possible(Kingdom source, float rate = 1)
         {
             return GameMath.Percentage(source.Ambitious * rate / 150f);
         }
@@ -653,14 +653,14 @@ namespace Game.Core
         /// The base fee is 10, 14 or 18 depending on intelligence, plus twice a Rand(0, 4) roll, so
         /// every fee is even.
         /// </summary>
-        internal static int City_DevelopmentFee(General operater)
+        internal static int City_DevelopmentFee(General actor)
         {
             int value = 0;
-            if (operater.Intelligence >= 81)
+            if (actor.Intelligence >= 81)
             {
                 value = 18 + GameMath.Rand(0, 4) * 2;
             }
-            else if (operater.Intelligence >= 51)
+            else if (actor.Intelligence >= 51)
             {
                 value = 14 + GameMath.Rand(0, 4) * 2;
             }
@@ -671,37 +671,37 @@ namespace Game.Core
             return value;
         }
 
-        internal static int City_Farm(General operater, int fee)
+        internal static int City_Farm(General actor, int fee)
         {
             // Integer steps run left to right. Example: fee 20 and morality 75 give 15, and a roll
             // of 13 gives 195 / 10 = 19 before skills apply.
-            int value = fee * operater.Morality / 100 * GameMath.Rand(10, 17) / 10;
-            value = SkillLogic.ApplyDevelopment(DevelopmentType.Farm, operater, value);
+            int value = fee * actor.Morality / 100 * GameMath.Rand(10, 17) / 10;
+            value = SkillLogic.ApplyDevelopment(DevelopmentType.Farm, actor, value);
             return value;
         }
 
-        internal static int City_Commercial(General operater, int fee)
+        internal static int City_Commercial(General actor, int fee)
         {
-            int value = fee * operater.Morality / 100 * GameMath.Rand(10, 17) / 10;
-            value = SkillLogic.ApplyDevelopment(DevelopmentType.Commerial, operater, value);
+            int value = fee * actor.Morality / 100 * GameMath.Rand(10, 17) / 10;
+            value = SkillLogic.ApplyDevelopment(DevelopmentType.Commerial, actor, value);
             return value;
         }
 
-        internal static int City_AntiDisaster(General operater, int fee)
+        internal static int City_AntiDisaster(General actor, int fee)
         {
             // Same as the farm formula but with a lower roll range of 6-10, so disaster protection
             // grows more slowly per fee.
-            int value = fee * operater.Morality / 100 * GameMath.Rand(6, 10) / 10;
-            value = SkillLogic.ApplyDevelopment(DevelopmentType.AntiDisaster, operater, value);
+            int value = fee * actor.Morality / 100 * GameMath.Rand(6, 10) / 10;
+            value = SkillLogic.ApplyDevelopment(DevelopmentType.AntiDisaster, actor, value);
             return value;
         }
 
-        internal static int City_AddPopulation(General operater, int fee)
+        internal static int City_AddPopulation(General actor, int fee)
         {
             // Halves the farm-style gain and multiplies it by 100, so population always grows in
             // hundreds. The farm example gives 19 / 2 × 100 = 900.
-            int value = fee * operater.Morality / 100 * GameMath.Rand(10, 17) / 10 / 2 * 100;
-            value = SkillLogic.ApplyDevelopment(DevelopmentType.Population, operater, value);
+            int value = fee * actor.Morality / 100 * GameMath.Rand(10, 17) / 10 / 2 * 100;
+            value = SkillLogic.ApplyDevelopment(DevelopmentType.Population, actor, value);
             return value;
         }
         #endregion
@@ -713,14 +713,14 @@ namespace Game.Core
         /// try to find a general, indexes 0-3 give gold, food or treasure, and any other index
         /// returns Resource.Empty.
         /// </summary>
-        internal static Resource City_Search(City city, General operater)
+        internal static Resource City_Search(City city, General actor)
         {
             // Stays 7 (empty) when no row matches, for example when a stat is negative.
             int resultIndex = 7;
             foreach (var searchData in _searchMatrix)
             {
-                if (operater.Morality >= searchData.MinMorality && operater.Morality <= searchData.MaxMorality
-                    && operater.Intelligence >= searchData.MinIntelligence && operater.Intelligence <= searchData.MaxIntelligence)
+                if (actor.Morality >= searchData.MinMorality && actor.Morality <= searchData.MaxMorality
+                    && actor.Intelligence >= searchData.MinIntelligence && actor.Intelligence <= searchData.MaxIntelligence)
                 {
                     float roll = GameMath.Rand();
                     for (int i = 0; i < searchData.Rates.Length; i++)
@@ -737,7 +737,7 @@ namespace Game.Core
             // Index 4 gives a free general and index 5 a general who asks for a recruitment fee.
             if (resultIndex == 4 || resultIndex == 5)
             {
-                GeneralResource generalResult = City_SearchGeneral(city, operater);
+                GeneralResource generalResult = City_SearchGeneral(city, actor);
                 if (generalResult == null)
                 {
                     // When no general can be found, the search falls back to the gold (0) or food
@@ -769,7 +769,7 @@ namespace Game.Core
                     // The chance out of 100 is 100 - morality/2, so lower morality finds treasure
                     // more often. AI kingdoms get exactly one treasure, players get 1-3, and a
                     // failed roll gives 40-80 gold.
-                    if (GameMath.Rate(100 - operater.Morality / 2, 100))
+                    if (GameMath.Rate(100 - actor.Morality / 2, 100))
                         result = new CityResource() { Treasure = isAI ? 1 : GameMath.Rand(1, 3) };
                     else
                         result = new CityResource() { Gold = GameMath.Rand(40, 80) };
@@ -782,7 +782,7 @@ namespace Game.Core
         /// Finds a general the operator can meet in this city. If there is none, it looks in the
         /// connected cities, and it returns null when neither place has a candidate.
         /// </summary>
-        static GeneralResource City_SearchGeneral(City city, General operater)
+        static GeneralResource City_SearchGeneral(City city, General actor)
         {
             var kingdom = city.GetKingdom();
             bool isAI = kingdom.IsAI();
@@ -795,11 +795,11 @@ namespace Game.Core
             var candidates = generals.Where(g => g.CityId == city.Id
                         && (g.Status == GeneralStatus.Dismissed
                             || g.Status == GeneralStatus.Started
-                            && (g.StartMothod == default(GeneralStartMethod)
-                                || g.StartMothod == GeneralStartMethod.Persuade && g.StartRelatedId == operater.Id
-                                || g.StartMothod == GeneralStartMethod.Join && g.StartRelatedId == kingdom.Id
-                                || isAI && g.StartMothod == GeneralStartMethod.Persuade && g.StartRelatedId == king.Id
-                                || !isAI && g.StartMothod == GeneralStartMethod.Special && operater.IsKing)
+                            && (g.StartMethod == default(GeneralStartMethod)
+                                || g.StartMethod == GeneralStartMethod.Persuade && g.StartRelatedId == actor.Id
+                                || g.StartMethod == GeneralStartMethod.Join && g.StartRelatedId == kingdom.Id
+                                || isAI && g.StartMethod == GeneralStartMethod.Persuade && g.StartRelatedId == king.Id
+                                || !isAI && g.StartMethod == GeneralStartMethod.Special && actor.IsKing)
                         )
                  );
             // The query is lazy, so Count and ToArray each re-run the filter over the active
@@ -812,10 +812,10 @@ namespace Game.Core
                 candidates = generals.Where(g => connectedCityIds.Contains(g.CityId)
                         && (g.Status == GeneralStatus.Dismissed
                             || g.Status == GeneralStatus.Started
-                            && (g.StartMothod == GeneralStartMethod.Persuade && g.StartRelatedId == operater.Id
-                                || g.StartMothod == GeneralStartMethod.Join && g.StartRelatedId == kingdom.Id
-                                || isAI && g.StartMothod == GeneralStartMethod.Persuade && g.StartRelatedId == king.Id
-                                || !isAI && g.StartMothod == GeneralStartMethod.Special && operater.IsKing)
+                            && (g.StartMethod == GeneralStartMethod.Persuade && g.StartRelatedId == actor.Id
+                                || g.StartMethod == GeneralStartMethod.Join && g.StartRelatedId == kingdom.Id
+                                || isAI && g.StartMethod == GeneralStartMethod.Persuade && g.StartRelatedId == king.Id
+                                || !isAI && g.StartMethod == GeneralStartMethod.Special && actor.IsKing)
                         )
                  );
             }
@@ -1560,24 +1560,24 @@ namespace Game.Core
         /// <summary>
         /// Returns how far the target's loyalty drops, or 0 when the sowing fails.
         /// </summary>
-        internal static int General_Sow(General operater, General target)
+        internal static int General_Sow(General actor, General target)
         {
             int result = 0;
             // (intelligence + morality) × (98 - loyalty) / 200, with negatives raised to 0.
             // Example: 90 + 70 against loyalty 58 gives 32. Easy difficulty adds 10, and the
             // relationship scales the result by (relationship + 10) / 10.
-            int rate = (operater.Intelligence + operater.Morality) * (98 - target.Loyal) / 200;
+            int rate = (actor.Intelligence + actor.Morality) * (98 - target.Loyal) / 200;
             if (rate < 0)
                 rate = 0;
             if (GameDifficulty.LowerThanGeneral)
                 rate += 10;
-            float relationship = target.GetRelationshipWithKingdom(operater.GetKingdom());
+            float relationship = target.GetRelationshipWithKingdom(actor.GetKingdom());
             rate = (int)(rate * (relationship + 10) / 10);
             if (GameMath.Rate(rate, 100))
             {
                 // The drop is intelligence/20 plus 0-3, and never more than the target's current
                 // loyalty, so loyalty cannot go negative.
-                int mayLoyalDown = operater.Intelligence / 20 + GameMath.Rand(0, 3);
+                int mayLoyalDown = actor.Intelligence / 20 + GameMath.Rand(0, 3);
                 result = GameMath.Min(target.Loyal, mayLoyalDown);
             }
             return result;
@@ -1587,7 +1587,7 @@ namespace Game.Core
         /// Rolls whether the target defects. The rate uses the operator's intelligence, the
         /// operator's king's morality and the operator's level, divided by a loyalty-band divisor.
         /// </summary>
-        internal static bool General_Defection(General operater, General target)
+        internal static bool General_Defection(General actor, General target)
         {
             int a = 0, b = 0;
             if (target.Loyal <= 30)
@@ -1615,11 +1615,11 @@ namespace Game.Core
                 // Above loyalty 75, b stays 0, so the rate is 0 and defection cannot succeed.
                 a = 0; b = 2400;
             }
-            var king = operater.GetKingdom().GetKing();
+            var king = actor.GetKingdom().GetKing();
             // Example: loyalty 45 sets a = 3000 and b = 900. Intelligence 80, king morality 90 and
             // level 3 give (7200 + 3000 + 200) / 900 = 11, before relationship scaling.
-            int rate = b > 0 ? (operater.Intelligence * king.Morality + a + (operater.Level - 1) * 100) / b : 0;
-            float relationship = target.GetRelationshipWithKingdom(operater.GetKingdom());
+            int rate = b > 0 ? (actor.Intelligence * king.Morality + a + (actor.Level - 1) * 100) / b : 0;
+            float relationship = target.GetRelationshipWithKingdom(actor.GetKingdom());
             rate = (int)(rate * (relationship + 10) / 10);
             return GameMath.Rate(rate, 100);
         }
@@ -1641,23 +1641,23 @@ namespace Game.Core
         /// Adds the kills to experience, recomputes the level from Experience/100 and returns
         /// whether it rose.
         /// </summary>
-        internal static bool General_GetExperience(General operater, int killArmy)
+        internal static bool General_GetExperience(General actor, int killArmy)
         {
-            int levelBeforeKill = operater.Level;
-            operater.Experience += killArmy;
-            int newLevel = GameMath.Lookup(_levelExperience, operater.Experience / 100);
+            int levelBeforeKill = actor.Level;
+            actor.Experience += killArmy;
+            int newLevel = GameMath.Lookup(_levelExperience, actor.Experience / 100);
             // Applies one force gain per level gained, each read from the force after the previous
             // gain, before the level is stored.
             for (int i = levelBeforeKill; i < newLevel; i++)
-                General_AddForcePerLevel(operater);
-            operater.Level = newLevel;
+                General_AddForcePerLevel(actor);
+            actor.Level = newLevel;
             return newLevel > levelBeforeKill;
         }
 
-        internal static void General_AddForcePerLevel(General operater)
+        internal static void General_AddForcePerLevel(General actor)
         {
             // The gain shrinks as force rises, from 5 at the lowest bound to 1 above 79.
-            operater.Force += GameMath.Lookup(_levelAddForce, operater.Force);
+            actor.Force += GameMath.Lookup(_levelAddForce, actor.Force);
         }
         #endregion
 
@@ -1710,14 +1710,14 @@ namespace Game.Core
         /// Rolls whether the target accepts an alliance. On success it sets a food or gold demand
         /// with equal odds; on failure the requirement is null. Boss kings always refuse.
         /// </summary>
-        internal static bool Kingdom_AskAlliance(Kingdom source, Kingdom target, General operater, out CityResource requirement)
+        internal static bool Kingdom_AskAlliance(Kingdom source, Kingdom target, General actor, out CityResource requirement)
         {
             int deltaScore = source.Score - target.Score;
             var sourceKing = source.GetKing();
             var targetKing = target.GetKing();
             // Chance out of 100 = the operator's (morality + intelligence)/2 + the source king's
             // (morality + intelligence)/4 + score lead/100 ± 10.
-            bool suc = targetKing.Form != GeneralForm.Boss && GameMath.Rate((operater.Morality + operater.Intelligence) / 2 + (sourceKing.Morality + sourceKing.Intelligence) / 4 + deltaScore / 100 + GameMath.Rand(-10, 10), 100);
+            bool suc = targetKing.Form != GeneralForm.Boss && GameMath.Rate((actor.Morality + actor.Intelligence) / 2 + (sourceKing.Morality + sourceKing.Intelligence) / 4 + deltaScore / 100 + GameMath.Rand(-10, 10), 100);
             if (suc)
             {
                 int prop = GameMath.Rand(0, 1);

@@ -81,7 +81,7 @@ namespace Game.Data
         /// <summary>
         /// 商人设定
         /// </summary>
-        public int CommerialCommand
+        public int CommercialCommand
         {
             get { return _commercialCommand; }
             set
@@ -118,7 +118,7 @@ namespace Game.Data
         {
             // This is clamped at 0, so if TotalCommand drops below the allocated sum, LeftCommand
             // reads 0 and only decreases are accepted.
-            get { return GameMath.Clamp(TotalCommand - FarmCommand - CommerialCommand - DevelopmentCommand - AntiDisasterCommand, 0, 99999); }
+            get { return GameMath.Clamp(TotalCommand - FarmCommand - CommercialCommand - DevelopmentCommand - AntiDisasterCommand, 0, 99999); }
         }
         public bool AutoCure
         {

@@ -37,7 +37,7 @@ namespace Game.Data
         // Order ids, as in the Order data file.
         public const short COMMAND_FARM = 11;
         public const short COMMAND_COMMERCE = 12;
-        public const short COMMAND_ANTIDISATER = 13;
+        public const short COMMAND_ANTIDISASTER = 13;
         public const short COMMAND_POPULATION = 14;
         public const short COMMAND_RELIEF = 15;
         public const short COMMAND_SEARCH = 16;

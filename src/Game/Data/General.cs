@@ -978,7 +978,7 @@ namespace Game.Data
 		/// <summary>
 		/// 起始方式
 		/// </summary>
-		public GeneralStartMethod StartMothod
+		public GeneralStartMethod StartMethod
 		{
 			get
 			{

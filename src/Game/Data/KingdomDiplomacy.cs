@@ -23,7 +23,7 @@ namespace Game.Data
         #endregion Fields
 
         #region Auto properties
-        public short TagertKingdomId
+        public short TargetKingdomId
         {
             get { return tagertKingdomId; }
             set { tagertKingdomId = value; }

@@ -4,7 +4,7 @@
  * and written to the data, so a saved battle keeps them. The general is wrapped in a
  * GeneralWrapper for battle buffs. The AI's orders, selection marks and pending delayed strategies
  * live only for the running battle. Action points come from the corps' shared pool, and one army
- * may use at most its own cap (SkillLogic.ApplyBattleArmyMaxActoinPoint) in a turn.
+ * may use at most its own cap (SkillLogic.ApplyBattleArmyMaxActionPoint) in a turn.
  */
 using System;
 using System.Collections.Generic;
@@ -68,7 +68,7 @@ namespace Game.Logic
         {
             get
             {
-                var own = SkillLogic.ApplyBattleArmyMaxActoinPoint(this) - Data.SpentActionPoint;
+                var own = SkillLogic.ApplyBattleArmyMaxActionPoint(this) - Data.SpentActionPoint;
                 return Math.Max(0, Math.Min(own, Corps.ActionPoint));
             }
         }

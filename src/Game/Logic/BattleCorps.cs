@@ -66,7 +66,7 @@ namespace Game.Logic
             get { return Side == BattleSide.Defence ? Battle.TargetKingdom : Battle.SourceKingdom; }
         }
 
-        public BattleCorps OppenontCorps
+        public BattleCorps OpponentCorps
         {
             get { return Battle.GetCorpsBySide(Side == BattleSide.Attack ? BattleSide.Defence : BattleSide.Attack); }
         }

@@ -97,17 +97,17 @@ namespace Game.Logic
         /// <summary>
         /// Active enemies on the four cells beside the army.
         /// </summary>
-        public static BattleArmy[] GetAroundEnemyAmies(BattleArmy army)
+        public static BattleArmy[] GetAroundEnemyArmies(BattleArmy army)
         {
-            return GetDistanceEnemyAmies(army, 1);
+            return GetDistanceEnemyArmies(army, 1);
         }
 
         /// <summary>
         /// Active enemies within distance steps of the army.
         /// </summary>
-        public static BattleArmy[] GetDistanceEnemyAmies(BattleArmy army, int distance)
+        public static BattleArmy[] GetDistanceEnemyArmies(BattleArmy army, int distance)
         {
-            var enemies = army.Corps.OppenontCorps;
+            var enemies = army.Corps.OpponentCorps;
             if (enemies == null) return new BattleArmy[0];
             return enemies.ActiveArmies.Where(e => Point.Distance(e.Location, army.Location) <= distance).ToArray();
         }

@@ -1,5 +1,5 @@
 /*
- * What a strategy does to one army it hits (the Reciever): soldiers, stamina and food lost, turns
+ * What a strategy does to one army it hits (the Receiver): soldiers, stamina and food lost, turns
  * of confusion, whether he goes over to the caster's side, and what the caster himself spends or
  * gains back in soldiers. One strategy may hit several armies; one of them is the main target.
  * SkillLogic.ApplyBattleStrategyDamage adjusts the entries before BattleStrategyLogic applies them.
@@ -10,11 +10,11 @@ namespace Game.Logic
     {
         public BattleStrategyDamage(BattleArmy receiver, bool isMainTarget)
         {
-            Reciever = receiver;
+            Receiver = receiver;
             IsMainTarget = isMainTarget;
         }
 
-        public BattleArmy Reciever { get; private set; }
+        public BattleArmy Receiver { get; private set; }
         public bool IsMainTarget { get; private set; }
         public int ArmyReduce { get; set; }
         public int StaminaReduce { get; set; }

@@ -212,7 +212,7 @@ namespace Game.Logic
             var turn = caster.Corps.Battle.Turn;
             foreach (var d in damages)
             {
-                var receiver = d.Reciever;
+                var receiver = d.Receiver;
                 var general = receiver.General;
                 d.ArmyReduce = GameMath.Clamp(d.ArmyReduce, 0, general.Army);
                 if (!d.Betray)

@@ -429,7 +429,7 @@ namespace Game.Logic
             }
             attorney = attorney ?? new Attorney();
             Func<City, General, int, int>[] developments = { DevelopFarm, DevelopCommerce, AddPopulation, DevelopAntiDisaster };
-            int[] commands = { attorney.FarmCommand, attorney.CommerialCommand, attorney.DevelopmentCommand, attorney.AntiDisasterCommand };
+            int[] commands = { attorney.FarmCommand, attorney.CommercialCommand, attorney.DevelopmentCommand, attorney.AntiDisasterCommand };
             for (var i = 0; i < developments.Length; i++)
             {
                 for (var n = 0; n < commands[i]; n++)

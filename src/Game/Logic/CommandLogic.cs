@@ -55,7 +55,7 @@ namespace Game.Logic
                 case GameOrder.COMMAND_FARM:
                 case GameOrder.COMMAND_COMMERCE:
                 case GameOrder.COMMAND_POPULATION:
-                case GameOrder.COMMAND_ANTIDISATER:
+                case GameOrder.COMMAND_ANTIDISASTER:
                     // The four development orders share one case, so each cap check also tests the
                     // order id. For example, farm at 999 blocks farming but not commerce. All four
                     // also need at least 26 gold in the city.
@@ -63,7 +63,7 @@ namespace Game.Logic
                         throw new GameException("该城市的农业已经无法发展");
                     if (command.CurrentCity.Commerce >= CityLogic.MAX_COMMERCE && command.Order.Id == GameOrder.COMMAND_COMMERCE)
                         throw new GameException("该城市的商业已经无法发展");
-                    if (command.CurrentCity.AntiDisaster >= CityLogic.MAX_ANTIDISASTER && command.Order.Id == GameOrder.COMMAND_ANTIDISATER)
+                    if (command.CurrentCity.AntiDisaster >= CityLogic.MAX_ANTIDISASTER && command.Order.Id == GameOrder.COMMAND_ANTIDISASTER)
                         throw new GameException("该城市的防灾已经无法发展");
                     if (command.CurrentCity.Population >= CityLogic.MAX_POPULATION && command.Order.Id == GameOrder.COMMAND_POPULATION)
                         throw new GameException("该城市的人口已经无法增加");
@@ -206,7 +206,7 @@ namespace Game.Logic
                         , GameUI.FormatPropertyForMessage(command.CurrentGeneral.Morality)
                         , GameUI.Danger(command.NeedGold));
                     break;
-                case GameOrder.COMMAND_ANTIDISATER:
+                case GameOrder.COMMAND_ANTIDISASTER:
                     command.NeedGold = CoreMethod.City_DevelopmentFee(command.CurrentGeneral);
                     command.Description = string.Format("让我来带领民众修葺*防*灾设施吧?(德:{0}),需要消耗{1}金?"
                         , GameUI.FormatPropertyForMessage(command.CurrentGeneral.Morality)
@@ -386,14 +386,14 @@ namespace Game.Logic
             {
                 case GameOrder.COMMAND_FARM:
                 case GameOrder.COMMAND_COMMERCE:
-                case GameOrder.COMMAND_ANTIDISATER:
+                case GameOrder.COMMAND_ANTIDISASTER:
                     // Three separate ifs pick the CityLogic call. Each returned gain is reported
                     // with the order's own name.
                     if (orderId == GameOrder.COMMAND_FARM)
                         result = CityLogic.DevelopFarm(city, general, command.NeedGold);
                     if (orderId == GameOrder.COMMAND_COMMERCE)
                         result = CityLogic.DevelopCommerce(city, general, command.NeedGold);
-                    if (orderId == GameOrder.COMMAND_ANTIDISATER)
+                    if (orderId == GameOrder.COMMAND_ANTIDISASTER)
                         result = CityLogic.DevelopAntiDisaster(city, general, command.NeedGold);
                     command.ResultDescription = string.Format("{0}的{1}提高了{2}点!", city.Name, order.Name, GameUI.Success(result));
                     break;

@@ -35,7 +35,7 @@ namespace Game.Logic
                     .OrderBy(u => u.Type == FightUnitType.Infantry ? 0 : u.Type == FightUnitType.Cavary ? 1 : 2).ToArray();
                 for (int i = 0; i < soldiers.Length; i++) soldiers[i].Location = cells[i];
             }
-            SkillLogic.ApplyFighStart(fight);
+            SkillLogic.ApplyFightStart(fight);
             foreach (var army in fight.Armies) army.StrategyPoint = CoreMethod.Fight_GetStrategyPoint(army);
             fight.Turn = 0;
             fight.Status = FightStatus.Fight;
@@ -109,7 +109,7 @@ namespace Game.Logic
         /// </summary>
         public static void EndFight(Fight fight)
         {
-            SkillLogic.ApplyFighEnd(fight);
+            SkillLogic.ApplyFightEnd(fight);
             foreach (var army in fight.Armies)
             {
                 var battleArmy = army.BattleArmy;

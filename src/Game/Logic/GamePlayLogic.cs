@@ -42,7 +42,7 @@ namespace Game.Logic
             EveryMonth += GameEventLogic.GetMonthEvents;
             EveryMonth += SkillLogic.ApplySkillMonthly;
             EveryMonth += EquipmentLogic.GenerateMysticalEquipmentEvent;
-            EveryMonth += SpecialEventLogic.HandleSpecialEvens;
+            EveryMonth += SpecialEventLogic.HandleSpecialEvents;
             EveryMonth += SpecialGeneralLogic.ApplyMonthly;
             EveryMonth += GameTaskLogic.UpdateTasks;
         }
@@ -126,7 +126,7 @@ namespace Game.Logic
                 // still None.
                 if (g.Status == GeneralStatus.None)
                     SpecialGeneralLogic.Initialize(g);
-                switch (g.StartMothod)
+                switch (g.StartMethod)
                 {
                     case GeneralStartMethod.Folllow:
                         // Follow may or may not employ the general. The event is reported only

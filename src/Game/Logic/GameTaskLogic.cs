@@ -95,7 +95,7 @@ namespace Game.Logic
                 {
                     case TaskType.SearchGeneral:
                         var sgeneral = GameData.GetGeneralById(task.RelatedGeneralId);
-                        if (sgeneral.StartMothod == GeneralStartMethod.BattleField)
+                        if (sgeneral.StartMethod == GeneralStartMethod.BattleField)
                         {
                             sgeneral.Status = GeneralStatus.NotStart;
                             sgeneral.StartYear = (short)(play.Year + 1);

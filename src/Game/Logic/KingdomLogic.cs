@@ -44,7 +44,7 @@ namespace Game.Logic
         public static bool IsAlliance(Kingdom kingdom, Kingdom other, int leftMonths)
         {
             return kingdom != null && other != null && kingdom.Diplomacies.Any(d =>
-                d.Type == KingdomDiplomacyType.Alliance && d.TagertKingdomId == other.Id && d.LeftMonths >= leftMonths);
+                d.Type == KingdomDiplomacyType.Alliance && d.TargetKingdomId == other.Id && d.LeftMonths >= leftMonths);
         }
 
         public static bool AskAlliance(Kingdom kingdom, Kingdom target, General general, out CityResource requirement)
@@ -89,7 +89,7 @@ namespace Game.Logic
             var ids = kingdoms.Select(k => k.Id).ToArray();
             foreach (var kingdom in kingdoms)
             {
-                kingdom.Diplomacies.RemoveAll(d => d.Type == KingdomDiplomacyType.Alliance && ids.Contains(d.TagertKingdomId));
+                kingdom.Diplomacies.RemoveAll(d => d.Type == KingdomDiplomacyType.Alliance && ids.Contains(d.TargetKingdomId));
             }
         }
 
@@ -97,10 +97,10 @@ namespace Game.Logic
         {
             foreach (var pair in new[] { new[] { kingdom, other }, new[] { other, kingdom } })
             {
-                var diplomacy = pair[0].Diplomacies.FirstOrDefault(d => d.Type == KingdomDiplomacyType.Alliance && d.TagertKingdomId == pair[1].Id);
+                var diplomacy = pair[0].Diplomacies.FirstOrDefault(d => d.Type == KingdomDiplomacyType.Alliance && d.TargetKingdomId == pair[1].Id);
                 if (diplomacy == null)
                 {
-                    diplomacy = new KingdomDiplomacy { TagertKingdomId = pair[1].Id, Type = KingdomDiplomacyType.Alliance };
+                    diplomacy = new KingdomDiplomacy { TargetKingdomId = pair[1].Id, Type = KingdomDiplomacyType.Alliance };
                     pair[0].Diplomacies.Add(diplomacy);
                 }
                 diplomacy.SignMonths = ALLIANCE_MONTHS;
@@ -146,7 +146,7 @@ namespace Game.Logic
             kingdom.Diplomacies.Clear();
             foreach (var k in GameData.GetAllKingdoms())
             {
-                k.Diplomacies.RemoveAll(d => d.TagertKingdomId == kingdom.Id);
+                k.Diplomacies.RemoveAll(d => d.TargetKingdomId == kingdom.Id);
             }
             foreach (var city in kingdom.GetCities())
             {

@@ -176,7 +176,7 @@ namespace Game.Logic {
 		/// Only ever sets aiLeadGrant to true, when the player army's general has skill 97 and the
 		/// fight is outside a castle; otherwise the caller's value is left as it was.
 		/// </summary>
-		public static void AI_ApplyeFightStart(Fight fight, ref bool aiLeadGrant) {
+		public static void AI_ApplyFightStart(Fight fight, ref bool aiLeadGrant) {
 
 			var attackGeneral = fight.PlayerArmy.General.Data;
 
@@ -524,14 +524,14 @@ namespace Game.Logic {
 			// earlier scaling: skill 108 doubles Fire and Flame loss, and skill 40 cancels any
 			// stop.
 			foreach (var damage in damages) {
-				if (damage.Reciever.General.Data.AdaptSkill(108)) {
+				if (damage.Receiver.General.Data.AdaptSkill(108)) {
 					if (strategy == BattleStrategy.Fire || strategy == BattleStrategy.Flame) {
 						if (damage.ArmyReduce > 0) {
 							damage.ArmyReduce *= 2;
 						}
 					}
 				}
-				if (damage.Reciever.General.Data.AdaptSkill(40)) {
+				if (damage.Receiver.General.Data.AdaptSkill(40)) {
 					if (damage.StopTurn > 0) {
 						damage.StopTurn = 0;
 					}
@@ -548,7 +548,7 @@ namespace Game.Logic {
 		public static void ApplyBattleTurnStart(BattleCorps currentCorps) {
 			var currentGenerals = currentCorps.ActiveArmies.Select(a => a.General).ToArray();
 			var currentCorpsGenerals = currentGenerals.Select(g => g.Data).ToArray();
-			var opponentGenerals = currentCorps.OppenontCorps.ActiveArmies.Select(g => g.General).ToArray();
+			var opponentGenerals = currentCorps.OpponentCorps.ActiveArmies.Select(g => g.General).ToArray();
 			foreach (var army in currentCorps.ActiveArmies) {
 				var generalWrap = army.General;
 				var general = generalWrap.Data;
@@ -575,7 +575,7 @@ namespace Game.Logic {
 
 				if (general.AdaptSkill(115)) {
 					var skill = GameData.GetSkillById(115);
-					var range = currentCorps.OppenontCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange()
+					var range = currentCorps.OpponentCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange()
 																			  && a.General.Data.Sex != generalWrap.Data.Sex
 																			  && a.Terrain != TerrainType.Castle);
 
@@ -587,7 +587,7 @@ namespace Game.Logic {
 
 				if (general.AdaptSkill(116)) {
 					var skill = GameData.GetSkillById(116);
-					var range = currentCorps.OppenontCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange()
+					var range = currentCorps.OpponentCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange()
 																			  && a.General.Data.Sex != generalWrap.Data.Sex
 																			  && a.Terrain != TerrainType.Castle);
 
@@ -599,7 +599,7 @@ namespace Game.Logic {
 
 				if (general.AdaptSkill(117)) {
 					var skill = GameData.GetSkillById(117);
-					var range = currentCorps.OppenontCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange()
+					var range = currentCorps.OpponentCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange()
 																			  && a.General.Data.Sex != general.Sex
 																			  && a.Terrain != TerrainType.Castle);
 
@@ -614,7 +614,7 @@ namespace Game.Logic {
 					// range is a deferred query, so range.Count() re-runs it and counts the
 					// enemies in range at that moment; three of them give the caster +15
 					// intelligence.
-					var range = currentCorps.OppenontCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange());
+					var range = currentCorps.OpponentCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange());
 
 					foreach (var item in range) {
 						var buff = item.General.AddBuff(general.Id, BuffSource.Skill, 118, BuffType.Debuff, false);
@@ -627,7 +627,7 @@ namespace Game.Logic {
 
 				if (general.AdaptSkill(119)) {
 					var skill = GameData.GetSkillById(119);
-					var range = currentCorps.OppenontCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange()
+					var range = currentCorps.OpponentCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange()
 																			  && a.General.Data.Sex != general.Sex);
 
 					foreach (var item in range) {
@@ -639,7 +639,7 @@ namespace Game.Logic {
 
 				if (general.AdaptSkill(120)) {
 					var skill = GameData.GetSkillById(120);
-					var range = currentCorps.OppenontCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange());
+					var range = currentCorps.OpponentCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange());
 
 					foreach (var item in range) {
 						item.General.AddBuff(general.Id, BuffSource.Skill, 120, BuffType.Debuff, false);
@@ -653,7 +653,7 @@ namespace Game.Logic {
 					var skill = GameData.GetSkillById(90);
 					// The enemy sort key puts nearer armies first and, at equal distance, the one
 					// with more troops.
-					var lowArmy = currentCorps.OppenontCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange()
+					var lowArmy = currentCorps.OpponentCorps.ActiveArmies.Where(a => Point.Range(a.Location, army.Location) <= skill.GetRange()
 																			  && a.Terrain != TerrainType.Castle)
 											  .OrderBy(a => Point.Range(a.Location, army.Location) * 1000 - a.General.Army).FirstOrDefault();
 					// The friend's key, troops minus 1000 per cell of distance, sorts by distance
@@ -773,7 +773,7 @@ namespace Game.Logic {
 		/// current locations.
 		/// </summary>
 		public static void ApplyBattleTurnEnd(BattleCorps currentCorps) {
-			var armies = currentCorps.OppenontCorps.ActiveArmies;
+			var armies = currentCorps.OpponentCorps.ActiveArmies;
 			var leaderArmy = currentCorps.Leader;
 			foreach (var army in currentCorps.ActiveArmies) {
 				var generalWrap = army.General;
@@ -971,7 +971,7 @@ namespace Game.Logic {
 		/// <summary>
 		/// The cap starts at the general's Activity; skill 1 adds 10.
 		/// </summary>
-		public static int ApplyBattleArmyMaxActoinPoint(BattleArmy army) {
+		public static int ApplyBattleArmyMaxActionPoint(BattleArmy army) {
 			var general = army.General.Data;
 
 			var v = general.Activity;
@@ -1250,7 +1250,7 @@ namespace Game.Logic {
 		/// every non-General DefenceRate to 90, dropping earlier additions such as 61's, while
 		/// later 86 and 100 add on top.
 		/// </summary>
-		public static void ApplyFighStart(Fight fight) {
+		public static void ApplyFightStart(Fight fight) {
 			Init();
 
 			foreach (var fightArmy in fight.Armies) {
@@ -1394,7 +1394,7 @@ namespace Game.Logic {
 		/// Skill 105 debuffs the opponent by 10 force and intelligence after a field fight, and
 		/// after a castle fight only when the holder is the defender.
 		/// </summary>
-		public static void ApplyFighEnd(Fight fight) {
+		public static void ApplyFightEnd(Fight fight) {
 			foreach (var fightArmy in fight.Armies) {
 				var general = fightArmy.General.Data;
 				var opponentGeneralWrap = fightArmy.OpponentArmy.General;

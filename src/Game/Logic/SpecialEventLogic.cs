@@ -1,6 +1,6 @@
 /*
  * Adds scripted story events to a turn's event list and applies their effects to the shared game
- * data. HandleSpecialEvens is the single entry point. It always runs the governor defection,
+ * data. HandleSpecialEvents is the single entry point. It always runs the governor defection,
  * custom-ruler trial and city adventure handlers. The rival-kingdom, emperor-rescue, rebel-ruler
  * and beauty-uprising handlers run only when GameInstance.SpecialGeneral is set. Each handler
  * reads the current GamePlay and the kingdom, city and general records from GameData, then changes
@@ -42,7 +42,7 @@ namespace Game.Logic
         /// </summary>
         /// <param name="play"></param>
         /// <param name="events"></param>
-        public static void HandleSpecialEvens(GamePlay play, List<GameEvent> events)
+        public static void HandleSpecialEvents(GamePlay play, List<GameEvent> events)
         {
             // Defections run first, so later handlers in the same turn see cities that have
             // already changed owner or become new kingdoms.
