@@ -57,7 +57,7 @@ namespace Game.Data
             }
             return ToValue() == other.ToValue();
         }
-        #endregion impelemented interface IEquatable
+        #endregion Implemented interface IEquatable
 
         #region Helper
         public static bool operator ==(YearMonth lhs, YearMonth rhs)
